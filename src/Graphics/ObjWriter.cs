@@ -1,0 +1,114 @@
+namespace Velletra.Base.Graphics
+{
+	using Velletra.Base.Collections;
+	using Velletra.Base.Math;
+	using System;
+	using System.Collections.Generic;
+	using System.IO;
+
+	public static class ObjWriter
+	{
+		public class ObjWriterOptions
+		{
+			public Boolean IncludeColors;
+		}
+
+		public static void WriteMeshOBJ(Mesh mesh, String filename, ObjWriterOptions ops = null)
+		{
+			using (var stream = System.IO.File.Open(filename, System.IO.FileMode.Create, FileAccess.Write))
+			{
+				var output = new StreamWriter(stream);
+
+				WriteMeshOBJ(mesh, output, 0, ops);
+
+				stream.Flush();
+				stream.Close();
+			}
+		}
+
+		/// <summary>
+		/// Writes a single mesh. faceOffset shifts face indices when several meshes share one file,
+		/// and the +1 makes them one-based.
+		/// </summary>
+		public static void WriteMeshOBJ(Mesh mesh, StreamWriter o, Int32 faceOffset, ObjWriterOptions ops = null)
+		{
+			ops = ops ?? new ObjWriterOptions();
+
+			foreach (var vert in mesh.Vertices)
+			{
+				o.WriteLine("v {0} {1} {2}", vert.X, vert.Y, vert.Z);
+			}
+			foreach (var normal in mesh.Normals)
+			{
+				o.WriteLine("vn {0} {1} {2}", normal.X, normal.Y, normal.Z);
+			}
+			if (ops.IncludeColors)
+			{
+				foreach (var col in mesh.Colors)
+				{
+					var colf = col.ToColor4F();
+					o.WriteLine("vc {0} {1} {2} {3}", colf.r, colf.g, colf.b, colf.a);
+				}
+			}
+			if (mesh.TextureCoordinates != null)
+			{
+				foreach (var vt in mesh.TextureCoordinates)
+				{
+					o.WriteLine("vt {0} {1}", vt.x, vt.y);
+				}
+			}
+			foreach (var tri in mesh.Faces)
+			{
+				// Each index is repeated for position, texture and normal, which assumes the mesh
+				// keeps those lists aligned per vertex.
+				o.WriteLine("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}", tri.x + 1 + faceOffset, tri.y + 1 + faceOffset, tri.z + 1 + faceOffset);
+			}
+
+			o.Flush();
+		}
+
+		public static void WriteModelOBJ(Model model, String filename, ObjWriterOptions ops = null)
+		{
+			WriteModelsOBJ(model.Enumerate(), filename, ops);
+		}
+
+		/// <summary>
+		/// Writes all mesh components into one file, each under a generated material name and
+		/// group. Null models and meshes without faces or vertices are skipped.
+		/// </summary>
+		public static void WriteModelsOBJ(IEnumerable<Model> models, String filename, ObjWriterOptions ops = null)
+		{
+			var name = Path.GetFileNameWithoutExtension(filename);
+			var matIndex = 1;
+			using (var stream = File.Open(filename, FileMode.Create, FileAccess.Write))
+			{
+				var output = new StreamWriter(stream);
+
+				var faceBase = 0;
+				foreach (var model in models)
+				{
+					if (model == null) continue;
+
+					foreach (var comp in model.Components)
+					{
+						if (comp.Mesh != null && comp.Mesh.HasAnyFaces && comp.Mesh.HasVertices)
+						{
+							output.WriteLine("usemtl " + name + "_" + matIndex++);
+							// The group number is read after the increment, so it is one higher
+							// than the material suffix just written.
+							output.WriteLine("g " + matIndex);
+							WriteMeshOBJ(comp.Mesh, output, faceBase, ops);
+							// Vertex counts accumulate so that later meshes' faces point past
+							// earlier meshes' vertices.
+							faceBase += comp.Mesh.Vertices.Count;
+						}
+					}
+				}
+
+				output.Flush();
+				stream.Flush();
+				stream.Close();
+			}
+		}
+	}
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Velletra.Base.Collections;
+
+namespace Velletra.Base.Settings
+{
+    /// <summary>
+    /// Recieves an IReadonlyNotifyList, and via OrderFunc's, sorts it as a NotifyList with reduced result callbacks
+    /// </summary>
+    public class NotifyListSorter<T> : IDisposable where T:class
+    {
+        /// <summary>
+        /// Keeps Result as the source sorted by the current OrderFunc, or in source order while it
+        /// is null.
+        /// </summary>
+        private IReadonlyNotifyList<T> srcList;
+
+        private NotifyList<T> destList = new NotifyList<T>();
+        public IReadonlyNotifyList<T> Result => destList;
+        
+        private ISetting<OrderFunc<T>> sorter = new Setting<OrderFunc<T>>(null);
+        
+        public void AssignSorter(OrderFunc<T> srt)
+        {
+            sorter.Value = srt;
+        }
+        
+        // ReSharper disable once IdentifierTypo
+        public NotifyListSorter(IReadonlyNotifyList<T> src, OrderFunc<T> startingSorterFunc = null)
+        {
+            srcList = src;
+            sorter.Value = startingSorterFunc;
+            
+            destList.AddRange(QuicksortSrcList());
+            
+            srcList.ItemAddedEvent += ItemAdded;
+            srcList.ItemRemovedEvent += ItemRemoved;
+            srcList.ItemChangingEvent += SrcListOnItemChangingEvent;
+
+            // Hooked after the initial fill, so the first sorter does not trigger a reorder.
+            sorter.ChangedEvent += ReOrderList;
+        }
+
+        private IEnumerable<T> QuicksortSrcList()
+        {
+            return sorter.Value == null
+                ? srcList
+                : srcList.OrderBy(t => t, sorter.Value);
+        }
+
+        /// <summary>
+        /// A replacement is removed and re-added in sorted position, not kept at its source index.
+        /// </summary>
+        private void SrcListOnItemChangingEvent(IReadonlyNotifyList<T> list, T replacement, T prev, int i)
+        {
+            destList.Remove(prev);
+            destList.AddSorted(replacement, Cmp());
+        }
+
+        private void ItemAdded(IReadonlyNotifyList<T> notifyList, T item, int index)
+        {
+            destList.AddSorted(item, Cmp());
+        }
+        
+        private void ItemRemoved(IReadonlyNotifyList<T> notifyList, T item)
+        {
+            destList.Remove(item);
+        }
+
+        private Comparison<T> Cmp()
+        {
+            // Reads sorter.Value on each compare, so it always uses the latest sorter.
+            return (t1, t2) => sorter.Value.Compare(t1, t2);
+        }
+        
+        private void ReOrderList(OrderFunc<T> newFunc, OrderFunc<T> oldFunc)
+        {
+            ReOrderList();
+        }
+
+        /// <summary>
+        /// Moves only items that are out of place, cutting down index-change events.
+        /// </summary>
+        private void ReOrderList()
+        {
+            var sorted = QuicksortSrcList();
+            int i = 0;
+            foreach (var sorted1 in sorted)
+            {
+                if (destList.IndexOf(sorted1) != i) destList.SetIndex(sorted1, i);
+
+                i++;
+            }
+        }
+
+        public void Dispose()
+        {
+            srcList.ItemAddedEvent -= ItemAdded;
+            srcList.ItemRemovedEvent -= ItemRemoved;
+            srcList.ItemChangingEvent -= SrcListOnItemChangingEvent;
+
+            sorter.ChangedEvent -= ReOrderList;
+        }
+    }
+}

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using Velletra.Base.Basic;
 
 namespace Velletra.Base.Collections
 {
@@ -510,7 +509,7 @@ namespace Velletra.Base.Collections
                     break;
             }
 
-            for (int i = 0; i < Math.Min(howManyFound,howMany); i++)
+            for (int i = 0; i < System.Math.Min(howManyFound,howMany); i++)
                 yield return best[i];
         }
 
@@ -639,10 +638,10 @@ namespace Velletra.Base.Collections
         public static void SortByScore<T>(this List<T> list, Func<T, float> scorer) {
             // Ascending by score. List.Sort is not stable, so items with equal scores may change
             // order.
-            list.Sort((a, b) => Math.Sign(scorer(a) - scorer(b)));
+            list.Sort((a, b) => System.Math.Sign(scorer(a) - scorer(b)));
         }
         public static void SortByScoreReverse<T>(this List<T> list, Func<T, float> scorer) {
-            list.Sort((a, b) => Math.Sign(scorer(b) - scorer(a)));
+            list.Sort((a, b) => System.Math.Sign(scorer(b) - scorer(a)));
         }
 
         /// <summary>

@@ -9,7 +9,7 @@ namespace Velletra.Base.Core
 		public static string ToPrettySize(this int value)
 		{
 			string isNeg = value < 0 ? "-" : "";
-			value = Math.Abs(value);
+			value = System.Math.Abs(value);
 
 			// Uses decimal units (1000 per step) and switches one unit early, so 150 gives ".2
 			// KB"; TrimStart('0') drops the leading zero.
@@ -30,7 +30,7 @@ namespace Velletra.Base.Core
 				return "0 KB";
 
 			string isNeg = value < 0L ? "-" : "";
-			value = Math.Abs(value);
+			value = System.Math.Abs(value);
 
 			// Float division loses precision at these magnitudes, which does not matter with one
 			// decimal place.
@@ -53,7 +53,7 @@ namespace Velletra.Base.Core
 		public static string ToPrettySize(this float value)
 		{
 			string isNeg = value < 0 ? "-" : "";
-			value = Math.Abs(value);
+			value = System.Math.Abs(value);
 
 			if (value >= 100000000000)
 				return isNeg + ((float)value / 1000000000000).ToString("F1").TrimStart('0') + " TB";
@@ -138,7 +138,7 @@ namespace Velletra.Base.Core
 		public static string ToPrettyLength(this float meters, bool useFreedomUnits)
 		{
 			string isNeg = meters < 0 ? "-" : "";
-			meters = Math.Abs(meters);
+			meters = System.Math.Abs(meters);
 
 			if (useFreedomUnits)
 			{

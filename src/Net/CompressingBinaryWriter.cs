@@ -103,9 +103,9 @@ namespace Velletra.Base.Net
         public void Write(long value)
         {
             bool sign = value < 0;
-            // Math.Abs throws OverflowException for long.MinValue, so that one value cannot be
+            // System.Math.Abs throws OverflowException for long.MinValue, so that one value cannot be
             // written.
-            ulong valueUL = (ulong)Math.Abs(value);
+            ulong valueUL = (ulong)System.Math.Abs(value);
             if (valueUL <= 63)
             {
                 internalWriter.Write((byte)((sign ? 1 : 0) | ((byte)(valueUL & 63) << 1)));
@@ -160,12 +160,12 @@ namespace Velletra.Base.Net
             }
         }
         /// <summary>
-        /// Same sign-and-magnitude format as the long overload; Math.Abs throws for int.MinValue.
+        /// Same sign-and-magnitude format as the long overload; System.Math.Abs throws for int.MinValue.
         /// </summary>
         public void Write(int value)
         {
             bool sign = value < 0;
-            ulong valueUL = (ulong)Math.Abs(value);
+            ulong valueUL = (ulong)System.Math.Abs(value);
             if (valueUL <= 63)
             {
                 internalWriter.Write((byte)((sign ? 1 : 0) | ((byte)(valueUL & 63) << 1)));
@@ -220,12 +220,12 @@ namespace Velletra.Base.Net
         }
 
         /// <summary>
-        /// Same sign-and-magnitude format as the long overload; Math.Abs throws for short.MinValue.
+        /// Same sign-and-magnitude format as the long overload; System.Math.Abs throws for short.MinValue.
         /// </summary>
         public void Write(short value)
         {
             bool sign = value < 0;
-            ulong valueUL = (ulong)Math.Abs(value);
+            ulong valueUL = (ulong)System.Math.Abs(value);
             if (valueUL <= 63)
             {
                 internalWriter.Write((byte)((sign ? 1 : 0) | ((byte)(valueUL & 63) << 1)));

@@ -171,7 +171,7 @@ namespace Velletra.Base.Scheduler
                 // still returned.
                 if (double.IsNaN(desiredtime) || double.IsInfinity(desiredtime)) return task;
                 List<ScheduleTask> tasks;
-                if (taskQueue.Find((time) => Math.Abs(time - desiredtime) < binningThreshold, out tasks))
+                if (taskQueue.Find((time) => System.Math.Abs(time - desiredtime) < binningThreshold, out tasks))
                 {
                     tasks.Add(task);
                     return task;

@@ -213,7 +213,7 @@ namespace Velletra.Base.Scheduler
                             schedulerThreadWaiting = true;
                             // Remaining seconds become timer milliseconds, floored so the interval
                             // is never zero: 0.25 s gives 250 ms.
-                            timer.Interval = Math.Max(remaining * 1000f, 0.001);
+                            timer.Interval = System.Math.Max(remaining * 1000f, 0.001);
                             timer.Start();
                             continue;
                         }
@@ -378,7 +378,7 @@ namespace Velletra.Base.Scheduler
                 else
                 {
                     List<ScheduleTask> tasks;
-                    if (taskQueue.Find((time) => Math.Abs(time - desiredtime) < binningThreshold, out tasks))
+                    if (taskQueue.Find((time) => System.Math.Abs(time - desiredtime) < binningThreshold, out tasks))
                     {
                         tasks.Add(task);
                     }

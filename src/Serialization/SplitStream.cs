@@ -97,7 +97,7 @@ namespace Velletra.Base.Serialization
             if (totalBytesToAdvance == 0)
                 return;
 
-            var advance = Math.Min(totalBytesToAdvance, bytes);
+            var advance = System.Math.Min(totalBytesToAdvance, bytes);
             using (var readBuffer = BufferPool.Shared.Get(BYTES_READSIZE))
             {
                 while (advance > 0)
@@ -131,7 +131,7 @@ namespace Velletra.Base.Serialization
             if (maxBytes == 0)
                 return 0;
 
-            var canRead = Math.Min(maxBytes, count);
+            var canRead = System.Math.Min(maxBytes, count);
             var readBytes = inStream.Read(buffer, offset, (int)canRead);
             this.position += readBytes;
 

@@ -148,7 +148,7 @@ public static class StreamExtensions
             { 
                 // For example, maxLength 100000 with 65536 already written allows only 34464 of
                 // the next chunk.
-                var canRead = Math.Min(read, (int)(maxLength - totalRead));
+                var canRead = System.Math.Min(read, (int)(maxLength - totalRead));
                 totalRead += canRead;
                 writeStream.Write(buf.Buf, 0, (int)canRead);
 			

@@ -60,8 +60,8 @@ namespace Velletra.Base.Graphics
       using (pf?.Progress?.Push(new ProgressStep("Vertical flip EXR data", "Flip and Copy EXR data.",
           new Span(0.5f, 1))))
       {
-        // EXR is stored Bottom Up.  Top Down is more common/intuitive, at least on win32. 
-        // Let's flip this out now.
+        // An EXR file with increasing y stores its top row first.  Flip it so the bottom row
+        // comes first, as ImageLoaderHDR gives it.
 
         int cSize = oImg.resolution.X * 4;
 

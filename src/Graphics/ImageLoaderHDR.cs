@@ -3,7 +3,6 @@ using Velletra.Base.Core;
 using Velletra.Base.Math;
 using Velletra.Base.ProcessSys;
 using Velletra.Base.Serialization;
-using SharpEXR;
 using System;
 using System.IO;
 using System.Text;
@@ -254,10 +253,10 @@ namespace Velletra.Base.Graphics
       for (int j = 0; j < i.resolution.x * i.resolution.y; j++)
       {
         Color4F c = Colors.FromRGBE(i.rgbeBytes[j * 4 + 0], i.rgbeBytes[j * 4 + 1], i.rgbeBytes[j * 4 + 2], i.rgbeBytes[j * 4 + 3]);
-        u.rgbahalfs[j * 4 + 0] = Half.GetBits(new Half(c.r)); //c.r is 0-1, with enough bits to represent nonnormalized max value
-        u.rgbahalfs[j * 4 + 1] = Half.GetBits(new Half(c.g));
-        u.rgbahalfs[j * 4 + 2] = Half.GetBits(new Half(c.b));
-        u.rgbahalfs[j * 4 + 3] = Half.GetBits(new Half(c.a));
+        u.rgbahalfs[j * 4 + 0] = BitConverter.HalfToUInt16Bits((Half)c.r); //c.r is 0-1, with enough bits to represent nonnormalized max value
+        u.rgbahalfs[j * 4 + 1] = BitConverter.HalfToUInt16Bits((Half)c.g);
+        u.rgbahalfs[j * 4 + 2] = BitConverter.HalfToUInt16Bits((Half)c.b);
+        u.rgbahalfs[j * 4 + 3] = BitConverter.HalfToUInt16Bits((Half)c.a);
       }
       return u;
     }

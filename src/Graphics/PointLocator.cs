@@ -92,7 +92,7 @@ namespace Velletra.Base.Graphics
 			set { bins = value; }
 		}
 		
-		public void AddPoint(Float3 vert, int vertindex)
+		public Bin AddPoint(Float3 vert, int vertindex)
 		{
 			// Points below min give negative indices, and only the upper end is clamped. Callers
 			// must pass points inside the bounding box.
@@ -109,7 +109,9 @@ namespace Velletra.Base.Graphics
 			
 			// Linear index = x + y*n + z*n*n. With n = 11, x 2, y 3 and z 1, it is 2 + 33 + 121 =
 			// 156.
-			bins[x + y*numaxisbins + z*numaxisbins*numaxisbins].Points.Add(vertindex);
+			Bin bin = bins[x + y*numaxisbins + z*numaxisbins*numaxisbins];
+			bin.Points.Add(vertindex);
+			return bin;
 		}
 		
 		

@@ -160,6 +160,8 @@ namespace Velletra.Base.Math
 
         public static Color4F Clear => new Color4F(0.0f, 0.0f, 0.0f, 0f);
 
+        public static Color4F Zero => Clear;
+
         /// <summary>
         /// Rescales Color4's 0-255 channels to 0-1.
         /// </summary>

@@ -48,6 +48,7 @@ namespace Velletra.Base.Math
         public Float4 XYZw(float w) => new Float4(x, y, z, w);
 
         public static Float3 Origin => new Float3(0f, 0f, 0f);
+        public static Float3 Zero => Origin;
         public static Float3 XAxis => new Float3(1f, 0f, 0f);
         public static Float3 YAxis => new Float3(0f, 1f, 0f);
         public static Float3 ZAxis => new Float3(0f, 0f, 1f);

@@ -15,6 +15,13 @@ namespace Velletra.Base.Math
         {
             return (float)random.NextDouble() * (max - min) + min;
         }
+        /// <summary>
+        /// Uniform in [0, 1).
+        /// </summary>
+        public static float RandomF()
+        {
+            return random.NextSingle();
+        }
         public static float RandomTriangularF(float min, float max)
         {
             // The sum of two uniform halves gives a triangular distribution over [min, max] that

@@ -27,7 +27,7 @@ namespace Velletra.Base.ProcessSys
         {
             var pf = new FakeProcessFeedback();
             MessagesToDebugOutput.Setup(pf.Messages, msgprefix);
-            ProgressToDebugOutput.Setup(pf.Progress, "progress", msgprefix, percenttoreport: 0.1f);
+            ProgressToDebugOutput.Setup(pf.Progress, "progress", msgprefix, percentThreshold: 0.1f);
             return pf;
         }
 

@@ -73,26 +73,26 @@ namespace Velletra.Base.Serialization
 		/// <param name="reader"></param>
 		/// <param name="v"></param>
 		/// <returns></returns>
-		public static bool VersionEquals(IBinaryReader reader, Version v)
+		public static bool VersionEquals(this IBinaryReader reader, Version v)
 		{
 			var vbr = FindVersionedInReaderStack(reader);
 			// With no versioned reader in the stack, every comparison here returns false.
 			return vbr != null && vbr.FileVersion.Peek() == v;
 		}
 
-		public static bool VersionAtOrAbove(IBinaryReader reader, Version v)
+		public static bool VersionAtOrAbove(this IBinaryReader reader, Version v)
         {
 			var vbr = FindVersionedInReaderStack(reader);
 			return vbr != null && vbr.FileVersion.Peek() >= v;
 		}
 
-		public static bool VersionBetween(IBinaryReader reader, Version vMinInclusive, Version vMaxExclusive)
+		public static bool VersionBetween(this IBinaryReader reader, Version vMinInclusive, Version vMaxExclusive)
 		{
 			var vbr = FindVersionedInReaderStack(reader);
 			return vbr != null && vbr.FileVersion.Peek() >= vMinInclusive && vbr.FileVersion.Peek() < vMaxExclusive;
 		}
 
-		public static bool VersionBelow(IBinaryReader reader, Version v)
+		public static bool VersionBelow(this IBinaryReader reader, Version v)
 		{
 			var vbr = FindVersionedInReaderStack(reader);
 			return vbr != null && vbr.FileVersion.Peek() < v;
@@ -103,7 +103,7 @@ namespace Velletra.Base.Serialization
 			/// <param name="writer"></param>
 			/// <param name="v"></param>
 			/// <returns></returns>
-		public static bool VersionAtOrAbove(IBinaryWriter writer, Version v)
+		public static bool VersionAtOrAbove(this IBinaryWriter writer, Version v)
 		{
 			var vbw = FindVersionedInWriterStack(writer);
 			return vbw != null && vbw.WriteVersion.Peek() >= v;
@@ -114,7 +114,7 @@ namespace Velletra.Base.Serialization
 		/// </summary>
 		/// <param name="reader"></param>
 		/// <returns></returns>
-		public static IDisposable PushVersion(IBinaryReader reader)
+		public static IDisposable PushVersion(this IBinaryReader reader)
 		{
 			// Returns null when no versioned reader is found, and a using block accepts that null.
 			return FindVersionedInReaderStack(reader)?.PushVersion();
@@ -126,7 +126,7 @@ namespace Velletra.Base.Serialization
 		/// <param name="writer"></param>
 		/// <param name="v"></param>
 		/// <returns></returns>
-		public static IDisposable PushVersion(IBinaryWriter writer, Version v)
+		public static IDisposable PushVersion(this IBinaryWriter writer, Version v)
 		{
 			//Search the stack for a versioned.  If we can't find it, return null.
 			return FindVersionedInWriterStack(writer)?.PushVersion(v);
@@ -138,7 +138,7 @@ namespace Velletra.Base.Serialization
 		/// </summary>
 		/// <param name="reader"></param>
 		/// <returns></returns>
-		public static Version PeekVersion(IBinaryReader reader)
+		public static Version PeekVersion(this IBinaryReader reader)
 		{
 			// Falls back to 0.0 when there is no versioned reader or its stored version is null.
 			return FindVersionedInReaderStack(reader)?.FileVersion?.Peek() ?? new Version(0, 0);

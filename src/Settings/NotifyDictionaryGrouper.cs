@@ -43,7 +43,7 @@ namespace Velletra.Base.Settings
                     dest[group] = new NotifyDictionary<K, T>();
                 }
 
-                dest[group].Add(elem);
+                ((NotifyDictionary<K, T>)dest[group]).Add(elem);
             }
         }
 
@@ -55,7 +55,7 @@ namespace Velletra.Base.Settings
                 dest[group] = new NotifyDictionary<K, T>();
             }
 
-            dest[group][key] = val;
+            ((NotifyDictionary<K, T>)dest[group])[key] = val;
             groupMap.Add(key, group);
         }
 
@@ -70,7 +70,7 @@ namespace Velletra.Base.Settings
 
             if (groupMap.TryGetValue(key, out G oldGroup))
             {
-                dest[oldGroup].Remove(key);
+                ((NotifyDictionary<K, T>)dest[oldGroup]).Remove(key);
 
                 // Empty groups are dropped so Result never lists a group with no members.
                 if (dest[oldGroup].Count == 0)
@@ -86,7 +86,7 @@ namespace Velletra.Base.Settings
                 dest[group] = new NotifyDictionary<K, T>();
             }
 
-            dest[group][key] = val;
+            ((NotifyDictionary<K, T>)dest[group])[key] = val;
 
             groupMap.Add(key, group);
         }
@@ -95,7 +95,7 @@ namespace Velletra.Base.Settings
         {
             if (groupMap.TryGetValue(key, out G oldGroup))
             {
-                dest[oldGroup].Remove(key);
+                ((NotifyDictionary<K, T>)dest[oldGroup]).Remove(key);
 
                 if (dest[oldGroup].Count == 0)
                 {

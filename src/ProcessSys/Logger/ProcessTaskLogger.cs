@@ -89,7 +89,7 @@ namespace Velletra.Base.ProcessSys.Logger
 				Push(d);
 			});
 			
-			var progressBind = pt.Progress.ProgressSnapshotSetting().Bind(ps =>
+			var progressBind = pt.Progress.ProgressSnapshotSetting(0).Bind(ps =>
 			{
 				var d = new ProcessTaskLogEntry();
 

@@ -1,0 +1,11 @@
+using System;
+
+namespace Velletra.Base.Settings
+{
+    /// <summary>
+    /// A subscription that is ended by disposing it.
+    /// </summary>
+    public interface IHook : IDisposable
+    {
+    }
+}

@@ -53,9 +53,8 @@ namespace Velletra.Base.Net
 
 		public void TestLen(int readlen)
 		{
-			// Uses >=, so a read that would end exactly at the span end is rejected: with 4 bytes
-			// left, ReadInt32 throws.
-			if (internalReader.BaseStream.Position + readlen >= (startPos + spanLength))
+			// Uses >, so a read that ends exactly at the span end is accepted.
+			if (internalReader.BaseStream.Position + readlen > (startPos + spanLength))
 			{
 				throw new SubspanExceededException($"{readlen} bytes requested, {(startPos + spanLength) - internalReader.BaseStream.Position} bytes left in span.");
 			}
@@ -71,7 +70,7 @@ namespace Velletra.Base.Net
 
 		public int PeekChar()
 		{
-			// TestLen(0) throws only when the position is already at or past the end.
+			// TestLen(0) throws only when the position is already past the end.
 			TestLen(0);
 			return internalReader.PeekChar();
 		}

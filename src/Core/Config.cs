@@ -32,8 +32,9 @@ namespace Velletra.Base.Core
 
         public Config(string configPath)
         {
-            // A missing or blank path leaves the map empty instead of failing. fullpathFn is never
-            // set here and must be assigned before Save.
+            // A missing or blank path leaves the map empty instead of failing; Save still writes
+            // to the path given.
+            fullpathFn = configPath;
             if (string.IsNullOrWhiteSpace(configPath))
                 return;
 
@@ -91,8 +92,7 @@ namespace Velletra.Base.Core
         }
         public void Save()
         {
-            // Writes only after a change event. Note that Get adds new keys without marking the
-            // config dirty.
+            // Writes only after a change event. A key added by Get counts once its value changes.
             if (!dirty)
                 return;
             dirty = false;
@@ -121,9 +121,19 @@ namespace Velletra.Base.Core
             if (!configMap.ContainsKey(set))
                 configMap.Add(set, new Dictionary<string, Setting<string>>());
             if (!configMap[set].ContainsKey(data))
-                configMap[set].Add(data, new Setting<string>(defaultValue));
+                configMap[set].Add(data, NewSetting(set, data, defaultValue));
 
             return configMap[set][data];
+        }
+
+        /// <summary>
+        /// A setting for a key not read from the file, reporting its changes like those that were.
+        /// </summary>
+        Setting<string> NewSetting(string set, string key, string value)
+        {
+            var s = new Setting<string>(value);
+            s.ChangedEvent += (v, o) => InvokeConfigChangeEvent(set, key);
+            return s;
         }
 
         public void Set(string set, string data, string value)
@@ -131,7 +141,7 @@ namespace Velletra.Base.Core
             if (!configMap.ContainsKey(set))
                 configMap.Add(set, new Dictionary<string, Setting<string>>());
             if (!configMap[set].ContainsKey(data))
-                configMap[set].Add(data, new Setting<string>(value));
+                configMap[set].Add(data, NewSetting(set, data, value));
             else
                 configMap[set][data].Value = value;
 
@@ -147,7 +157,7 @@ namespace Velletra.Base.Core
             if (!configMap.ContainsKey(set))
                 configMap.Add(set, new Dictionary<string, Setting<string>>());
             if (!configMap[set].ContainsKey(data))
-                configMap[set].Add(data, new Setting<string>(value.ToString()));
+                configMap[set].Add(data, NewSetting(set, data, value.ToString()));
             else
                 configMap[set][data].Value = value.ToString();
             InvokeConfigChangeEvent(set, data);

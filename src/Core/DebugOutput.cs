@@ -294,9 +294,7 @@ namespace Velletra.Base.Core
 			if ( null == msgThread )
 				return;
 
-			// Thread.Abort is supported on .NET Framework; Interrupt covers a thread blocked in a
-			// wait.
-			msgThread.Abort( );
+			// Interrupt ends the thread out of its wait for the next message.
 			msgThread.Interrupt( );
 			msgThread = null;
 		}
@@ -338,6 +336,8 @@ namespace Velletra.Base.Core
 		{
 			if ( printAll || cats.Contains( category ) )
 			{
+				Console.Out.WriteLine( category + ":\t" + message );
+				System.Diagnostics.Debug.WriteLine( category + ":\t" + message );
 			}
 		}
 
@@ -458,6 +458,7 @@ namespace Velletra.Base.Core
 		{
 			if ( printAll || cats.Contains( category ) )
 			{
+				System.Diagnostics.Debug.WriteLine( category + ":\t" + message );
 			}
 		}
 
@@ -554,6 +555,7 @@ namespace Velletra.Base.Core
 
 		void DebugOutput_MessageEvent ( string category, string message )
 		{
+			System.Diagnostics.Debug.WriteLine( category + ":\t" + message );
 		}
 	}
 

@@ -21,7 +21,7 @@ namespace Velletra.Base.Scheduler
             watch.Start();
         }
 
-        public double CurrentTime => watch.Elapsed.TotalMilliseconds;
+        public double CurrentTime => watch.Elapsed.TotalSeconds;
         public IScheduledHandle InsertTaskImmediate(Action action, string taskName = "")
         {
             action();

@@ -125,6 +125,7 @@ namespace Velletra.Base.Scheduler
                 return;
             }
             DebugOutput.Out("sched", "Scheduler thread starting.");
+            abortScheduler = false;
             var ts = new ThreadStart(SchedulerThreadFunction);
             schedulerThread = new Thread(ts);
             schedulerThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
@@ -153,10 +154,11 @@ namespace Velletra.Base.Scheduler
             {
                 syncHandle.Set();
                 // Join on the current thread would never return, so a stop called from a task
-                // aborts its own thread instead.
-                if (schedulerThread == Thread.CurrentThread || !schedulerThread.Join(5000))
+                // leaves its own thread to end on the abort flag once the task returns; a thread
+                // that does not join in time is interrupted out of its wait.
+                if (schedulerThread != Thread.CurrentThread && !schedulerThread.Join(5000))
                 {
-                    schedulerThread.Abort();
+                    schedulerThread.Interrupt();
                 }
                 schedulerThread = null;
             }
@@ -270,13 +272,19 @@ namespace Velletra.Base.Scheduler
                     syncHandle.Reset();
             }
 
-            ExecuteImmediates();
+            try
+            {
+                ExecuteImmediates();
 
-            foreach (var t in localtasks)
-                InvokeTask(t.task, t.invokationTime);
-
-            localtasks.Clear();
-            tasksToDo = localtasks;
+                foreach (var t in localtasks)
+                    InvokeTask(t.task, t.invokationTime);
+            }
+            finally
+            {
+                // Put back also when Stop interrupts a task, so a restarted thread finds the list.
+                localtasks.Clear();
+                tasksToDo = localtasks;
+            }
         }
 
         private void InvokeNextTaskNow()

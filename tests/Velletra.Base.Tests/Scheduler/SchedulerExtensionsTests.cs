@@ -1,0 +1,48 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Velletra.Base.Scheduler;
+using Xunit;
+using Sched = Velletra.Base.Scheduler.Scheduler;
+
+namespace Velletra.Base.Tests.Scheduler
+{
+    public class SchedulerExtensionsTests
+    {
+        static readonly TimeSpan Limit = TimeSpan.FromSeconds(5);
+
+        static T Within<T>(Task<T> t) { Assert.True(t.Wait(Limit)); return t.Result; }
+
+        [Fact]
+        public void BridgesTasksToTheSchedulerThread()
+        {
+            // Waits are synchronous so that the test's own steps never run on the scheduler thread.
+            var s = new Sched();
+            s.StartSchedulerThread();
+            try
+            {
+                string seen = null;
+                Assert.True(Task.Run(() => s.InsertTaskImmediateAndWait(() => seen = Thread.CurrentThread.Name)).Wait(Limit));
+                Assert.Equal("Scheduler Thread", seen);
+                Assert.True(s.ToSchedulerThread().Wait(Limit));
+                Assert.Equal(7, Within(s.InsertAsAsyncTaskImmediate(async () => { await Task.Yield(); return 7; })));
+                Assert.True(s.InsertAsAsyncTaskImmediate(() => Task.Delay(10)).Wait(Limit));
+                Assert.Equal(3, Within(s.InsertAsSyncTaskImmediate(() => 3)));
+            }
+            finally { s.StopSchedulerThread(); }
+        }
+
+        [Fact]
+        public void FailuresFaultTheReturnedTask()
+        {
+            var s = new ManualOnlyScheduler();
+            var sync = s.InsertAsSyncTask<int>(0.5, () => throw new InvalidOperationException());
+            var async = s.InsertAsAsyncTaskImmediate(() => Task.FromException(new FormatException()));
+            s.UpdateToTime(0.2);
+            Assert.False(sync.IsCompleted);
+            s.UpdateToTime(1.0);
+            Assert.IsType<InvalidOperationException>(sync.Exception.InnerException);
+            Assert.Throws<AggregateException>(() => async.Wait(5000));
+        }
+    }
+}

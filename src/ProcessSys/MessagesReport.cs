@@ -120,8 +120,8 @@ namespace Velletra.Base.ProcessSys
             var stackLines = e.StackTrace?.Split(new[] {'\n'}, StringSplitOptions.RemoveEmptyEntries);
             if (stackLines != null && stackLines.Length > 0 && (match = ExceptionStackRegex.Match(stackLines[0])).Success)
             {
-                // Group 1 is the method text, not the file; group 2 holds the file path.
-                srcFile = match.Groups[1].Value;
+                // Group 1 is the method text; group 2 holds the file path.
+                srcFile = match.Groups[2].Value;
                 // A line number that cannot be parsed falls back to 0.
                 srcLine = match.Groups[3].Value.ParseInt() ?? 0;
             }
@@ -172,7 +172,12 @@ namespace Velletra.Base.ProcessSys
         /// </summary>
         public static IDisposable BindWriterTo(this IMessagesReportView msgs, IMessageWriter writer)
         {
-            return msgs.Messages.BindEndOfList(mr => writer.Out(mr.category, mr.message, mr.timeUtc, mr.originatingException, mr.sourceLocation, threadSource: mr.threadSource, trace: mr.originatingStack));
+            // sourceLocation is "file:line", so it is split back into the file and the line.
+            return msgs.Messages.BindEndOfList(mr =>
+            {
+                var i = mr.sourceLocation?.LastIndexOf(':') ?? -1;
+                writer.Out(mr.category, mr.message, mr.timeUtc, mr.originatingException, i < 0 ? mr.sourceLocation : mr.sourceLocation.Substring(0, i), i < 0 ? -1 : mr.sourceLocation.Substring(i + 1).ParseInt() ?? -1, threadSource: mr.threadSource, trace: mr.originatingStack);
+            });
         }
     }
 

@@ -167,6 +167,7 @@ namespace Velletra.Base.ProcessSys
             // Drops queued tasks that were cancelled, already run or otherwise no longer Ready
             // before choosing among them.
             workList.RemoveAll(w => w.ProcessTask.ProcessState.Value != ProcessTaskState.Ready);
+            if (workList.Count == 0) return;
             var best = workList.FindBest(w => w.Priority.Value);
             Execute(best);
         }

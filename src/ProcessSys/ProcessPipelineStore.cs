@@ -74,7 +74,7 @@ namespace Velletra.Base.ProcessSys
         {
             lock (this)
             {
-                ppsLog.Messages.DInfo($"Release: {k}");
+                ppsLog?.Messages.DInfo($"Release: {k}");
                 var ptr = taskCache.TryGetValue(k, out var ptcached);
                 if (ptr)
                 {

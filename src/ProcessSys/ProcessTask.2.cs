@@ -255,18 +255,9 @@ namespace Velletra.Base.ProcessSys
         {
             if (this.ProgressStack.Count == 0) return;
             var poppedStep = ProgressStack[ProgressStack.Count - 1];
-            if (this.ProgressStack.Count > 1)
-            {
-                // If we have another step on the stack, go to the completion point of the popped span
-                CurrentStepProgress = ProgressStack[ProgressStack.Count - 2].ProgressSpan.ThroughSpan(poppedStep.ProgressSpan.Max);
-            }
-            else
-            {
-                // Otherwise go to the completion point of the popped span alone
-                CurrentStepProgress = poppedStep.ProgressSpan.Max;
-            }
-            // The step is removed only after its end point has been worked out from it and its
-            // parent.
+            // Go to the completion point of the popped span; its value is a fraction of the parent
+            // step, whose span OverallProgress applies itself.
+            CurrentStepProgress = poppedStep.ProgressSpan.Max;
             ProgressStack.RemoveAt(ProgressStack.Count - 1);
             CurrentStepMessage = "";
             ProgressChangedEvent?.Invoke(this, EventArgs.Empty);

@@ -225,6 +225,8 @@ namespace Velletra.Base.ProcessSys
                 // The token is exposed only from here, so CancelToken read before execution is the
                 // default one that is never cancelled.
                 taskCancelToken = taskCancelTokenSource.Token;
+                // A task cancelled before it starts, e.g. released while queued, skips its work.
+                taskCancelToken.ThrowIfCancellationRequested();
                 using (Progress.Push(rootProgressStep))
                 {
                     if (processRootTaskGen != null)

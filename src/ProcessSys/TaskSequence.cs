@@ -66,9 +66,12 @@ namespace Velletra.Base.ProcessSys
             lock (this)
             {
                 // A new task with a non-blank purpose drops queued tasks with the same purpose, so
-                // only the latest one runs; the live task is never cancelled.
+                // only the latest one runs; the live task is never cancelled. Dropped tasks end
+                // cancelled, so their awaiters do not hang.
                 if (!string.IsNullOrWhiteSpace(uniquePurpose))
                 {
+                    foreach (var t in queue)
+                        if (t.purpose == uniquePurpose) t.Cancel();
                     queue.RemoveAll(t => t.purpose == uniquePurpose);
                 }
                 var qt = new QueuedTask<T>(exec, optionalSched);
@@ -131,6 +134,7 @@ namespace Velletra.Base.ProcessSys
         {
             public string purpose = null;
             public abstract System.Threading.Tasks.Task RunTask();
+            public abstract void Cancel();
         }
 
         private class QueuedTask<T> : QueuedTaskBase
@@ -145,6 +149,8 @@ namespace Velletra.Base.ProcessSys
                 this.optionalSched = optionalSched;
                 this.awaiter = new System.Threading.Tasks.TaskCompletionSource<T>();
             }
+
+            public override void Cancel() => awaiter.TrySetCanceled();
 
             public override System.Threading.Tasks.Task RunTask()
             {

@@ -52,6 +52,8 @@ namespace Velletra.Base.ProcessSys.Logger
 		
 		private string filename;
 		
+		private volatile bool shutdown;
+		
 		
 		public ProcessTaskLogReader()
 		{}
@@ -75,7 +77,7 @@ namespace Velletra.Base.ProcessSys.Logger
 				
 				try
 				{
-					while (true)
+					while (!shutdown)
 					{
 						var l = await tr.ReadLineAsync();
 						
@@ -252,8 +254,12 @@ namespace Velletra.Base.ProcessSys.Logger
 			               .Select(s => s.Trim())
 			               .ToArray();
 
+		/// <summary>
+		/// Ends a live read at its next line or poll.
+		/// </summary>
 		public void Shutdown()
 		{
+			shutdown = true;
 		}
 	}
 }

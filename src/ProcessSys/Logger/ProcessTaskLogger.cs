@@ -57,6 +57,8 @@ namespace Velletra.Base.ProcessSys.Logger
 		public void UnhookAllTasks()
 		{
 			ProcessTaskGlobalHook.NewTaskCreatedEvent -= ProcessTaskGlobalHookOnNewTaskCreatedEvent;
+			
+			DebugOutput.MessageEvent -= DebugOutput_MessageEvent;
 		}
 		
 		private void ProcessTaskGlobalHookOnNewTaskCreatedEvent(object sender, IProcessTask e)

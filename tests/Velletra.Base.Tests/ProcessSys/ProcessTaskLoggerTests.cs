@@ -1,0 +1,116 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Velletra.Base.Core;
+using Velletra.Base.ProcessSys;
+using Velletra.Base.ProcessSys.Logger;
+using Xunit;
+
+namespace Velletra.Base.Tests.ProcessSys
+{
+    [Collection(GlobalHooks.Name)]
+    public class ProcessTaskLoggerTests
+    {
+        static string ReadShared(string path)
+        {
+            using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            return new StreamReader(fs).ReadToEnd();
+        }
+
+        // The end line is written by a continuation, so wait for it before shutting down.
+        static async Task WaitForText(string path, string text)
+        {
+            var deadline = DateTime.UtcNow + GlobalHooks.Timeout;
+            while (!(File.Exists(path) && ReadShared(path).Contains(text)) && DateTime.UtcNow < deadline)
+                await Task.Delay(20);
+        }
+
+        [Fact]
+        public async Task LoggedTaskReadsBack()
+        {
+            Assert.Null(LoggerTask.LogTask("nobody listens"));
+            var path = Path.GetTempFileName();
+            var logger = new ProcessTaskLogger(path);
+            try
+            {
+                logger.HookAllTasks();
+                Assert.NotNull(LoggerTask.LogTask("somebody listens"));
+                var pt = new ProcessTask<int>("LoggedTask");
+                pt.Setup(async pf =>
+                {
+                    pf.Messages.Info("hello log");
+                    using (pf.Progress.Push(new ProgressStep("InnerStep")))
+                    {
+                        pf.Progress.UpdateCurrentStep(0.5f);
+                        await Task.Yield();
+                    }
+                    return 1;
+                }, new ProgressStep("RootStep"));
+                await pt.Execute().WaitAsync(GlobalHooks.Timeout);
+                await WaitForText(path, "\ne\t");
+                logger.UnhookAllTasks();
+            }
+            finally
+            {
+                logger.Shutdown();
+            }
+
+            try
+            {
+                var reader = new ProcessTaskLogReader();
+                await reader.LoadCompleteFile(path).WaitAsync(GlobalHooks.Timeout);
+                var task = reader.Tasks.Values.Single(t => t.taskName == "LoggedTask");
+                Assert.NotNull(task.endTime);
+                var root = task.progressRoots.Single(r => r.StepName == "RootStep");
+                Assert.Equal("hello log", Assert.Single(root.messageEvents).message);
+                var inner = Assert.Single(root.children);
+                Assert.Equal("InnerStep", inner.StepName);
+                Assert.NotNull(inner.endTime.Value);
+
+                // A live reader sees the same file and stops on Shutdown.
+                var live = new ProcessTaskLogReader();
+                live.LoadLiveFile(path);
+                var deadline = DateTime.UtcNow + GlobalHooks.Timeout;
+                while (!live.Tasks.Values.ToList().Any(t => t.taskName == "LoggedTask" && t.endTime != null) && DateTime.UtcNow < deadline)
+                    await Task.Delay(20);
+                live.Shutdown();
+                Assert.Contains(live.Tasks.Values, t => t.taskName == "LoggedTask" && t.endTime != null);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task UnhookStopsDebugOutputForwarding()
+        {
+            var path = Path.GetTempFileName();
+            var logger = new ProcessTaskLogger(path);
+            try
+            {
+                logger.HookAllTasks();
+                DebugOutput.Info("before unhook");
+                logger.UnhookAllTasks();
+                DebugOutput.Info("after unhook");
+                Assert.Null(LoggerTask.LogTask("unhooked"));
+            }
+            finally
+            {
+                logger.Shutdown();
+            }
+            try
+            {
+                var reader = new ProcessTaskLogReader();
+                await reader.LoadCompleteFile(path).WaitAsync(GlobalHooks.Timeout);
+                var messages = reader.Tasks[0].messageEvents.Select(m => m.message).ToList();
+                Assert.Equal(new[] { "before unhook" }, messages);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}

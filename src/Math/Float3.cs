@@ -581,11 +581,11 @@ namespace Velletra.Base.Math
 
         public static Float3 Reflect(Float3 dir, Float3 nrm)
         {
-            return dir + nrm * (-nrm * dir) * 2f;
+            return dir + nrm * Float3.Dot(-nrm, dir) * 2f;
         }
         public static Float3 ReflectWithDamping(Float3 dir, Float3 nrm, float reflectivity, float tangential)
         {
-            var projection = nrm * (nrm * dir);
+            var projection = nrm * Float3.Dot(nrm, dir);
             return (dir - projection) * tangential - projection * reflectivity;
         }
 

@@ -30,7 +30,8 @@ namespace Velletra.Base.Math
             samples.Insert(at, value);
 
             // Ensure all samples remaining are within the window
-            while (samples.PeekKey() < at - windowSize)
+            latest = System.Math.Max(latest, at);
+            while (samples.PeekKey() < latest - windowSize)
                 samples.Pop();
 
             // Reset cached values
@@ -45,6 +46,7 @@ namespace Velletra.Base.Math
         /// </summary>
         private readonly double windowSize = 1;
         private MinHeap<double> samples = new MinHeap<double>();
+        private double latest = double.NegativeInfinity;
 
         private double? mean;
         private double? stddev;

@@ -54,12 +54,13 @@ namespace Velletra.Base.Math
 
             var thc = System.Math.Sqrt(thc2);
             // With the ray starting inside the sphere this distance is negative and the method
-            // still returns true, because only maxDist is checked.
+            // still returns true; a sphere wholly behind the start (far hit tca + thc below 0) is
+            // no hit.
             distanceDownRay = (float)(tca - thc);
 
             var pt = ray.CalcLocation(distanceDownRay);
             collisionNormal = Float3.Normalize(pt - this.Center);
-            return distanceDownRay <= maxDist;
+            return distanceDownRay <= maxDist && tca + thc >= 0;
         }
 
 

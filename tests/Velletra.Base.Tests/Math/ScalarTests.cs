@@ -1,40 +1,41 @@
 using Velletra.Base.Math;
 using Xunit;
 
-namespace Velletra.Base.Tests.Math;
-
-public class ScalarTests
+namespace Velletra.Base.Tests.Math
 {
-    [Fact]
-    public void AngleModLoopLerpAndGaussian()
+    public class ScalarTests
     {
-        Assert.Equal(0.2832f, Angle.SmallestAngleBetween(3, -3), 3);
-        Assert.Equal(4, Helpers.Mod(-1, 5));
-        Assert.Equal(10f, Helpers.Loop(370, 0, 360));
-        Assert.Equal(2.5f, Interp.Lerp(0, 10, .25f));
-        Assert.Equal(0.25f, Angle.MoveFromTo(0, 1, .25f));
-        Assert.Equal(0.3989f, Functions.GaussianDistribution(0, 1), 4);
-    }
+        [Fact]
+        public void AngleModLoopLerpAndGaussian()
+        {
+            Assert.Equal(0.2832f, Angle.SmallestAngleBetween(3, -3), 3);
+            Assert.Equal(4, Helpers.Mod(-1, 5));
+            Assert.Equal(10f, Helpers.Loop(370, 0, 360));
+            Assert.Equal(2.5f, Interp.Lerp(0, 10, .25f));
+            Assert.Equal(0.25f, Angle.MoveFromTo(0, 1, .25f));
+            Assert.Equal(0.3989f, Functions.GaussianDistribution(0, 1), 4);
+        }
 
-    [Fact]
-    public void AnglesTakeTheShortWayAndSurviveNonFiniteInput()
-    {
-        Assert.Equal(-0.2832f, Angle.SmallestAngleBetween(-3, 3), 3);
-        Assert.Equal(3.1f, Angle.MoveFromTo(3, -3, .1f), 4);
-        Assert.Equal(System.MathF.PI, Angle.Lerp(3, -3, .5f), 3);
-        Assert.Equal(1f, Angle.Constrain(1 + 4 * System.MathF.PI), 4);
-        Assert.Equal(0f, Angle.Constrain(float.NaN));
-        Assert.Equal(1f, Angle.ConstrainRelativeTo(float.PositiveInfinity, 1f));
-        Assert.Equal(1f, Angle.GetAngleWithinPiOf(float.NaN, 1f));
-    }
+        [Fact]
+        public void AnglesTakeTheShortWayAndSurviveNonFiniteInput()
+        {
+            Assert.Equal(-0.2832f, Angle.SmallestAngleBetween(-3, 3), 3);
+            Assert.Equal(3.1f, Angle.MoveFromTo(3, -3, .1f), 4);
+            Assert.Equal(System.MathF.PI, Angle.Lerp(3, -3, .5f), 3);
+            Assert.Equal(1f, Angle.Constrain(1 + 4 * System.MathF.PI), 4);
+            Assert.Equal(0f, Angle.Constrain(float.NaN));
+            Assert.Equal(1f, Angle.ConstrainRelativeTo(float.PositiveInfinity, 1f));
+            Assert.Equal(1f, Angle.GetAngleWithinPiOf(float.NaN, 1f));
+        }
 
-    [Fact]
-    public void WrapAndStepRules()
-    {
-        Assert.Equal(350f, Helpers.Loop(-10, 0, 360));
-        Assert.Equal(1f, Interp.MoveFromTo(0, 1, 5));
-        Assert.Equal(-1f, Interp.MoveFromTo(0, -1, 5));
-        Assert.Equal(0.25f, Interp.InvLerp(2.5f, 0, 10));
-        Assert.Equal(0.6065f, Functions.GaussianDistributionNonNormalized(1, 1), 4);
+        [Fact]
+        public void WrapAndStepRules()
+        {
+            Assert.Equal(350f, Helpers.Loop(-10, 0, 360));
+            Assert.Equal(1f, Interp.MoveFromTo(0, 1, 5));
+            Assert.Equal(-1f, Interp.MoveFromTo(0, -1, 5));
+            Assert.Equal(0.25f, Interp.InvLerp(2.5f, 0, 10));
+            Assert.Equal(0.6065f, Functions.GaussianDistributionNonNormalized(1, 1), 4);
+        }
     }
 }

@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.IO;
+using Velletra.Base.Graphics;
+using Velletra.Base.Math;
+using Xunit;
+
+namespace Velletra.Base.Tests.Graphics
+{
+    public class ObjWriterTests
+    {
+        [Fact]
+        public void WritesQuadAndReadsItBack()
+        {
+            using var src = new TempFile(ObjLoaderTests.Quad);
+            using var dst = new TempFile();
+            var none = new Dictionary<string, MaterialInfo>();
+            var model = ObjLoader.ReadMeshOBJ(src.Path, none);
+            ObjWriter.WriteMeshOBJ(model.Components[0].Mesh, dst.Path);
+            foreach (var back in new[] { ObjLoader.ReadMeshOBJ(dst.Path, none), ObjLoader.ReadMeshOBJWithAssumedMatchingFaceIndexComponents(dst.Path, none) })
+            {
+                var mesh = Assert.Single(back.Components).Mesh;
+                Assert.Equal((4, 2), (mesh.Vertices.Count, mesh.Faces.Count));
+                Assert.Equal(model.Components[0].Mesh.TextureCoordinates, mesh.TextureCoordinates);
+            }
+
+            ObjWriter.WriteModelsOBJ(new[] { model, null, model }, dst.Path);
+            var two = ObjLoader.ReadMeshOBJ(dst.Path, none);
+            Assert.Equal(2, two.Components.Count);
+            Assert.Equal(new Float3(1, 1, 0), two.Components[1].Mesh.Vertices[2]);
+        }
+
+        [Fact]
+        public void WritesMeshWithoutNormalsOrUVs()
+        {
+            using var f = new TempFile();
+            ObjWriter.WriteMeshOBJ(G.Tri(), f.Path);
+            Assert.Contains("f 1 2 3", File.ReadAllText(f.Path));
+            Assert.Single(ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh.Faces);
+        }
+    }
+}

@@ -310,10 +310,10 @@ namespace Velletra.Base.Graphics
 			{
 				for(int i = 0; i < mesh.Faces.Count; i++)
 				{
-					// Indexed faces use (z-x) x (y-x), while strip faces use (y-x) x (z-x); the
-					// two operand orders give opposite signs for the same winding.
-					Float3 u = mesh.Vertices[mesh.Faces[i].z] - mesh.Vertices[mesh.Faces[i].x];
-					Float3 v = mesh.Vertices[mesh.Faces[i].y] - mesh.Vertices[mesh.Faces[i].x];
+					// Indexed faces use (y-x) x (z-x), as strip faces do, so the same winding gives
+					// the same normal.
+					Float3 u = mesh.Vertices[mesh.Faces[i].y] - mesh.Vertices[mesh.Faces[i].x];
+					Float3 v = mesh.Vertices[mesh.Faces[i].z] - mesh.Vertices[mesh.Faces[i].x];
 
 					if (scaledByFaceSize)
 					{

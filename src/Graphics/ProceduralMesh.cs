@@ -87,10 +87,10 @@ namespace Velletra.Base.Graphics
             // Side faces Z+, Z-, X+ and X- are always emitted. The Y faces, vertices 8-15, are
             // added below only when their caps are requested.
             short[] shorts = {
-                0, 2, 1, 0, 3, 2,
-                4, 6, 5, 4, 7, 6,
-                16, 18, 17, 16, 19, 18,
-                20, 22, 21, 20, 23, 22
+                0, 1, 2, 0, 2, 3,
+                4, 5, 6, 4, 6, 7,
+                16, 17, 18, 16, 18, 19,
+                20, 21, 22, 20, 22, 23
             };
 
             mesh.AddTriangles(shorts);

@@ -190,6 +190,7 @@ namespace Velletra.Base.Graphics
 			if (mesh.HasFacesStrip)
 			{
 				List<Int3> faces = MeshOperator.BuildFacesFromFacesStrip(mesh.FacesStrip);
+				int fcont = mesh.HasFaces ? mesh.Faces.Count : 0;
 
 				SingleFaceAdjacency item;
 
@@ -197,11 +198,10 @@ namespace Velletra.Base.Graphics
 				{
 					item = new SingleFaceAdjacency();
 
-					// Here i counts from zero within the strip list, without the indexed face
-					// count that GenerateVertexFaceAdjacency adds to strip face numbers.
-					item.Faces.x = FindSharedFaceThatIsNot(faces[i].x, faces[i].y, vfa, i);
-					item.Faces.y = FindSharedFaceThatIsNot(faces[i].y, faces[i].z, vfa, i);
-					item.Faces.z = FindSharedFaceThatIsNot(faces[i].z, faces[i].x, vfa, i);
+					// Strip faces are numbered after the indexed faces, as in GenerateVertexFaceAdjacency.
+					item.Faces.x = FindSharedFaceThatIsNot(faces[i].x, faces[i].y, vfa, i + fcont);
+					item.Faces.y = FindSharedFaceThatIsNot(faces[i].y, faces[i].z, vfa, i + fcont);
+					item.Faces.z = FindSharedFaceThatIsNot(faces[i].z, faces[i].x, vfa, i + fcont);
 
 					ffa.FaceAdjacency.Add(item);
 				}

@@ -1554,16 +1554,16 @@ namespace Velletra.Base.Graphics
 
                 if (transformindices8 != null)
                 {
-                    m.CreateTransformIndexList8(transformindices8.Count);
                     // Indices and weights are passed as a pair; the overload taken depends on the
-                    // weight list's element type.
-                    m.AddTransformIndices(transformindices8, transformweights);
+                    // weight list's element type, and the clone gets the same weight form.
+                    if (transformweightsf != null) { m.CreateTransformIndexList8F(transformindices8.Count); m.AddTransformIndices(transformindices8, transformweightsf); }
+                    else { m.CreateTransformIndexList8(transformindices8.Count); m.AddTransformIndices(transformindices8, transformweights); }
                 }
 
                 if (transformindices16 != null)
                 {
-                    m.CreateTransformIndexList16(transformindices16.Count);
-                    m.AddTransformIndices(transformindices16, transformweightsf);
+                    if (transformweightsf != null) { m.CreateTransformIndexList16F(transformindices16.Count); m.AddTransformIndices(transformindices16, transformweightsf); }
+                    else { m.CreateTransformIndexList16(transformindices16.Count); m.AddTransformIndices(transformindices16, transformweights); }
                 }
 
                 m.maxTransformIndexCount = maxTransformIndexCount;

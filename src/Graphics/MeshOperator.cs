@@ -319,7 +319,7 @@ namespace Velletra.Base.Graphics
 					averageTangent -= ta;
 				}
 
-				if (averageTangent.Magnitude2() > float.MinValue)
+				if (averageTangent.Magnitude2() > 0)
 					mesh.Tangents[vIndex] = averageTangent.Normalize();
 			}
 
@@ -450,8 +450,8 @@ namespace Velletra.Base.Graphics
 
 			for (int fi = 0; fi < mesh.Faces.Count; fi++)
 			{
-				// A negative dot means the face normal points back toward the centre.
-				if (Float3.Dot(mesh.Vertices[mesh.Faces[fi].x] - aabbCenter, fn.faceNormals[fi]) < 0)
+				// A positive dot means the face normal points away from the centre.
+				if (Float3.Dot(mesh.Vertices[mesh.Faces[fi].x] - aabbCenter, fn.faceNormals[fi]) > 0)
 					count++;
 			}
 
@@ -473,6 +473,7 @@ namespace Velletra.Base.Graphics
 				{
 					reflMesh.Vertices[i] = flip.Transform(mesh.Vertices[i]);
 				}
+				reflMesh.RecomputeBounds();
 			}
 
 			if (mesh.HasNormals)

@@ -58,6 +58,8 @@ namespace Velletra.Base.Graphics
 
             if (mesh.HasTangents)
                 outMesh.CreateTangentList();
+            else if (mesh.HasTangentsWithOrientation)
+                outMesh.CreateTangentWithOrientationList();
 
             if (mesh.HasTextureCoordinates)
                 outMesh.CreateTextureCoordinateList();

@@ -18,14 +18,9 @@ namespace Velletra.Base.Graphics
             // untransformed.
             if (!mesh.HasVertices || !mesh.HasFaces) { return; }
 
-            // Apply the translation matrix to the mesh
+            // Apply the translation matrix to the mesh; Transform itself restores the winding of
+            // a mirroring matrix.
             mesh.Transform(translationMatrix);
-
-            // Flip the triangles if the matrix had a negative determinant
-            if (translationMatrix.CalculateDeterminant() < 0)
-            {
-                MeshOperator.FlipAllFacesAndNormals(mesh);
-            }
         }
     }
 }

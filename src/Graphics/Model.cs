@@ -52,7 +52,7 @@ namespace Velletra.Base.Graphics
             {
                 // Mesh and material are copied through their own Clone methods, and a null mesh or
                 // material stays null.
-                var meshComponent = new ModelComponent(c.Mesh?.Clone() as Mesh, c.Material?.Clone() as MaterialInfo);
+                var meshComponent = new ModelComponent(c.Mesh?.Clone() as Mesh, c.Material?.Clone() as MaterialInfo) { Name = c.Name };
                 newModel.Components.Add(meshComponent);
             }
             return newModel;

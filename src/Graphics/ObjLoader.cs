@@ -480,8 +480,13 @@ namespace Velletra.Base.Graphics
 			}
 			if (dgroup.faces.Count > 0) groups.Add(dgroup);
 
-			// Unlike DoReadMesh, indices are never shifted here and no point-cloud fallback
-			// exists, so the file must be zero-based.
+			// As in DoReadMesh, one-based indices are shifted unless a position index is 0; no
+			// point-cloud fallback exists.
+			if (!anyZeroFaces)
+				foreach (var group in groups)
+					for (int a = 0; a < group.faces.Count; a++)
+						group.faces[a] = new Int3(group.faces[a].x - 1, group.faces[a].y - 1, group.faces[a].z - 1);
+
 			var ret = new Model();
 
 			foreach (var group in groups)

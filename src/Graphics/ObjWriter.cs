@@ -38,7 +38,7 @@ namespace Velletra.Base.Graphics
 			{
 				o.WriteLine("v {0} {1} {2}", vert.X, vert.Y, vert.Z);
 			}
-			foreach (var normal in mesh.Normals)
+			foreach (var normal in mesh.Normals ?? new List<Float3>())
 			{
 				o.WriteLine("vn {0} {1} {2}", normal.X, normal.Y, normal.Z);
 			}
@@ -57,11 +57,12 @@ namespace Velletra.Base.Graphics
 					o.WriteLine("vt {0} {1}", vt.x, vt.y);
 				}
 			}
+			// Each index is repeated for position, texture and normal, which assumes the mesh
+			// keeps those lists aligned per vertex; absent lists are left out of the corner.
+			string corner = "{0}" + (mesh.TextureCoordinates != null ? "/{0}" : mesh.Normals != null ? "/" : "") + (mesh.Normals != null ? "/{0}" : "");
 			foreach (var tri in mesh.Faces)
 			{
-				// Each index is repeated for position, texture and normal, which assumes the mesh
-				// keeps those lists aligned per vertex.
-				o.WriteLine("f {0}/{0}/{0} {1}/{1}/{1} {2}/{2}/{2}", tri.x + 1 + faceOffset, tri.y + 1 + faceOffset, tri.z + 1 + faceOffset);
+				o.WriteLine("f " + string.Format(corner, tri.x + 1 + faceOffset) + " " + string.Format(corner, tri.y + 1 + faceOffset) + " " + string.Format(corner, tri.z + 1 + faceOffset));
 			}
 
 			o.Flush();

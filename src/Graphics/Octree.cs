@@ -276,8 +276,8 @@ namespace Velletra.Base.Graphics
         }
 
         /// <summary>
-        /// Depth-first pre-order walk over the subtree. The first Current is the root, before any
-        /// MoveNext call. The stacks hold each ancestor and the child index to resume from.
+        /// Depth-first pre-order walk over the subtree. The first MoveNext makes the root Current.
+        /// The stacks hold each ancestor and the child index to resume from.
         /// </summary>
         public class Iterator<IteratorType> : IEnumerator
         {
@@ -297,7 +297,7 @@ namespace Velletra.Base.Graphics
             {
                 octreeStack.Clear();
                 childIndexStack.Clear();
-                currentOctree = octreeRoot;
+                currentOctree = null;
                 nextChildIndex = 0;
             }
 
@@ -311,6 +311,7 @@ namespace Velletra.Base.Graphics
     
             public bool MoveNext()
             {
+                if (currentOctree == null) { currentOctree = octreeRoot; return true; }
                 if (currentOctree.children != null)
                 {
                     int childIndex = nextChildIndex;

@@ -187,29 +187,11 @@ namespace Velletra.Base.Graphics
 		}
 		public bool IsYMinBin(int index)
 		{
-			if(index % (numaxisbins*numaxisbins) == 0)
-				return true;
-			
-			if(index % (numaxisbins*numaxisbins) == 1)
-				return true;
-			
-			if(index % (numaxisbins*numaxisbins) == 2)
-				return true;
-			
-			return false;
+			return index % (numaxisbins*numaxisbins) < numaxisbins;
 		}
 		internal bool IsYMaxBin(int index)
 		{
-			if(index % (numaxisbins*numaxisbins) == numaxisbins*numaxisbins-3)
-				return true;
-			
-			if(index % (numaxisbins*numaxisbins) == numaxisbins*numaxisbins-2)
-				return true;
-			
-			if(index % (numaxisbins*numaxisbins) == numaxisbins*numaxisbins-1)
-				return true;
-			
-			return false;
+			return index % (numaxisbins*numaxisbins) >= numaxisbins*numaxisbins-numaxisbins;
 		}
 		internal bool IsZMinBin(int index)
 		{

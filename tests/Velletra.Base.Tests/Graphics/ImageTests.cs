@@ -28,7 +28,8 @@ namespace Velletra.Base.Tests.Graphics
             im.Write(new RawBinaryWriter(ms));
             ms.Position = 0;
             var back = Image2D.ReadFrom(new RawBinaryReader(ms));
-            Assert.Equal((im.Resolution, im.ImageData), (back.Resolution, back.ImageData));
+            Assert.Equal(im.Resolution, back.Resolution);
+            Assert.Equal(im.ImageData, back.ImageData);
         }
 
         [Fact]
@@ -37,7 +38,7 @@ namespace Velletra.Base.Tests.Graphics
             var g = ImageManipulator.GenerateImage(new Int2(3, 1), uv => new Color4F(uv.x, 0, 0, 1));
             Assert.Equal(new byte[] { 0, 127, 255 }, Enumerable.Range(0, 3).Select(x => g.GetPixel(x, 0).r));
             var sum = ImageManipulator.CombineImages(g, ImageManipulator.CopyImage(g), (a, b) => a + b);
-            Assert.Equal(255, sum.GetPixel(1, 0).r);
+            Assert.Equal(new byte[] { 0, 254, 255 }, Enumerable.Range(0, 3).Select(x => sum.GetPixel(x, 0).r));
         }
 
         [Fact]

@@ -47,40 +47,40 @@ namespace Velletra.Base.Graphics
 
             if (baseMesh.Vertices == null) baseMesh.CreateVertexList();
             // Captured before appending so indices can be shifted; e.g. base with 100 vertices
-            // maps an added index 5 to 105.
+            // maps an added index 5 to 105. Vertices are appended last, so a list created below
+            // is first padded to the base's own vertices and the added values follow them.
             int basemeshPrevVertexCount = baseMesh.Vertices.Count;
-            baseMesh.AddVertices(meshToAdd.Vertices);
 
             if (meshToAdd.HasNormals)
             {
-                if(baseMesh.Normals == null) baseMesh.CreateNormalList();
+                if(baseMesh.Normals == null) { baseMesh.CreateNormalList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddNormals(meshToAdd.Normals);
             }
 
             if (meshToAdd.HasTextureCoordinates)
             {
-                if (baseMesh.TextureCoordinates == null) baseMesh.CreateTextureCoordinateList();
+                if (baseMesh.TextureCoordinates == null) { baseMesh.CreateTextureCoordinateList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates(meshToAdd.TextureCoordinates);
             }
 
 
             if (meshToAdd.HasTextureCoordinates2)
             {
-                if (baseMesh.TextureCoordinates2 == null) baseMesh.CreateTextureCoordinateList2();
+                if (baseMesh.TextureCoordinates2 == null) { baseMesh.CreateTextureCoordinateList2(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates2(meshToAdd.TextureCoordinates2);
             }
 
 
             if (meshToAdd.HasTextureCoordinates3)
             {
-                if (baseMesh.TextureCoordinates3 == null) baseMesh.CreateTextureCoordinateList3();
+                if (baseMesh.TextureCoordinates3 == null) { baseMesh.CreateTextureCoordinateList3(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates3(meshToAdd.TextureCoordinates3);
             }
 
 
             if (meshToAdd.HasTextureCoordinates4)
             {
-                if (baseMesh.TextureCoordinates4 == null) baseMesh.CreateTextureCoordinateList4();
+                if (baseMesh.TextureCoordinates4 == null) { baseMesh.CreateTextureCoordinateList4(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates4(meshToAdd.TextureCoordinates4);
             }
 
@@ -89,19 +89,19 @@ namespace Velletra.Base.Graphics
             // plain ones.
             if (meshToAdd.HasTangents)
             {
-                if (baseMesh.Tangents == null) baseMesh.CreateTangentList();
+                if (baseMesh.Tangents == null) { baseMesh.CreateTangentList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTangents(meshToAdd.Tangents);
             }
             else if (meshToAdd.HasTangentsWithOrientation)
             {
-                if (baseMesh.TangentsWithOrientation == null) baseMesh.CreateTangentWithOrientationList();
+                if (baseMesh.TangentsWithOrientation == null) { baseMesh.CreateTangentWithOrientationList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTangentsWithOrientation(meshToAdd.TangentsWithOrientation);
             }
 
 
             if (meshToAdd.HasColors)
             {
-                if (baseMesh.Colors == null) baseMesh.CreateColorList();
+                if (baseMesh.Colors == null) { baseMesh.CreateColorList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddColors(meshToAdd.Colors);
             }
 
@@ -131,15 +131,15 @@ namespace Velletra.Base.Graphics
             {
                 if (meshToAdd.TransformWeights != null)
                 {
-                    // The list is created sized to the vertices already present, so earlier
+                    // The list is created padded to the vertices already present, so earlier
                     // unskinned vertices keep their slots and stay aligned with the new ones.
-                    if (baseMesh.TransformIndices8 == null) baseMesh.CreateTransformIndexList8(basemeshPrevVertexCount);
+                    if (baseMesh.TransformIndices8 == null) { baseMesh.CreateTransformIndexList8(basemeshPrevVertexCount); baseMesh.EnforceArrayLengthMatching(); }
                     baseMesh.AddTransformIndices(meshToAdd.TransformIndices8, meshToAdd.TransformWeights);
                     baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, meshToAdd.MaxTransformIndexCount);
                 }
                 else if (meshToAdd.TransformWeightsF != null)
                 {
-                    if (baseMesh.TransformIndices8 == null) baseMesh.CreateTransformIndexList8F(basemeshPrevVertexCount);
+                    if (baseMesh.TransformIndices8 == null) { baseMesh.CreateTransformIndexList8F(basemeshPrevVertexCount); baseMesh.EnforceArrayLengthMatching(); }
                     baseMesh.AddTransformIndices(meshToAdd.TransformIndices8, meshToAdd.TransformWeightsF);
                     baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, meshToAdd.MaxTransformIndexCount);
                 }
@@ -148,19 +148,20 @@ namespace Velletra.Base.Graphics
             {
                 if (meshToAdd.TransformWeights != null)
                 {
-                    if (baseMesh.TransformIndices16 == null) baseMesh.CreateTransformIndexList16(basemeshPrevVertexCount);
+                    if (baseMesh.TransformIndices16 == null) { baseMesh.CreateTransformIndexList16(basemeshPrevVertexCount); baseMesh.EnforceArrayLengthMatching(); }
                     baseMesh.AddTransformIndices(meshToAdd.TransformIndices16, meshToAdd.TransformWeights);
                     baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, meshToAdd.MaxTransformIndexCount);
                 }
                 else if (meshToAdd.TransformWeightsF != null)
                 {
-                    if (baseMesh.TransformIndices16 == null) baseMesh.CreateTransformIndexList16F(basemeshPrevVertexCount);
+                    if (baseMesh.TransformIndices16 == null) { baseMesh.CreateTransformIndexList16F(basemeshPrevVertexCount); baseMesh.EnforceArrayLengthMatching(); }
                     baseMesh.AddTransformIndices(meshToAdd.TransformIndices16, meshToAdd.TransformWeightsF);
                     baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, meshToAdd.MaxTransformIndexCount);
                 }
             }
             // Called last, after every attribute is appended, so lists the added mesh lacked are
             // brought back to the vertex count.
+            baseMesh.AddVertices(meshToAdd.Vertices);
             baseMesh.EnforceArrayLengthMatching();
         }
 
@@ -177,34 +178,33 @@ namespace Velletra.Base.Graphics
 
             if (baseMesh.Vertices == null) baseMesh.CreateVertexList();
             int basemeshPrevVertexCount = baseMesh.Vertices.Count;
-            baseMesh.AddVertices(meshToAdd.Vertices);
 
             if (meshToAdd.HasNormals)
             {
-                if (baseMesh.Normals == null) baseMesh.CreateNormalList();
+                if (baseMesh.Normals == null) { baseMesh.CreateNormalList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddNormals(meshToAdd.Normals);
             }
 
             if (meshToAdd.HasTextureCoordinates)
             {
-                if (baseMesh.TextureCoordinates == null) baseMesh.CreateTextureCoordinateList();
+                if (baseMesh.TextureCoordinates == null) { baseMesh.CreateTextureCoordinateList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates(meshToAdd.TextureCoordinates);
             }
 
             if (meshToAdd.HasTangents)
             {
-                if (baseMesh.Tangents == null) baseMesh.CreateTangentList();
+                if (baseMesh.Tangents == null) { baseMesh.CreateTangentList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTangents(meshToAdd.Tangents);
             }
             else if (meshToAdd.HasTangentsWithOrientation)
             {
-                if (baseMesh.TangentsWithOrientation == null) baseMesh.CreateTangentWithOrientationList();
+                if (baseMesh.TangentsWithOrientation == null) { baseMesh.CreateTangentWithOrientationList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTangentsWithOrientation(meshToAdd.TangentsWithOrientation);
             }
 
             if (meshToAdd.HasColors)
             {
-                if (baseMesh.Colors == null) baseMesh.CreateColorList();
+                if (baseMesh.Colors == null) { baseMesh.CreateColorList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddColors(meshToAdd.Colors);
             }
             if (meshToAdd.HasFaces)
@@ -224,9 +224,8 @@ namespace Velletra.Base.Graphics
                 if (baseMesh.Lines == null) baseMesh.CreateLineList();
                 baseMesh.AddLinesWithOffset(meshToAdd.Lines, basemeshPrevVertexCount);
             }
-            // Sized with the count after the new vertices are added, unlike Assimilate, which uses
-            // the previous count.
-            if (baseMesh.TransformIndices8 == null) baseMesh.CreateTransformIndexList8(baseMesh.Vertices.Count);
+            // Padded to the base's own vertices, which are not yet joined by the new ones.
+            if (baseMesh.TransformIndices8 == null) { baseMesh.CreateTransformIndexList8(baseMesh.Vertices.Count); baseMesh.EnforceArrayLengthMatching(); }
             // One index and weight per added vertex keeps the skinning lists in step with the
             // vertex list.
             for (int i = 0; i < meshToAdd.Vertices.Count; i++)
@@ -236,6 +235,7 @@ namespace Velletra.Base.Graphics
             // Each added vertex uses only one influence, so the maximum is at least 1.
             baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, 1);
 
+            baseMesh.AddVertices(meshToAdd.Vertices);
             baseMesh.EnforceArrayLengthMatching();
         }
 
@@ -262,16 +262,10 @@ namespace Velletra.Base.Graphics
 
             if (baseMesh.Vertices == null) baseMesh.CreateVertexList();
             int basemeshPrevVertexCount = baseMesh.Vertices.Count;
-            foreach (Float3 v in meshToAdd.Vertices)
-            {
-                // Positions take the full transform including translation; direction vectors below
-                // use only the 3x3 part.
-                baseMesh.AddVertex(transform.Transform(v));
-            }
 
             if (meshToAdd.HasNormals)
             {
-                if (baseMesh.Normals == null) baseMesh.CreateNormalList();
+                if (baseMesh.Normals == null) { baseMesh.CreateNormalList(); baseMesh.EnforceArrayLengthMatching(); }
                 foreach (Float3 v in meshToAdd.Normals)
                 {
                     // Renormalised because scaling in the transform changes the length.
@@ -281,13 +275,13 @@ namespace Velletra.Base.Graphics
             // Only the first texture coordinate set is copied in this overload.
             if (meshToAdd.HasTextureCoordinates)
             {
-                if (baseMesh.TextureCoordinates == null) baseMesh.CreateTextureCoordinateList();
+                if (baseMesh.TextureCoordinates == null) { baseMesh.CreateTextureCoordinateList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddTextureCoordinates(meshToAdd.TextureCoordinates);
             }
 
             if (meshToAdd.HasTangents)
             {
-                if (baseMesh.Tangents == null) baseMesh.CreateTangentList();
+                if (baseMesh.Tangents == null) { baseMesh.CreateTangentList(); baseMesh.EnforceArrayLengthMatching(); }
                 foreach (Float3 v in meshToAdd.Tangents)
                 {
                     // Tangents are transformed but not renormalised, unlike normals.
@@ -296,7 +290,7 @@ namespace Velletra.Base.Graphics
             }
             else if (meshToAdd.HasTangentsWithOrientation)
             {
-                if (baseMesh.TangentsWithOrientation == null) baseMesh.CreateTangentWithOrientationList();
+                if (baseMesh.TangentsWithOrientation == null) { baseMesh.CreateTangentWithOrientationList(); baseMesh.EnforceArrayLengthMatching(); }
                 foreach (Float4 v in meshToAdd.TangentsWithOrientation)
                 {
                     // Only XYZ is transformed; W carries the orientation sign and is copied
@@ -307,7 +301,7 @@ namespace Velletra.Base.Graphics
 
             if (meshToAdd.HasColors)
             {
-                if (baseMesh.Colors == null) baseMesh.CreateColorList();
+                if (baseMesh.Colors == null) { baseMesh.CreateColorList(); baseMesh.EnforceArrayLengthMatching(); }
                 baseMesh.AddColors(meshToAdd.Colors);
             }
             if (meshToAdd.HasFaces)
@@ -328,6 +322,12 @@ namespace Velletra.Base.Graphics
                 baseMesh.AddLinesWithOffset(meshToAdd.Lines, basemeshPrevVertexCount);
             }
 
+            foreach (Float3 v in meshToAdd.Vertices)
+            {
+                // Positions take the full transform including translation; direction vectors above
+                // use only the 3x3 part.
+                baseMesh.AddVertex(transform.Transform(v));
+            }
             baseMesh.EnforceArrayLengthMatching();
         }
     }

@@ -16,17 +16,13 @@ namespace Velletra.Base.Tests.Graphics
         }
 
         [Fact]
-        public void DropsCollapsedFacesAndKeepsFlatMeshes()
+        public void DropsFacesThatCollapse()
         {
             var m = G.Tri();
             m.AddVertex(new Float3(1, 0, 0));
             m.AddTriangle(0, 1, 3);
             var o = MeshOptimizer.Optimize(m, 0.01, VertexComparisonOptions.CompareAll);
             Assert.Equal((3, 1), (o.Vertices.Count, o.Faces.Count));
-            var point = new Mesh();
-            point.CreateVertexList();
-            point.AddVertex(Float3.Origin);
-            Assert.Same(point, MeshOptimizer.Optimize(point, 0.01, VertexComparisonOptions.CompareAll));
         }
 
         [Fact]

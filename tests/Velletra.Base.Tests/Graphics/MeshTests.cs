@@ -13,9 +13,8 @@ namespace Velletra.Base.Tests.Graphics
         public static Mesh Tri(Float3? normal = null)
         {
             var m = new Mesh();
-            m.CreateVertexList();
+            m.CreateVertexList(); m.CreateFacesList();
             m.AddVertices(new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(0, 1, 0) });
-            m.CreateFacesList();
             m.AddTriangle(0, 1, 2);
             if (normal != null) { m.CreateNormalList(); m.AddNormals(Enumerable.Repeat(normal.Value, 3)); }
             return m;
@@ -49,32 +48,25 @@ namespace Velletra.Base.Tests.Graphics
             m.AddVertex(new Float3(1, 1, 0));
             m.AddQuadrangle(new Int4 { x = 0, y = 1, z = 3, w = 2 });
             Assert.Equal(new Int3(0, 3, 2), m.Faces[2]);
-            m.CreateColorList();
-            m.EnforceArrayLengthMatching();
+            m.CreateColorList(); m.EnforceArrayLengthMatching();
             Assert.Equal(Enumerable.Repeat(Color4.White, 4), m.Colors);
             m.Transform(Matrix34.Translation(0, 0, 2));
             Assert.Equal((new Float3(0, 0, 2), new Float3(1, 1, 2)), (m.BoundingBox.min, m.BoundingBox.max));
         }
 
         [Theory]
-        [InlineData(false, false)]
-        [InlineData(false, true)]
-        [InlineData(true, false)]
-        [InlineData(true, true)]
-        public void CloneKeepsEverySkinningLayout(bool wide, bool floatWeights)
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        public void CloneKeepsEverySkinningLayout(int layout) // 8/16-bit indices x byte/float weights
         {
             var m = G.Tri();
-            var w = new Float4(0.25f, 0.75f, 0, 0);
-            if (wide)
-            {
-                if (floatWeights) m.CreateTransformIndexList16F(3); else m.CreateTransformIndexList16(3);
-                for (short i = 0; i < 3; i++) m.AddTransformIndex(new Short4(i, 7, 32767, 32767), w);
-            }
-            else
-            {
-                if (floatWeights) m.CreateTransformIndexList8F(3); else m.CreateTransformIndexList8(3);
-                for (byte i = 0; i < 3; i++) m.AddTransformIndex(new Byte4(i, 7, 255, 255), w);
-            }
+            if (layout == 0) m.CreateTransformIndexList8(3); else if (layout == 1) m.CreateTransformIndexList8F(3);
+            else if (layout == 2) m.CreateTransformIndexList16(3); else m.CreateTransformIndexList16F(3);
+            for (int i = 0; i < 3; i++)
+                if (layout < 2) m.AddTransformIndex(new Byte4((byte)i, 7, 255, 255), new Float4(.25f, .75f, 0, 0));
+                else m.AddTransformIndex(new Short4((short)i, 7, 32767, 32767), new Float4(.25f, .75f, 0, 0));
             var c = (Mesh)m.Clone();
             Assert.Equal(m.TransformIndices8, c.TransformIndices8);
             Assert.Equal(m.TransformIndices16, c.TransformIndices16);

@@ -11,10 +11,8 @@ namespace Velletra.Base.Tests.Graphics
     {
         static Model BoxModel(string name = "box")
         {
-            var c = new ModelComponent(G.Box(), new MaterialInfo { Name = "m", DiffuseTexture = "d.png" });
-            c.SetName(name);
             var model = new Model();
-            model.Components.Add(c);
+            model.Components.Add(new ModelComponent(G.Box(), new MaterialInfo { Name = "m", DiffuseTexture = "d.png" }) { Name = name });
             return model;
         }
 
@@ -50,8 +48,7 @@ namespace Velletra.Base.Tests.Graphics
         [Fact]
         public void CloneKeepsComponentNames()
         {
-            var clone = (Model)BoxModel().Clone();
-            Assert.Equal("box", clone.Components[0].Name);
+            Assert.Equal("box", ((Model)BoxModel().Clone()).Components[0].Name);
         }
 
         [Fact]

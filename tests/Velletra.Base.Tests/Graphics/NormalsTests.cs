@@ -17,7 +17,7 @@ namespace Velletra.Base.Tests.Graphics
                 Assert.True(MeshOperator.BuildNormals(m, false));
                 for (int i = 0; i < expected.Length; i++)
                     if (System.Math.Abs(m.Vertices[i].Y) < 0.999f) // the sphere's poles sit on zero-area triangles
-                        Assert.True(Float3.Dot(expected[i], m.Normals[i]) > 0.97f, $"vertex {i}: {expected[i]} vs {m.Normals[i]}");
+                        Assert.True(Float3.Dot(expected[i], m.Normals[i]) > 0.97f, $"{i}");
             }
         }
 
@@ -26,8 +26,7 @@ namespace Velletra.Base.Tests.Graphics
         {
             var m = G.Tri();
             m.CreateFacesStripList(new List<int> { 0, 1, 2 });
-            var fn = ConnectivityMesh.GenerateFaceNormals(m, false, false);
-            Assert.Equal(new[] { Float3.ZAxis, Float3.ZAxis }, fn.faceNormals);
+            Assert.Equal(new[] { Float3.ZAxis, Float3.ZAxis }, ConnectivityMesh.GenerateFaceNormals(m, false, false).faceNormals);
         }
 
         [Fact]
@@ -62,8 +61,7 @@ namespace Velletra.Base.Tests.Graphics
         {
             var m = G.Tri();
             m.AddVertex(new Float3(5, 5, 5));
-            m.CreateTextureCoordinateList();
-            m.AddTextureCoordinates(new[] { new Float2(0, 0), new Float2(1, 0), new Float2(0, 1), new Float2(0, 0) });
+            m.CreateTextureCoordinateList(); m.AddTextureCoordinates(new[] { new Float2(0, 0), new Float2(1, 0), new Float2(0, 1), new Float2(0, 0) });
             Assert.True(MeshOperator.BuildTangentsFromUVs(m));
             Assert.Equal(1f, System.Math.Abs(m.Tangents[0].X), 5);
             Assert.Equal(Float3.Origin, m.Tangents[3]);
@@ -72,11 +70,8 @@ namespace Velletra.Base.Tests.Graphics
         [Fact]
         public void FaceFaceAdjacencyNumbersStripFacesAfterListFaces()
         {
-            var m = new Mesh();
-            m.CreateVertexList();
-            m.AddVertices(new[] { new Float3(0, 0, 0), new Float3(1, 0, 0), new Float3(0, 1, 0), new Float3(1, 1, 0), new Float3(2, 1, 0) });
-            m.CreateFacesList();
-            m.AddTriangle(0, 1, 2);
+            var m = G.Tri();
+            m.AddVertices(new[] { new Float3(1, 1, 0), new Float3(2, 1, 0) });
             m.CreateFacesStripList(new List<int> { 2, 1, 3, 4 }); // faces 1 = (2,1,3), 2 = (1,4,3)
             var ffa = ConnectivityMesh.GenerateFaceFaceAdjacency(m, ConnectivityMesh.GenerateVertexFaceAdjacency(m));
             Assert.Equal(new[] { new Int3(-1, 1, -1), new Int3(0, 2, -1), new Int3(-1, -1, 1) }, ffa.FaceAdjacency.Select(a => a.Faces));

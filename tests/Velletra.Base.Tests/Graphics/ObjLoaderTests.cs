@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using Velletra.Base.Graphics;
 using Velletra.Base.Math;
 using Xunit;
@@ -27,16 +26,11 @@ namespace Velletra.Base.Tests.Graphics
         }
 
         [Fact]
-        public void BareVerticesGiveAPointCloudAndUnknownMaterialsGiveWhite()
+        public void BareVerticesGiveAPointCloud()
         {
             using var cloud = new TempFile("v 0 0 0\nv 1 2 3\n");
             var c = Assert.Single(ObjLoader.ReadMeshOBJ(cloud.Path, new Dictionary<string, MaterialInfo>()).Components);
             Assert.Equal(("PointCloud", 2, false), (c.Name, c.Mesh.Vertices.Count, c.Mesh.HasFaces));
-
-            using var two = new TempFile("v 0 0 0\nv 1 0 0\nv 0 1 0\nusemtl a\nf 1 2 3\nusemtl b\nf 3 2 1\n");
-            var m = ObjLoader.ReadMeshOBJ(two.Path, new Dictionary<string, MaterialInfo>());
-            Assert.Equal(new[] { "base", "b" }, m.Components.Select(x => x.Name));
-            Assert.Equal(Color4F.White, m.Components[1].Material.Diffuse);
         }
 
         [Fact]

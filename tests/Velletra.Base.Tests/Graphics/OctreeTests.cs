@@ -8,7 +8,7 @@ namespace Velletra.Base.Tests.Graphics
     public class OctreeTests
     {
         [Fact]
-        public void FindsObjectsFromRootAndCell()
+        public void FindsObjectsInCellsAndAtTheRoot()
         {
             var tree = new Octree<string>(Float3.Origin, 8);
             Assert.True(tree.AddObject("a", new Float3(1, 1, 1), 1));
@@ -20,12 +20,8 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Equal(new[] { "a" }, cell.GetAllObjectsWithinThisDomain());
             Assert.Equal(new[] { "a" }, cell.GetAllObjectsAttachedToThisNode());
             Assert.Empty(cell.GetAllDescendantCellObjects());
-        }
 
-        [Fact]
-        public void RootObjectsAreReturnedAndOutsidePointsRejected()
-        {
-            var tree = new Octree<string>(Float3.Origin, 1);
+            tree = new Octree<string>(Float3.Origin, 1);
             Assert.True(tree.AddObject("root", new Float3(0.5f, 0, 0), 1));
             Assert.False(tree.AddObject("far", new Float3(5, 0, 0), 1));
             Assert.Equal(new[] { "root" }, tree.GetAllObjectsWithinThisDomain());

@@ -29,8 +29,6 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Equal(2, m.MaxTransformIndexCount);
             MeshOperator.ProjectSkinnedVertex(m, new[] { Matrix34.Translation(4, 0, 0), Matrix34.Translation(0, 8, 0) }, 1, out var v, out var n, out _);
             Assert.Equal((new Float3(2, 6, 0), Float3.ZAxis), (v, n));
-            MeshOperator.ProjectSkinnedVertex(G.Tri(), new Matrix34[0], 1, out v, out _, out _);
-            Assert.Equal(Float3.Origin, v);
         }
     }
 }

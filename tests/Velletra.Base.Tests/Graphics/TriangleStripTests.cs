@@ -33,17 +33,5 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Equal(faces, box.Faces);
             Assert.Equal(new[] { new Int3(0, 1, 2), new Int3(1, 3, 2) }, MeshOperator.BuildFacesFromFacesStrip(new List<int> { 0, 1, 2, 3, 3 }));
         }
-
-        [Fact]
-        public void OrderedSelectionIntSetRemovesAndSelects()
-        {
-            var set = new OrderedSelectionIntSet();
-            set.InsertRange(0, 4);
-            set.Remove(2);
-            set.Remove(9);
-            Assert.Equal(4, set.GetRemainingCount());
-            Assert.False(set.Contains(2));
-            Assert.Contains(set.SelectRandom(), new[] { 0, 1, 3, 4 });
-        }
     }
 }

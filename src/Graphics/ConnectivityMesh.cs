@@ -190,6 +190,7 @@ namespace Velletra.Base.Graphics
 			if (mesh.HasFacesStrip)
 			{
 				List<Int3> faces = MeshOperator.BuildFacesFromFacesStrip(mesh.FacesStrip);
+				int fcont = mesh.HasFaces ? mesh.Faces.Count : 0;
 
 				SingleFaceAdjacency item;
 
@@ -197,11 +198,10 @@ namespace Velletra.Base.Graphics
 				{
 					item = new SingleFaceAdjacency();
 
-					// Here i counts from zero within the strip list, without the indexed face
-					// count that GenerateVertexFaceAdjacency adds to strip face numbers.
-					item.Faces.x = FindSharedFaceThatIsNot(faces[i].x, faces[i].y, vfa, i);
-					item.Faces.y = FindSharedFaceThatIsNot(faces[i].y, faces[i].z, vfa, i);
-					item.Faces.z = FindSharedFaceThatIsNot(faces[i].z, faces[i].x, vfa, i);
+					// Strip faces are numbered after the indexed faces, as in GenerateVertexFaceAdjacency.
+					item.Faces.x = FindSharedFaceThatIsNot(faces[i].x, faces[i].y, vfa, i + fcont);
+					item.Faces.y = FindSharedFaceThatIsNot(faces[i].y, faces[i].z, vfa, i + fcont);
+					item.Faces.z = FindSharedFaceThatIsNot(faces[i].z, faces[i].x, vfa, i + fcont);
 
 					ffa.FaceAdjacency.Add(item);
 				}
@@ -310,10 +310,10 @@ namespace Velletra.Base.Graphics
 			{
 				for(int i = 0; i < mesh.Faces.Count; i++)
 				{
-					// Indexed faces use (z-x) x (y-x), while strip faces use (y-x) x (z-x); the
-					// two operand orders give opposite signs for the same winding.
-					Float3 u = mesh.Vertices[mesh.Faces[i].z] - mesh.Vertices[mesh.Faces[i].x];
-					Float3 v = mesh.Vertices[mesh.Faces[i].y] - mesh.Vertices[mesh.Faces[i].x];
+					// Indexed faces use (y-x) x (z-x), as strip faces do, so the same winding gives
+					// the same normal.
+					Float3 u = mesh.Vertices[mesh.Faces[i].y] - mesh.Vertices[mesh.Faces[i].x];
+					Float3 v = mesh.Vertices[mesh.Faces[i].z] - mesh.Vertices[mesh.Faces[i].x];
 
 					if (scaledByFaceSize)
 					{

@@ -92,7 +92,7 @@ namespace Velletra.Base.Settings
 
             // Nothing happens while the source value equals the one that started the last task.
             // That task may still be running.
-            if (Equals(liveAsyncTaskTriggerValue, curVal))
+            if (liveAsyncTask != null && Equals(liveAsyncTaskTriggerValue, curVal))
             {
                 return;
             }

@@ -40,7 +40,7 @@ namespace Velletra.Base.Settings
 
         private void t_ChangedEvent(T obj, T old)
         {
-            InvokeChangedEvent(Value);
+            InvokeChangedEvent(old.ToString());
         }
 
         public IEnumerable<string> GetOptions()

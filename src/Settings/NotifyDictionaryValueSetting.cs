@@ -246,9 +246,10 @@ public class NotifyDictionaryValueSettingWritable<K, T> : ISetting<T>
 
     public T Value
     {
-        // Returns the cache even with no subscribers. A write to the dictionary made while
-        // unhooked is not reflected here until someone subscribes.
-        get => cachedValue;
+        // While hooked, or without a dictionary, the cache holds the value; otherwise the
+        // dictionary is read directly, as the read-only view does.
+        get => internalHooked.IsSet || internalDictionary == null ? cachedValue
+            : internalDictionary.TryGetValue(key, out var v) ? v : ifNotPresent;
         set
         {
             // Without a dictionary, the value lives only in the cache, and no event is raised.

@@ -25,14 +25,14 @@ public class NotifyList<T> :  IReadonlyNotifyList<T>, IReadOnlyList<T>, IList<T>
 
     public NotifyList(){}
     /// <summary>
-    /// Seed values are copied in without raising any events, and CountSetting is not updated, so it
-    /// stays 0 until the first mutation.
+    /// Seed values are copied in without raising any events; CountSetting starts at their count.
     /// </summary>
     public NotifyList(IEnumerable<T> values)
     {
         if (values != null)
         {
             internalList.AddRange(values);
+            ((Setting<int>)CountSetting).Value = internalList.Count;
         }
     }
     
@@ -188,6 +188,7 @@ public class NotifyList<T> :  IReadonlyNotifyList<T>, IReadOnlyList<T>, IList<T>
         {
             internalList.Add(item);
         }
+        ((Setting<int>)CountSetting).Value = internalList.Count;
         
         OnItemIndexChangedEvent(this, item, prevIndex, index);
     }

@@ -55,12 +55,14 @@ namespace Velletra.Base.Settings
         private void SrcListOnItemChangingEvent(IReadonlyNotifyList<T> list, T replacement, T prev, int i)
         {
             destList.Remove(prev);
-            destList.AddSorted(replacement, Cmp());
+            if (sorter.Value == null) destList.Insert(i, replacement);
+            else destList.AddSorted(replacement, Cmp());
         }
 
         private void ItemAdded(IReadonlyNotifyList<T> notifyList, T item, int index)
         {
-            destList.AddSorted(item, Cmp());
+            if (sorter.Value == null) destList.Insert(index, item);
+            else destList.AddSorted(item, Cmp());
         }
         
         private void ItemRemoved(IReadonlyNotifyList<T> notifyList, T item)

@@ -37,8 +37,6 @@ namespace Velletra.Base.Settings
 			// The first poll runs in the constructor, before anyone can subscribe, so it never
 			// reaches a listener.
 			this.Poll();
-
-			taskHandle = this.scheduler.InsertTask(pollTime, Poll, ".ctor");
 		}
 
 		void Poll()

@@ -73,7 +73,8 @@ namespace Velletra.Base.Settings
 
 			// Building a set of keys keeps the removal check to one lookup per dictionary key
 			// instead of a scan of the list.
-			Set<T> checkKeys = new Set<T>(list.Select(t => t.Item1));
+			Set<T> checkKeys = new Set<T>();
+			checkKeys.Insert(list.Select(t => t.Item1));
 
 			foreach (T key in dict.Keys)
 			{

@@ -38,7 +38,7 @@ namespace Velletra.Base.Settings
 
         private void OldListOnItemAddedEvent(IReadonlyNotifyList<T> list, T item, int index)
         {
-            Vals.Add(item);
+            Vals.Insert(index, item);
         }
 
         private void OldListOnItemChangedEvent(IReadonlyNotifyList<T> list, int index)

@@ -3,17 +3,18 @@ using System.Globalization;
 using Velletra.Base.Collections;
 using Xunit;
 
-namespace Velletra.Base.Tests.Collections;
-
-public class CollectionStringConverterTests
+namespace Velletra.Base.Tests.Collections
 {
-    [Fact]
-    public void ListConvertsToCommaSeparatedText()
+    public class CollectionStringConverterTests
     {
-        var converter = new CollectionStringConverter();
-        Assert.True(converter.CanConvertTo(null, typeof(string)));
-        Assert.Equal("1, 2, 3", converter.ConvertTo(null, CultureInfo.InvariantCulture, new List<int> { 1, 2, 3 }, typeof(string)));
-        Assert.Equal("<null>", converter.ConvertTo(null, CultureInfo.InvariantCulture, null, typeof(string)));
-        Assert.Equal("", converter.ConvertTo(null, CultureInfo.InvariantCulture, 5, typeof(string)));
+        [Fact]
+        public void ListConvertsToCommaSeparatedText()
+        {
+            var converter = new CollectionStringConverter();
+            Assert.True(converter.CanConvertTo(null, typeof(string)));
+            Assert.Equal("1, 2, 3", converter.ConvertTo(null, CultureInfo.InvariantCulture, new List<int> { 1, 2, 3 }, typeof(string)));
+            Assert.Equal("<null>", converter.ConvertTo(null, CultureInfo.InvariantCulture, null, typeof(string)));
+            Assert.Equal("", converter.ConvertTo(null, CultureInfo.InvariantCulture, 5, typeof(string)));
+        }
     }
 }

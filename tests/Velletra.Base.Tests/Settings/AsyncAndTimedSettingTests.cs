@@ -6,61 +6,62 @@ using Velletra.Base.Scheduler;
 using Velletra.Base.Settings;
 using Xunit;
 
-namespace Velletra.Base.Tests.Settings;
-
-public class AsyncAndTimedSettingTests
+namespace Velletra.Base.Tests.Settings
 {
-    [Fact]
-    public void AwaitPredicateCompletesWithTheFirstPassingValue()
+    public class AsyncAndTimedSettingTests
     {
-        var s = new Setting<int>(1);
-        var task = s.AwaitPredicate(x => x > 2);
-        s.Value = 2;
-        Assert.False(task.IsCompleted);
-        s.Value = 3;
-        Assert.Equal(3, task.Result);
-    }
+        [Fact]
+        public void AwaitPredicateCompletesWithTheFirstPassingValue()
+        {
+            var s = new Setting<int>(1);
+            var task = s.AwaitPredicate(x => x > 2);
+            s.Value = 2;
+            Assert.False(task.IsCompleted);
+            s.Value = 3;
+            Assert.Equal(3, task.Result);
+        }
 
-    [Fact]
-    public void PolledSettingPollsOncePerPeriodUntilDisposed()
-    {
-        var scheduler = new ManualOnlyScheduler();
-        int polls = 0;
-        var polled = new PolledSetting<int>(scheduler, 1f, () => ++polls);
-        var seen = new List<int>();
-        polled.ChangedEvent += (n, o) => seen.Add(n);
-        scheduler.UpdateToTime(1.0);
-        scheduler.UpdateToTime(2.0);
-        polled.Dispose();
-        scheduler.UpdateToTime(3.0);
-        Assert.Equal(new[] { 2, 3 }, seen);
-        Assert.Equal(3, polls);
-    }
+        [Fact]
+        public void PolledSettingPollsOncePerPeriodUntilDisposed()
+        {
+            var scheduler = new ManualOnlyScheduler();
+            int polls = 0;
+            var polled = new PolledSetting<int>(scheduler, 1f, () => ++polls);
+            var seen = new List<int>();
+            polled.ChangedEvent += (n, o) => seen.Add(n);
+            scheduler.UpdateToTime(1.0);
+            scheduler.UpdateToTime(2.0);
+            polled.Dispose();
+            scheduler.UpdateToTime(3.0);
+            Assert.Equal(new[] { 2, 3 }, seen);
+            Assert.Equal(3, polls);
+        }
 
-    [Fact]
-    public void AsyncTranslationsFollowTheSourceIncludingItsDefault()
-    {
-        var s = new Setting<int>(0);
-        var lazy = new AsyncLazyTranslatingSetting<int, int>(s, x => Task.FromResult(x + 1));
-        Assert.Equal(1, lazy.Value);
-        var doubled = new AsyncTranslatingSetting<int, int>(s, x => Task.FromResult(x * 2));
-        var log = new List<int>();
-        using (doubled.Hook(v => log.Add(v)))
-        using (lazy.Hook(v => log.Add(v))) { s.Value = 3; }
-        Assert.Equal(new[] { 6, 4 }, log);
-    }
+        [Fact]
+        public void AsyncTranslationsFollowTheSourceIncludingItsDefault()
+        {
+            var s = new Setting<int>(0);
+            var lazy = new AsyncLazyTranslatingSetting<int, int>(s, x => Task.FromResult(x + 1));
+            Assert.Equal(1, lazy.Value);
+            var doubled = new AsyncTranslatingSetting<int, int>(s, x => Task.FromResult(x * 2));
+            var log = new List<int>();
+            using (doubled.Hook(v => log.Add(v)))
+            using (lazy.Hook(v => log.Add(v))) { s.Value = 3; }
+            Assert.Equal(new[] { 6, 4 }, log);
+        }
 
-    [Fact]
-    public void TimeSinceTextsFollowTheTimeSetting()
-    {
-        var time = new Setting<DateTime>(DateTimeCache.UtcNow - TimeSpan.FromDays(3));
-        var plain = new TimeSincePrettyAdapterSetting(new ManualOnlyScheduler(), time);
-        var polled = new TimeSincePolledPrettyAdapterSetting(new ManualOnlyScheduler(), time);
-        Assert.StartsWith("3 days", plain.Value);
-        time.Value = DateTimeCache.UtcNow - TimeSpan.FromHours(5);
-        Assert.StartsWith("5 hours", plain.Value);
-        Assert.StartsWith("5 hours", polled.Value);
-        plain.Dispose();
-        polled.Dispose();
+        [Fact]
+        public void TimeSinceTextsFollowTheTimeSetting()
+        {
+            var time = new Setting<DateTime>(DateTimeCache.UtcNow - TimeSpan.FromDays(3));
+            var plain = new TimeSincePrettyAdapterSetting(new ManualOnlyScheduler(), time);
+            var polled = new TimeSincePolledPrettyAdapterSetting(new ManualOnlyScheduler(), time);
+            Assert.StartsWith("3 days", plain.Value);
+            time.Value = DateTimeCache.UtcNow - TimeSpan.FromHours(5);
+            Assert.StartsWith("5 hours", plain.Value);
+            Assert.StartsWith("5 hours", polled.Value);
+            plain.Dispose();
+            polled.Dispose();
+        }
     }
 }

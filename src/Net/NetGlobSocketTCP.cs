@@ -109,6 +109,7 @@ namespace Velletra.Base.Net
                 catch (SocketException e)
                 {
                     DebugOutput.Out("net", "TCP Failed to Send. Considering this to be a disconnect.\n" + e.Message);
+                    HandleSocketDisconnection();
                     OnSocketConnectionKilled();
                     return;
                 }

@@ -74,6 +74,8 @@ namespace Velletra.Base.Net
 			// the same lock.
 			lock (this) //Never multiple threaded calls to ensure we don't mingle bits and garble up the write
 			{
+				// A fresh string cache per datagram, so each one reads on its own at any receiver.
+				sendbuffercompressingwriter = new CompressingBinaryWriter(sendbufferwriter);
 				SerializeGlobIntoSendBuffer(glob, targetEndpoint.ToString());
 
 				// GetBuffer can be longer than the data, so Length bounds how much is sent.
@@ -90,6 +92,7 @@ namespace Velletra.Base.Net
 			lock (this)
 			{
 				// One serialization is sent to every target; each send counts as a separate glob.
+				sendbuffercompressingwriter = new CompressingBinaryWriter(sendbufferwriter);
 				SerializeGlobIntoSendBuffer(glob, targets.Count+" target(s)");
 
 				byte[] buffer = sendbuffer.GetBuffer();
@@ -133,6 +136,8 @@ namespace Velletra.Base.Net
 						// remoteEndpoint, not the original endpoint.
 						endpoint = (IPEndPoint)remoteEndpoint;
 
+						// Each datagram was written with an empty string cache, so it is read with one.
+						recvbuffercompressingreader = new CompressingBinaryReader(recvbufferreader);
 						DeserializeGlobFromReceiveBuffer(endpoint);
 						
 					}

@@ -62,7 +62,12 @@ namespace Velletra.Base.Net
 
 		public static void ConsumeCurrentThreadForNetworkListening()
 		{
+			// The loop runs while NetworkThread is set, so the calling thread takes that place
+			// until StopListenerThread clears it.
+			NetworkThread = Thread.CurrentThread;
 			NetworkListenerThreadFunction();
+			// Takes up StopListenerThread's Interrupt, which would otherwise hit the caller's next wait.
+			try { Thread.Sleep(0); } catch (ThreadInterruptedException) { }
 		}
 
 		public static void StopListenerThread()
@@ -74,11 +79,11 @@ namespace Velletra.Base.Net
 					Out("net", "Network listener thread doesn't exist. Cannot stop thread.");
 					return;
 				}
-				// Abort ends Select or handlers; Interrupt wakes a thread sleeping in the
-				// empty-set wait.
-				NetworkThread.Abort();
-				NetworkThread.Interrupt();
+				// Clearing NetworkThread ends the loop after the current pass; Interrupt wakes a
+				// thread sleeping in the empty-set wait.
+				Thread thread = NetworkThread;
 				NetworkThread = null;
+				thread.Interrupt();
 			}
 		}
 

@@ -103,12 +103,15 @@ namespace Velletra.Base.Net
 
         public void Dispose()
         {
+            NetworkListener.RemoveSocketFromListening(this);
             if (listenSocket != null)
             {
                 try
                 {
-                    listenSocket.Close();
+                    // Cleared before Close, whose wake-up of the select must find no socket to Accept on.
+                    Socket closing = listenSocket;
                     listenSocket = null;
+                    closing.Close();
                 }
                 catch (SocketException)
                 {

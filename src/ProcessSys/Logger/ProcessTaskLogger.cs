@@ -23,7 +23,9 @@ namespace Velletra.Base.ProcessSys.Logger
 		{
 			outPath = outLog;
 			 
-			writeThread = new Thread(LogOutputThread);
+			// The thread is handed the queue, since Shutdown may clear the field before it starts.
+			var wq = writeQueue;
+			writeThread = new Thread(() => LogOutputThread(wq));
 			writeThread.Start();
 			
 			// Task id 0 is reserved for untasked debug messages; hooked tasks get ids from 1
@@ -134,10 +136,8 @@ namespace Velletra.Base.ProcessSys.Logger
 			dataTrigger.Set();
 		}
 		
-		private void LogOutputThread()
+		private void LogOutputThread(ConcurrentQueue<ProcessTaskLogEntry> wq)
 		{
-			var wq = writeQueue;
-			
 			// FileMode.Create truncates an earlier log; FileShare.Read lets a live reader follow
 			// the file as it grows.
 			using (var fs = File.Open(outPath, FileMode.Create, FileAccess.Write, FileShare.Read))

@@ -49,14 +49,27 @@ namespace Velletra.Base.Settings
 
         private void SrcOnItemAddedEvent(K key, V val)
         {
-            Action bindingChanged = () => LiveBindingChanged(key);
-
-            var liveBindings = bindingMapper(key, val, bindingChanged).ToListOrNullIfEmpty();
-            if (liveBindings != null)
-                liveBindingHooks[key] = liveBindings;
+            Bind(key, val);
 
             if (filter(key, val))
                 dest[key] = val;
+        }
+
+        private void Bind(K key, V val)
+        {
+            var liveBindings = bindingMapper(key, val, () => LiveBindingChanged(key)).ToListOrNullIfEmpty();
+            if (liveBindings != null)
+                liveBindingHooks[key] = liveBindings;
+        }
+
+        private void Unbind(K key)
+        {
+            if (liveBindingHooks.TryGetValue(key, out var hooks))
+            {
+                foreach (var disposable in hooks)
+                    disposable?.Dispose();
+                liveBindingHooks.Remove(key);
+            }
         }
 
         private void LiveBindingChanged(K key)
@@ -70,28 +83,13 @@ namespace Velletra.Base.Settings
 
         private void SrcOnItemChangedEvent(K key, V val, V old)
         {
-            if (liveBindingHooks.ContainsKey(key))
-            {
-                foreach (var disposable in liveBindingHooks[key])
-                    disposable?.Dispose();
-                liveBindingHooks.Remove(key);
-            }
-
-            Action bindingChanged = () => LiveBindingChanged(key);
-
-            var liveBindings = bindingMapper(key, val, bindingChanged).ToListOrNullIfEmpty();
-            if (liveBindings != null)
-                liveBindingHooks[key] = liveBindings;
+            Unbind(key);
+            Bind(key, val);
 
             if (filter(key, val))
-            {
                 dest[key] = val;
-            }
-            else
-            {
-                if (dest.ContainsKey(key))
-                    dest.Remove(key);
-            }
+            else if (dest.ContainsKey(key))
+                dest.Remove(key);
         }
 
         /// <summary>
@@ -99,26 +97,16 @@ namespace Velletra.Base.Settings
         /// </summary>
         private void Retest(K key, V val)
         {
-            if (filter(key, val))
-            {
-                if (!dest.ContainsKey(key))
-                    dest[key] = val;
-            }
-            else
-            {
-                if (dest.ContainsKey(key))
-                    dest.Remove(key);
-            }
+            bool pass = filter(key, val);
+            if (pass && !dest.ContainsKey(key))
+                dest[key] = val;
+            else if (!pass && dest.ContainsKey(key))
+                dest.Remove(key);
         }
 
         private void SrcOnItemRemovedEvent(K key, V val)
         {
-            if (liveBindingHooks.ContainsKey(key))
-            {
-                foreach (var disposable in liveBindingHooks[key])
-                    disposable?.Dispose();
-                liveBindingHooks.Remove(key);
-            }
+            Unbind(key);
 
             // The guard covers keys that the filter left out.
             if (dest.ContainsKey(key))

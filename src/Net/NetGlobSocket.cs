@@ -83,8 +83,9 @@ namespace Velletra.Base.Net
 
             tempbuffer = new MemoryStream(BUFFER_SIZE);
             tempbufferreader = new RawBinaryReader(tempbuffer);
-            // The temp reader shares the receive reader's string cache, so cache indexes stay
-            // consistent whichever buffer a message is decoded from.
+            // The temp reader shares the receive reader's string cache, so cache indexes of the TCP
+            // stream stay consistent whichever buffer a message is decoded from. UDP keeps no tail,
+            // so it reads each datagram from the receive buffer with a cache of its own.
             tempbuffercompressingreader = new CompressingBinaryReader(tempbufferreader, recvbuffercompressingreader);
             tempbufferwriter = new RawBinaryWriter(tempbuffer);
 

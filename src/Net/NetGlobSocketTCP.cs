@@ -76,10 +76,8 @@ namespace Velletra.Base.Net
                     return;
                 if (!socket.Connected)
                 {
+                    HandleSocketDisconnection();
                     OnSocketConnectionKilled();
-                    socket.Disconnect(false);
-                    socket = null;
-                    ConnectionTarget = null;
                     return;
                 }
 

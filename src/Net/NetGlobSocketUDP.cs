@@ -139,6 +139,8 @@ namespace Velletra.Base.Net
 						// Each datagram was written with an empty string cache, so it is read with one.
 						recvbuffercompressingreader = new CompressingBinaryReader(recvbufferreader);
 						DeserializeGlobFromReceiveBuffer(endpoint);
+						// Each datagram is read on its own: a partial tail is dropped, not kept for the next.
+						unusedbuffer.SetLength(0);
 						
 					}
 				}

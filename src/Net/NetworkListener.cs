@@ -35,7 +35,6 @@ namespace Velletra.Base.Net
 		/// callers never change it mid-iteration.
 		/// </summary>
 		static List<ISocket> sockets = new List<ISocket>();
-		static List<Socket> readsockets = new List<Socket>();
 		static List<Socket> errorCheckSocketsAlwaysEmpty = new List<Socket>();
 
 		static List<ISocket> toremovesockets = new List<ISocket>();
@@ -79,8 +78,8 @@ namespace Velletra.Base.Net
 					Out("net", "Network listener thread doesn't exist. Cannot stop thread.");
 					return;
 				}
-				// Clearing NetworkThread ends the loop after the current pass; Interrupt wakes a
-				// thread sleeping in the empty-set wait.
+				// Clearing NetworkThread ends the loop after the current pass, even if another
+				// thread is started at once; Interrupt wakes a thread sleeping in the empty-set wait.
 				Thread thread = NetworkThread;
 				NetworkThread = null;
 				thread.Interrupt();
@@ -89,8 +88,10 @@ namespace Velletra.Base.Net
 
 		private static void NetworkListenerThreadFunction()
 		{
-			// Clearing NetworkThread in StopListenerThread ends this loop on the next pass.
-			while (NetworkThread != null)
+			// The loop ends on the next pass once NetworkThread is no longer this thread: cleared
+			// by StopListenerThread, or replaced by a thread started after that.
+			Thread self = Thread.CurrentThread;
+			while (NetworkThread == self)
 			{
 				try
 				{
@@ -143,9 +144,10 @@ namespace Velletra.Base.Net
 				}
 			}
 
+			// Each pass selects over a list of its own.
+			List<Socket> readsockets = new List<Socket>();
 			lock (sockets)
 			{
-				readsockets.Clear();
 
 				//Construct sets
 				foreach (ISocket s in sockets)

@@ -70,5 +70,16 @@ namespace Velletra.Base.Tests.Net
 
             Assert.False(Tcp(set).ConnectTo(IPAddress.Loopback, port));
         }
+
+        [Fact]
+        public void SendBeforeConnectToReportsTheConnectionDeadOnce()
+        {
+            var client = Tcp(NewSet());
+            int killed = 0;
+            client.SocketConnectionKilled += _ => killed++;
+            for (int i = 0; i < 3; i++) client.SendGlob(new Msg { A = i });
+            Assert.Equal(1, killed);
+            Assert.Null(client.Socket);
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Net;
+using System.Net.Sockets;
 using Velletra.Base.Net;
 using Xunit;
 
@@ -31,6 +32,28 @@ namespace Velletra.Base.Tests.Net
             tx.SendGlob(new Msg { A = 3, S = "b", T = "b" }, IPAddress.Loopback, rx1.ReceivePort);
             WaitFor(() => { lock (got1) return got1.Count == 2; });
             Assert.Equal((3, "b", "b"), (got1[1].A, got1[1].S, got1[1].T));
+        }
+
+        [Fact]
+        public void MalformedDatagramIsDroppedAndTheNextOneArrives()
+        {
+            StartListenerThread();
+            var set = NewSet();
+            var got = new List<Msg>();
+            var rx = UdpReceiver(set, got);
+            var tx = Udp(set);
+            using var raw = new UdpClient();
+            var target = new IPEndPoint(IPAddress.Loopback, rx.ReceivePort);
+
+            // Shorter than a header, then a header whose length (1000) runs past the 4 bytes after it.
+            byte[][] bad = { new byte[] { 1, 2, 3 }, new byte[] { 0, 0, 0, 0, 0xE8, 0x03, 0, 0, 1, 2, 3, 4 } };
+            for (int i = 0; i < bad.Length; i++)
+            {
+                raw.Send(bad[i], bad[i].Length, target);
+                tx.SendGlob(new Msg { A = i, S = "good" }, target);
+                WaitFor(() => { lock (got) return got.Count == i + 1; });
+                Assert.Equal((i, "good"), (got[i].A, got[i].S));
+            }
         }
     }
 }

@@ -108,6 +108,27 @@ namespace Velletra.Base.Tests.Net
         }
 
         [Fact]
+        public void StopThenStartAtOnceEndsTheStoppedThread()
+        {
+            StartListenerThread();
+            var set = NewSet();
+            var got = new List<Msg>();
+            var rx = UdpReceiver(set, got);
+            var tx = Udp(set);
+            tx.SendGlob(new Msg { A = 1, S = "before" }, IPAddress.Loopback, rx.ReceivePort);
+            WaitFor(() => { lock (got) return got.Count == 1; });
+
+            Thread stopped = NetworkListener.NetworkThread;
+            NetworkListener.StopListenerThread();
+            NetworkListener.StartListenerThread();
+            Assert.True(stopped.Join(Limit), "stopped thread still running");
+
+            tx.SendGlob(new Msg { A = 2, S = "after" }, IPAddress.Loopback, rx.ReceivePort);
+            WaitFor(() => { lock (got) return got.Count == 2; });
+            Assert.Equal("after", got[1].S);
+        }
+
+        [Fact]
         public void StopListenerThreadEndsThreadWithoutException()
         {
             StartListenerThread();

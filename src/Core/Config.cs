@@ -32,8 +32,8 @@ namespace Velletra.Base.Core
 
         public Config(string configPath)
         {
-            // A missing or blank path leaves the map empty instead of failing; Save still writes
-            // to the path given.
+            // A missing file or a null or blank path leaves the map empty instead of failing; Save
+            // writes to a missing file's path, but throws on a null or blank one once a value changed.
             fullpathFn = configPath;
             if (string.IsNullOrWhiteSpace(configPath))
                 return;

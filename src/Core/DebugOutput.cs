@@ -286,11 +286,11 @@ namespace Velletra.Base.Core
 		}
 
 		/// <summary>
-		/// Stops the thread but leaves the subscription to DebugOutput.MessageEvent, so messages
-		/// keep being queued.
+		/// Ends the subscription to DebugOutput.MessageEvent and stops the thread.
 		/// </summary>
 		public void Dispose ( )
 		{
+			DebugOutput.MessageEvent -= DebugOutput_MessageEvent;
 			if ( null == msgThread )
 				return;
 

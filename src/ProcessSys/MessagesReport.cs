@@ -173,7 +173,7 @@ namespace Velletra.Base.ProcessSys
         public static IDisposable BindWriterTo(this IMessagesReportView msgs, IMessageWriter writer)
         {
             // sourceLocation is "file:line", so it is split back into the file and the line.
-            return msgs.Messages.BindEndOfList(mr =>
+            return msgs.Messages.BindListSequence(mr =>
             {
                 var i = mr.sourceLocation?.LastIndexOf(':') ?? -1;
                 writer.Out(mr.category, mr.message, mr.timeUtc, mr.originatingException, i < 0 ? mr.sourceLocation : mr.sourceLocation.Substring(0, i), i < 0 ? -1 : mr.sourceLocation.Substring(i + 1).ParseInt() ?? -1, threadSource: mr.threadSource, trace: mr.originatingStack);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Velletra.Base.Collections;
 using Velletra.Base.Core;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Velletra.Base.Scheduler
@@ -125,8 +126,10 @@ namespace Velletra.Base.Scheduler
                 return;
             }
             DebugOutput.Out("sched", "Scheduler thread starting.");
-            abortScheduler = false;
-            var ts = new ThreadStart(SchedulerThreadFunction);
+            // Each run keeps its own stop flag, so a run stopped from one of its tasks still ends
+            // when another is started at once.
+            var stop = abortScheduler = new StrongBox<bool>();
+            var ts = new ThreadStart(() => SchedulerThreadFunction(stop));
             schedulerThread = new Thread(ts);
             schedulerThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             // SetApartmentState is only called on Windows.
@@ -142,11 +145,11 @@ namespace Velletra.Base.Scheduler
             SchedulerThreadFunction();
         }
 
-        bool abortScheduler = false;
+        StrongBox<bool> abortScheduler = new StrongBox<bool>();
 
         public void StopSchedulerThread()
         {
-            abortScheduler = true;
+            abortScheduler.Value = true;
             syncHandle.Set();
             timerHandle.Set();
             if (schedulerThread == null) return;
@@ -170,17 +173,22 @@ namespace Velletra.Base.Scheduler
 
         public void SchedulerThreadFunction()
         {
+            SchedulerThreadFunction(abortScheduler);
+        }
+
+        void SchedulerThreadFunction(StrongBox<bool> stop)
+        {
             Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
             try
             {
                 // Starts with the timer gate open so the first pass does not wait for the timer.
                 timerHandle.Set();
-                while (!abortScheduler)
+                while (!stop.Value)
                 {
                     // WaitAll returns when both handles are set or after 10 s, so the loop wakes
                     // at least that often even with nothing signalled.
                     WaitHandle.WaitAll(syncSet, 10000);
-                    if (abortScheduler) return;
+                    if (stop.Value) return;
                     // Set before the gate is closed so an insert arriving now reopens it.
                     schedulerThreadWaiting = true;
                     timerHandle.Reset();
@@ -243,8 +251,8 @@ namespace Velletra.Base.Scheduler
         }
         private void InvokeTasksBeforeTime(double time)
         {
-            var localtasks = tasksToDo;
-            tasksToDo = null;
+            // A run stopped from a task may still hold the list while the next run starts.
+            var localtasks = Interlocked.Exchange(ref tasksToDo, null) ?? new List<TaskRecord>();
             localtasks.Clear();
 
             lock (taskQueue)

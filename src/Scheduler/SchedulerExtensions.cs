@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 namespace Velletra.Base.Scheduler
@@ -120,19 +121,31 @@ public static class SchedulerExtensions
 	/// <summary>
 	/// Switch from worker thread to scheduler thread when awaiting
 	/// </summary>
-	public static Task ToSchedulerThread(this IScheduler scheduler)
+	public static ThreadSwitchAwaitable ToSchedulerThread(this IScheduler scheduler)
 	{
-		// The result is discarded. Awaiting this only resumes once the scheduler has run the
-		// no-op.
-		return scheduler.InsertAsSyncTask(0, ()=>false);
+		// The code after the await is itself handed to the scheduler, however late the await comes.
+		return new ThreadSwitchAwaitable(continuation => scheduler.InsertTaskImmediate(continuation, "ToSchedulerThread"));
 	}
 
 	/// <summary>
 	/// Switch from scheduler thread to worker thread when awaiting
 	/// </summary>
-	public static Task ToWorkerThread(this IScheduler scheduler)
+	public static ThreadSwitchAwaitable ToWorkerThread(this IScheduler scheduler)
 	{
-		return Task.Run(async () => { });
+		return new ThreadSwitchAwaitable(continuation => Task.Run(continuation));
 	}
+}
+
+/// <summary>
+/// Awaitable that never completes inline: the code after the await is handed to the given post.
+/// </summary>
+public readonly struct ThreadSwitchAwaitable : INotifyCompletion
+{
+	readonly Action<Action> post;
+	public ThreadSwitchAwaitable(Action<Action> post) { this.post = post; }
+	public ThreadSwitchAwaitable GetAwaiter() => this;
+	public bool IsCompleted => false;
+	public void OnCompleted(Action continuation) => post(continuation);
+	public void GetResult() { }
 }
 }

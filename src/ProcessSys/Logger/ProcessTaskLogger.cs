@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Velletra.Base.Core;
 using Velletra.Base.Settings;
 
@@ -115,6 +116,8 @@ namespace Velletra.Base.ProcessSys.Logger
 			
 
 			// Without an underlying task no end line is written and both bindings stay attached.
+			// The continuation runs as the task completes, so the end line is queued before an
+			// awaiting caller goes on.
 			pt.UntypedTask?.ContinueWith((t) =>
 			{
 				// The end entry is queued before the bindings are released, so no later message
@@ -122,7 +125,7 @@ namespace Velletra.Base.ProcessSys.Logger
 				Push(new ProcessTaskLogEntry() { endTask = new TaskEnd() { taskId = taskId, timeUtc = DateTimeCache.UtcNow, yield = "", error = t.IsFaulted ? t.Exception?.ToString() : ""}});
 				messageBind.Dispose();
 				progressBind.Dispose();
-			});
+			}, TaskContinuationOptions.ExecuteSynchronously);
 		}
 		
 		public void Push(ProcessTaskLogEntry e)

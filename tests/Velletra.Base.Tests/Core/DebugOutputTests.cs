@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Velletra.Base.Collections;
@@ -24,6 +25,10 @@ namespace Velletra.Base.Tests.Core
         /// before it is still running.
         /// </summary>
         static void Barrier() => DebugOutput.Out("barrier9", "");
+
+        static bool Listens(object target) =>
+            ((Delegate)typeof(DebugOutput).GetField(nameof(DebugOutput.MessageEvent), BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+                ?.GetInvocationList().Any(d => d.Target == target) ?? false;
 
         [Fact]
         public void MemoryLoggerKeepsTheNewestLinesOfItsCategories()
@@ -143,8 +148,10 @@ namespace Velletra.Base.Tests.Core
             Assert.True(got.TryTake(out var msg, 5000));
             Assert.Equal("hello", msg);
             Assert.Equal("DebugOutput Parallel Thread", relayThread.Name);
+            Assert.True(Listens(relay));
             relay.Dispose();
             Assert.True(relayThread.Join(5000));
+            Assert.False(Listens(relay));
             relay.Dispose();
         }
     }

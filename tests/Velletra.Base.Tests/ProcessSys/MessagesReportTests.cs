@@ -19,12 +19,13 @@ namespace Velletra.Base.Tests.ProcessSys
             var a = new MessagesReport();
             var b = new MessagesReport();
             a.Info("x"); var infoAt = Here();
+            a.Warning("w");
             using (a.BindWriterTo(b))
             {
                 a.Warning("y");
             }
             a.Error("not forwarded");
-            Assert.Equal(new[] { ("info", "x"), ("warning", "y") }, b.Messages.Select(m => (m.category, m.message)));
+            Assert.Equal(new[] { ("info", "x"), ("warning", "w"), ("warning", "y") }, b.Messages.Select(m => (m.category, m.message)));
             Assert.Equal(infoAt, a.Messages[0].sourceLocation);
             Assert.Equal(infoAt, b.Messages[0].sourceLocation);
         }

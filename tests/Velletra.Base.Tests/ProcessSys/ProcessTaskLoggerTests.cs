@@ -12,20 +12,6 @@ namespace Velletra.Base.Tests.ProcessSys
     [Collection(GlobalHooks.Name)]
     public class ProcessTaskLoggerTests
     {
-        static string ReadShared(string path)
-        {
-            using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new StreamReader(fs).ReadToEnd();
-        }
-
-        // The end line is written by a continuation, so wait for it before shutting down.
-        static async Task WaitForText(string path, string text)
-        {
-            var deadline = DateTime.UtcNow + GlobalHooks.Timeout;
-            while (!(File.Exists(path) && ReadShared(path).Contains(text)) && DateTime.UtcNow < deadline)
-                await Task.Delay(20);
-        }
-
         [Fact]
         public async Task LoggedTaskReadsBack()
         {
@@ -48,7 +34,6 @@ namespace Velletra.Base.Tests.ProcessSys
                     return 1;
                 }, new ProgressStep("RootStep"));
                 await pt.Execute().WaitAsync(GlobalHooks.Timeout);
-                await WaitForText(path, "\ne\t");
                 logger.UnhookAllTasks();
             }
             finally
@@ -76,6 +61,37 @@ namespace Velletra.Base.Tests.ProcessSys
                     await Task.Delay(20);
                 live.Shutdown();
                 Assert.Contains(live.Tasks.Values, t => t.taskName == "LoggedTask" && t.endTime != null);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task EndLinesAreQueuedBeforeTheAwaitingCallerGoesOn()
+        {
+            var path = Path.GetTempFileName();
+            var logger = new ProcessTaskLogger(path);
+            try
+            {
+                for (int i = 0; i < 5; i++)
+                {
+                    var pt = new ProcessTask<int>("Ended" + i);
+                    pt.Setup(async () => { await Task.Yield(); return i; }, new ProgressStep("Step"));
+                    logger.HookTask(pt);
+                    await pt.Execute().WaitAsync(GlobalHooks.Timeout);
+                }
+            }
+            finally
+            {
+                logger.Shutdown();
+            }
+            try
+            {
+                var reader = new ProcessTaskLogReader();
+                await reader.LoadCompleteFile(path).WaitAsync(GlobalHooks.Timeout);
+                Assert.Equal(5, reader.Tasks.Values.Count(t => t.taskName.StartsWith("Ended") && t.endTime != null));
             }
             finally
             {

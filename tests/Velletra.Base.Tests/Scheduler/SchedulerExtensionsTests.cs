@@ -24,10 +24,32 @@ namespace Velletra.Base.Tests.Scheduler
                 string seen = null;
                 Assert.True(Task.Run(() => s.InsertTaskImmediateAndWait(() => seen = Thread.CurrentThread.Name)).Wait(Limit));
                 Assert.Equal("Scheduler Thread", seen);
-                Assert.True(s.ToSchedulerThread().Wait(Limit));
                 Assert.Equal(7, Within(s.InsertAsAsyncTaskImmediate(async () => { await Task.Yield(); return 7; })));
                 Assert.True(s.InsertAsAsyncTaskImmediate(() => Task.Delay(10)).Wait(Limit));
                 Assert.Equal(3, Within(s.InsertAsSyncTaskImmediate(() => 3)));
+            }
+            finally { s.StopSchedulerThread(); }
+        }
+
+        [Fact]
+        public void SwitchesChangeThreadHoweverLateTheAwait()
+        {
+            var s = new Sched();
+            s.StartSchedulerThread();
+            try
+            {
+                async Task<(string, bool)> Switch()
+                {
+                    var toScheduler = s.ToSchedulerThread();
+                    await Task.Delay(20);
+                    await toScheduler;
+                    string onScheduler = Thread.CurrentThread.Name;
+                    var toWorker = s.ToWorkerThread();
+                    Thread.Sleep(20);
+                    await toWorker;
+                    return (onScheduler, Thread.CurrentThread.IsThreadPoolThread);
+                }
+                Assert.Equal(("Scheduler Thread", true), Within(Task.Run(Switch)));
             }
             finally { s.StopSchedulerThread(); }
         }

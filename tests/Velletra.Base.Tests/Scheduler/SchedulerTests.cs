@@ -59,6 +59,26 @@ namespace Velletra.Base.Tests.Scheduler
         }
 
         [Fact]
+        public void StopAndStartFromATaskLeaveOneThreadRunning()
+        {
+            var s = new Sched();
+            Thread stopped = null;
+            var restarted = new ManualResetEventSlim();
+            s.StartSchedulerThread();
+            try
+            {
+                s.InsertTaskImmediate(() => { stopped = Thread.CurrentThread; s.StopSchedulerThread(); s.StartSchedulerThread(); restarted.Set(); });
+                Assert.True(restarted.Wait(5000));
+                Assert.True(stopped.Join(5000), "stopped thread still running");
+                var ran = new TaskCompletionSource<Thread>();
+                s.InsertTask(0.05, () => ran.SetResult(Thread.CurrentThread));
+                Assert.True(ran.Task.Wait(5000));
+                Assert.Same(s.SchedulerThread, ran.Task.Result);
+            }
+            finally { s.StopSchedulerThread(); }
+        }
+
+        [Fact]
         public void StopInterruptsATaskThatOutlastsTheJoinAndCanStartAgain()
         {
             var s = new Sched();

@@ -159,9 +159,9 @@ namespace Velletra.Base.Graphics
                     baseMesh.MaxTransformIndexCount = System.Math.Max(baseMesh.MaxTransformIndexCount, meshToAdd.MaxTransformIndexCount);
                 }
             }
+            baseMesh.AddVertices(meshToAdd.Vertices);
             // Called last, after every attribute is appended, so lists the added mesh lacked are
             // brought back to the vertex count.
-            baseMesh.AddVertices(meshToAdd.Vertices);
             baseMesh.EnforceArrayLengthMatching();
         }
 

@@ -60,7 +60,10 @@ namespace Velletra.Base.Graphics
 			// Each index is repeated for position, texture and normal, which assumes the mesh
 			// keeps those lists aligned per vertex; absent lists are left out of the corner.
 			string corner = "{0}" + (mesh.TextureCoordinates != null ? "/{0}" : mesh.Normals != null ? "/" : "") + (mesh.Normals != null ? "/{0}" : "");
-			foreach (var tri in mesh.Faces)
+			// Strips are written as the triangles they make, after the plain faces.
+			var faces = mesh.HasFaces ? new List<Int3>(mesh.Faces) : new List<Int3>();
+			if (mesh.HasFacesStrip) faces.AddRange(MeshOperator.BuildFacesFromFacesStrip(mesh.FacesStrip));
+			foreach (var tri in faces)
 			{
 				o.WriteLine("f " + string.Format(corner, tri.x + 1 + faceOffset) + " " + string.Format(corner, tri.y + 1 + faceOffset) + " " + string.Format(corner, tri.z + 1 + faceOffset));
 			}

@@ -70,8 +70,8 @@ namespace Velletra.Base.Net
 
 		public int PeekChar()
 		{
-			// TestLen(0) throws only when the position is already past the end.
-			TestLen(0);
+			// A peek asks for one byte, so at the end of the span it throws as a read does.
+			TestLen(1);
 			return internalReader.PeekChar();
 		}
 

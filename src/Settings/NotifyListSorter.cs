@@ -37,6 +37,7 @@ namespace Velletra.Base.Settings
             srcList.ItemAddedEvent += ItemAdded;
             srcList.ItemRemovedEvent += ItemRemoved;
             srcList.ItemChangingEvent += SrcListOnItemChangingEvent;
+            srcList.ItemIndexChangedEvent += ItemIndexChanged;
 
             // Hooked after the initial fill, so the first sorter does not trigger a reorder.
             sorter.ChangedEvent += ReOrderList;
@@ -50,7 +51,8 @@ namespace Velletra.Base.Settings
         }
 
         /// <summary>
-        /// A replacement is removed and re-added in sorted position, not kept at its source index.
+        /// A replacement takes its source index while no order is set, else it is re-added in
+        /// sorted position.
         /// </summary>
         private void SrcListOnItemChangingEvent(IReadonlyNotifyList<T> list, T replacement, T prev, int i)
         {
@@ -68,6 +70,15 @@ namespace Velletra.Base.Settings
         private void ItemRemoved(IReadonlyNotifyList<T> notifyList, T item)
         {
             destList.Remove(item);
+        }
+
+        /// <summary>
+        /// With no order set, a move in the source moves the item to the same index; an order keeps
+        /// the view as it is.
+        /// </summary>
+        private void ItemIndexChanged(IReadonlyNotifyList<T> list, T item, int prevIndex, int index)
+        {
+            if (sorter.Value == null) destList.SetIndex(item, index);
         }
 
         private Comparison<T> Cmp()
@@ -101,6 +112,7 @@ namespace Velletra.Base.Settings
             srcList.ItemAddedEvent -= ItemAdded;
             srcList.ItemRemovedEvent -= ItemRemoved;
             srcList.ItemChangingEvent -= SrcListOnItemChangingEvent;
+            srcList.ItemIndexChangedEvent -= ItemIndexChanged;
 
             sorter.ChangedEvent -= ReOrderList;
         }

@@ -37,5 +37,16 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Contains("f 1 2 3", File.ReadAllText(f.Path));
             Assert.Single(ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh.Faces);
         }
+
+        [Fact]
+        public void WritesAStripOnlyComponentAsItsTriangles()
+        {
+            using var f = new TempFile();
+            var model = new Model();
+            var plane = ProceduralMeshCreator.GeneratePlane(new ProceduralPlaneData { Tesselation = new Int2(4, 4) });
+            model.Components.Add(new ModelComponent(MeshOperator.ConvertToTriangleStrips(plane), new MaterialInfo()));
+            ObjWriter.WriteModelsOBJ(new[] { model }, f.Path);
+            Assert.Equal(32, ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh.Faces.Count);
+        }
     }
 }

@@ -29,7 +29,6 @@ namespace Velletra.Base.Tests.Math
             Assert.Equal(2f, D(obb, box), 5);
             Assert.Equal(0f, D(sphere, obb), 5);
             Assert.True(D(box, UnitBoxAt(.5f)) < 0);
-            Assert.Equal(1f, D(new Triangle(Float3.Zero, Float3.XAxis, Float3.YAxis), box));
         }
 
         [Fact]

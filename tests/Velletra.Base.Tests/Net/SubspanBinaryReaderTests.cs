@@ -26,6 +26,7 @@ namespace Velletra.Base.Tests.Net
             Assert.True(((IBinaryReader)sub).IsAtEndOfSpan());
             Assert.Throws<SubspanExceededException>(() => sub.ReadInt32());
             Assert.Throws<SubspanExceededException>(() => sub.ReadByte());
+            Assert.Throws<SubspanExceededException>(() => sub.PeekChar());
             sub.SeekToEndOfSpan();
             Assert.Equal(33, raw.ReadInt32());
             Assert.False(((IBinaryReader)raw).IsAtEndOfSpan());

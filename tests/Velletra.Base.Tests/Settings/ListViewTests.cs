@@ -40,7 +40,11 @@ namespace Velletra.Base.Tests.Settings
             src.Insert(0, "z");
             src[1] = "y";
             Assert.Equal(new[] { "z", "y", "a", "c" }, wrapper.Result);
+            src.SetIndex("z", 3);
+            Assert.Equal(new[] { "y", "a", "c", "z" }, wrapper.Result);
             order.Value = "name";
+            Assert.Equal(new[] { "a", "c", "y", "z" }, wrapper.Result);
+            src.SetIndex("a", 3);
             Assert.Equal(new[] { "a", "c", "y", "z" }, wrapper.Result);
         }
 

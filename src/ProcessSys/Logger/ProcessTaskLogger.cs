@@ -154,15 +154,16 @@ namespace Velletra.Base.ProcessSys.Logger
 					if (dataTrigger.WaitOne(10000))
 					{
 						dataTrigger.Reset();
+						// Read before the drain, so the last drain comes after Shutdown set the field
+						// to null and every line pushed before it is written before exit.
+						bool last = writeQueue == null;
 						while (wq.TryDequeue(out var newProcessTaskLogEntry))
 						{
 							tw.WriteLine(newProcessTaskLogEntry.ToSerializationString());
 						}
 						tw.Flush();
 					
-						// The queue is drained once more after Shutdown sets the field to null, so
-						// pending lines are written before exit.
-						if (writeQueue == null) break;
+						if (last) break;
 					}
 				}
 			}

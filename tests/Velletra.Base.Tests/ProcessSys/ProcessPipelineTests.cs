@@ -47,9 +47,11 @@ namespace Velletra.Base.Tests.ProcessSys
                 pipeline.Enqueue(pt, prio);
             }
             Assert.Equal(5, pipeline.Queue.Count);
+            // Awaited from before the start, since the count may reach 0 on another thread at any time.
+            var drained = pipeline.IncompleteTasks.AwaitPredicate(n => n == 0);
             pipeline.BeginIssuing();
             await Task.WhenAll(handles.Select(h => h.Task)).WaitAsync(GlobalHooks.Timeout);
-            await pipeline.IncompleteTasks.AwaitPredicate(n => n == 0).WaitAsync(GlobalHooks.Timeout);
+            await drained.WaitAsync(GlobalHooks.Timeout);
             Assert.Equal(new[] { 4, 3, 2, 1, 0 }, started);
             Assert.True(maxRunning <= 2);
             Assert.Empty(pipeline.Live);
@@ -71,10 +73,11 @@ namespace Velletra.Base.Tests.ProcessSys
             var later = Job("later", () => ran.Add("later"));
             var lh = later.GenerateHandle();
             pipeline.Enqueue(later);
+            var drained = pipeline.IncompleteTasks.AwaitPredicate(n => n == 0);
             Assert.Equal(1, await lh.Task.WaitAsync(GlobalHooks.Timeout));
             Assert.Equal(ProcessTaskState.Cancelled, released.ProcessState.Value);
             Assert.Equal(new[] { "stale", "later" }, ran);
-            await pipeline.IncompleteTasks.AwaitPredicate(n => n == 0).WaitAsync(GlobalHooks.Timeout);
+            await drained.WaitAsync(GlobalHooks.Timeout);
         }
     }
 }

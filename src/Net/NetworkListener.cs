@@ -148,7 +148,6 @@ namespace Velletra.Base.Net
 			List<Socket> readsockets = new List<Socket>();
 			lock (sockets)
 			{
-
 				//Construct sets
 				foreach (ISocket s in sockets)
 				{

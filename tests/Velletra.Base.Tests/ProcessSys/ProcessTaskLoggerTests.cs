@@ -68,30 +68,18 @@ namespace Velletra.Base.Tests.ProcessSys
             }
         }
 
-        [Fact]
-        public async Task EndLinesAreQueuedBeforeTheAwaitingCallerGoesOn()
+        /// <summary>Runs write against a new logger, shuts it down and reads the file back.</summary>
+        static async Task<ProcessTaskLogReader> WriteThenRead(Func<ProcessTaskLogger, Task> write)
         {
             var path = Path.GetTempFileName();
-            var logger = new ProcessTaskLogger(path);
             try
             {
-                for (int i = 0; i < 5; i++)
-                {
-                    var pt = new ProcessTask<int>("Ended" + i);
-                    pt.Setup(async () => { await Task.Yield(); return i; }, new ProgressStep("Step"));
-                    logger.HookTask(pt);
-                    await pt.Execute().WaitAsync(GlobalHooks.Timeout);
-                }
-            }
-            finally
-            {
-                logger.Shutdown();
-            }
-            try
-            {
+                var logger = new ProcessTaskLogger(path);
+                try { await write(logger); }
+                finally { logger.Shutdown(); }
                 var reader = new ProcessTaskLogReader();
                 await reader.LoadCompleteFile(path).WaitAsync(GlobalHooks.Timeout);
-                Assert.Equal(5, reader.Tasks.Values.Count(t => t.taskName.StartsWith("Ended") && t.endTime != null));
+                return reader;
             }
             finally
             {
@@ -100,33 +88,34 @@ namespace Velletra.Base.Tests.ProcessSys
         }
 
         [Fact]
+        public async Task EndLinesAreQueuedBeforeTheAwaitingCallerGoesOn()
+        {
+            var reader = await WriteThenRead(async logger =>
+            {
+                for (int i = 0; i < 5; i++)
+                {
+                    var pt = new ProcessTask<int>("Ended" + i);
+                    pt.Setup(async () => { await Task.Yield(); return i; }, new ProgressStep("Step"));
+                    logger.HookTask(pt);
+                    await pt.Execute().WaitAsync(GlobalHooks.Timeout);
+                }
+            });
+            Assert.Equal(5, reader.Tasks.Values.Count(t => t.taskName.StartsWith("Ended") && t.endTime != null));
+        }
+
+        [Fact]
         public async Task UnhookStopsDebugOutputForwarding()
         {
-            var path = Path.GetTempFileName();
-            var logger = new ProcessTaskLogger(path);
-            try
+            var reader = await WriteThenRead(logger =>
             {
                 logger.HookAllTasks();
                 DebugOutput.Info("before unhook");
                 logger.UnhookAllTasks();
                 DebugOutput.Info("after unhook");
                 Assert.Null(LoggerTask.LogTask("unhooked"));
-            }
-            finally
-            {
-                logger.Shutdown();
-            }
-            try
-            {
-                var reader = new ProcessTaskLogReader();
-                await reader.LoadCompleteFile(path).WaitAsync(GlobalHooks.Timeout);
-                var messages = reader.Tasks[0].messageEvents.Select(m => m.message).ToList();
-                Assert.Equal(new[] { "before unhook" }, messages);
-            }
-            finally
-            {
-                File.Delete(path);
-            }
+                return Task.CompletedTask;
+            });
+            Assert.Equal(new[] { "before unhook" }, reader.Tasks[0].messageEvents.Select(m => m.message));
         }
     }
 }

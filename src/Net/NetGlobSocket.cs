@@ -10,6 +10,7 @@ namespace Velletra.Base.Net
     /// <summary>
     /// Frames messages as [int32 type][int32 payload length][payload] and rebuilds them from
     /// received chunks, keeping any partial tail in unusedbuffer until the next chunk arrives.
+    /// A received payload may be at most BUFFER_SIZE bytes.
     /// </summary>
     public class NetGlobSocket : INetGlobSocket
     {
@@ -187,6 +188,14 @@ namespace Velletra.Base.Net
                 return false;
             }
             
+            // A payload over BUFFER_SIZE is refused rather than buffered. The SocketException ends a
+            // TCP connection as a failed receive does; UDP drops the rest of the datagram.
+            if (size > BUFFER_SIZE)
+            {
+                DebugOutput.Error("Network receive error: glob size " + size.ToString() + " for type " + type.ToString() + " exceeds " + BUFFER_SIZE.ToString() + " bytes.");
+                throw new SocketException((int)SocketError.MessageSize);
+            }
+
             if (size > bytesavail - 2 * sizeof(int)) //dont have full glob available, save unused and leave
             {
                 //save unall bytes, into temp buffer

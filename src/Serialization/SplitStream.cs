@@ -43,7 +43,7 @@ namespace Velletra.Base.Serialization
         /// </summary>
         public override long Seek(long offset, SeekOrigin origin)
         {
-            if (origin == SeekOrigin.Current && offset >= 0)
+            if (origin == SeekOrigin.Current)
             {
                 if (offset == 0)
                     return position;
@@ -82,7 +82,7 @@ namespace Velletra.Base.Serialization
                 return this.position;
             }
 
-            // Reached for a negative offset with SeekOrigin.Current, and the position is returned
+            // Reached only for an origin outside SeekOrigin's values, and the position is returned
             // unchanged.
             return position;
         }

@@ -114,9 +114,8 @@ public static class StreamExtensions
             await StreamToStreamAsync(stream, memStream, pf);
         }
         
-        // GetBuffer returns the internal array, which can be longer than the bytes written.
-        // Callers must not assume Length equals the data size.
-        return memStream.GetBuffer();
+        // ToArray holds only the bytes written; GetBuffer's internal array can be longer.
+        return memStream.ToArray();
     }
 
 

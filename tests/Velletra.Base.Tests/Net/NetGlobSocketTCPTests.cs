@@ -53,6 +53,26 @@ namespace Velletra.Base.Tests.Net
         }
 
         [Fact]
+        public void PayloadOverBufferSizeEndsTheConnectionUndelivered()
+        {
+            StartListenerThread();
+            int got = 0, killed = 0;
+            var listener = Listener(NewSet());
+            listener.NewTCPConnection += s =>
+            {
+                Own(s.Dispose);
+                s.SocketConnectionKilled += _ => Interlocked.Increment(ref killed);
+                s.GetReceiveEvent<Msg>().Event += (m, a, p) => Interlocked.Increment(ref got);
+            };
+            int port = listener.AwaitConnectionsOn(TCPListener.PortScanForAvailability(45000, 500));
+            var client = Tcp(NewSet());
+            Assert.True(client.ConnectTo(IPAddress.Loopback, port));
+            client.SendGlob(new Msg { A = 1, S = new string('x', 5_000_000) });
+            WaitFor(() => Volatile.Read(ref killed) == 1);
+            Assert.Equal(0, got);
+        }
+
+        [Fact]
         public void FailedSendsReportTheDeadPeerOnceAndClosedPortRefusesConnect()
         {
             var set = NewSet();

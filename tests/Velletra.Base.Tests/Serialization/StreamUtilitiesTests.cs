@@ -41,6 +41,7 @@ namespace Velletra.Base.Tests.Serialization
             Assert.Equal(30, s.Read(buf, 0, 30));
             Assert.Equal(60, s.Seek(60, SeekOrigin.Begin)); // skipped bytes still reach the outputs
             Assert.Throws<NotSupportedException>(() => s.Seek(10, SeekOrigin.Begin));
+            Assert.Throws<NotSupportedException>(() => s.Seek(-10, SeekOrigin.Current));
             Assert.Equal(100, s.Seek(0, SeekOrigin.End));
             Assert.Equal(0, s.Read(buf, 0, 30));
             Assert.Equal(Bytes, o1.ToArray());
@@ -63,6 +64,7 @@ namespace Velletra.Base.Tests.Serialization
             capped = new MemoryStream();
             await new MemoryStream(Bytes).StreamToStreamAsyncWithMaxLength(capped, 40, null);
             Assert.Equal(Bytes.Take(40), capped.ToArray());
+            Assert.Equal(Bytes, await new BufferedStream(new MemoryStream(Bytes)).GetStreamByteBufferAsync(0, null));
         }
 
         [Fact]

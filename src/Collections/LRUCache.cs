@@ -61,7 +61,9 @@ namespace Velletra.Base.Collections
             int id = lruList.First.Value.Id;
 
             //Get the head of the lru list
-            if (lruEntries[id].Data != null)
+            // The evicted data's mapping is removed only if it still names this slot, not a newer one.
+            int mapped;
+            if (lruEntries[id].Data != null && cachedData.TryGetValue(lruEntries[id].Data, out mapped) && mapped == id)
                 cachedData.Remove(lruEntries[id].Data);
 
             // The new mapping is written after the evicted data's mapping is removed; storing data

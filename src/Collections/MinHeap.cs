@@ -98,9 +98,8 @@ namespace Velletra.Base.Collections
 
         public bool Find(System.Predicate<double> keyPredicate, out T foundValue)
         {
-            // Scans the whole backing list, including leftover entries past heapLength, so it can
-            // match values already popped or cleared.
-            var found = heapdata.FirstOrDefault(k => k != null && keyPredicate(k.Key));
+            // Scans only the live entries; leftovers at or past heapLength were popped or cleared.
+            var found = heapdata.Take(heapLength).FirstOrDefault(k => k != null && keyPredicate(k.Key));
             if (found != null)
             {
                 foundValue = found.Value;
@@ -115,7 +114,7 @@ namespace Velletra.Base.Collections
 
         public bool FindValue(System.Predicate<T> valuePred)
         {
-            var found = heapdata.FirstOrDefault(k => k != null && valuePred(k.Value));
+            var found = heapdata.Take(heapLength).FirstOrDefault(k => k != null && valuePred(k.Value));
             if (found != null)
                 return true;
 

@@ -237,6 +237,10 @@ namespace Velletra.Base.Collections
                         var nextParenOpen = str.IndexOfOrEnd('{', startIndex);
                         var nextParenClosed = str.IndexOfOrEnd('}', startIndex);
 
+                        //If the brace close is the end of the string, we have a mismatch brace.  Throw
+                        if (nextParenClosed == str.Length)
+                            throw new FormatException("Mismatched Braces in '" + str + "'.");
+
                         //If we find a closing brace before an opening one.
                         if (nextParenClosed < nextParenOpen)
                         {

@@ -20,8 +20,8 @@ namespace Velletra.Base.Collections
 
 		public void Dispose()
 		{
-			// Disposing twice pushes the same buffer twice, so two later Get calls would share one
-			// array.
+			// Disposing twice pushes the buffer only once, since Release skips a buffer already
+			// waiting in the pool.
 			pool.Release(this);
 		}
 	}
@@ -57,7 +57,8 @@ namespace Velletra.Base.Collections
 					available.Add(pb.Buf.Length, new Stack<PooledBuffer>());
 
 				// Stack next waiting resource of this length to be restocked
-				available[pb.Buf.Length].Push(pb);
+				if (!available[pb.Buf.Length].Contains(pb))
+					available[pb.Buf.Length].Push(pb);
 			}
 		}
 

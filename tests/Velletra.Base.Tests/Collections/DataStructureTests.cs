@@ -12,6 +12,8 @@ namespace Velletra.Base.Tests.Collections
             var heap = new MinHeap<string>();
             foreach (var (k, v) in new[] { (5.0, "e"), (1.0, "a"), (3.0, "c"), (4.0, "d"), (2.0, "b") }) heap.Insert(k, v);
             Assert.Equal("abcde", string.Concat(Enumerable.Range(0, 5).Select(_ => heap.Pop())));
+            Assert.False(heap.FindValue(v => v == "e"));
+            Assert.False(heap.Find(k => k > 0, out _));
             var counted = new CountedSet<string>();
             counted.Insert("x");
             counted.Insert("x");
@@ -36,7 +38,9 @@ namespace Velletra.Base.Tests.Collections
             var pool = new BufferPool();
             var first = pool.Get(8);
             first.Dispose();
+            first.Dispose();
             Assert.Same(first.Buf, pool.Get(8).Buf);
+            Assert.NotSame(first.Buf, pool.Get(8).Buf);
         }
     }
 }

@@ -101,8 +101,7 @@ namespace Velletra.Base.Settings
             {
                 if (!liveAsyncTask.IsCompleted)
                 {
-                    // The cancelled token is never handed to asyncTranslate, so this does not stop
-                    // a running translation. Its result can still overwrite a newer one.
+                    // The running translation is not stopped, but its result is dropped.
                     cancelTokenSrc.Cancel();
                 }
 
@@ -117,9 +116,11 @@ namespace Velletra.Base.Settings
 
         private async Task UpdateMe(Ti val)
         {
+            var token = cancelTokenSrc.Token;
             try
             {
                 var theVal = await asyncTranslate(val);
+                token.ThrowIfCancellationRequested();
 
                 var old = internalValue;
 

@@ -1,16 +1,19 @@
 using Velletra.Base.Math;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Velletra.Base.Settings
 {
     /// <summary>
     /// Eagerly starts an async translation of the wrapped setting. Value is default(To) until the
-    /// first translation completes.
+    /// first translation completes. Only the latest started translation may set the value.
     /// </summary>
     public class AsyncTranslatingSetting<Ti, To> : IReadonlySetting<To>
     {
         private To internalValue;
+        private Ti lastSourceValue;
+        private int updateCount;
         private readonly CountedBool internalHooked = new CountedBool();
 
         public void NotifyChanged()
@@ -27,6 +30,9 @@ namespace Velletra.Base.Settings
                 if (internalHooked.Set())
                 {
                     wrappedSetting.ChangedEvent += WrappedSettingOnChangedEvent;
+
+                    // Source changes made while nobody listened were not seen.
+                    MaybeUpdateMe();
                 }
             }
             remove
@@ -41,14 +47,16 @@ namespace Velletra.Base.Settings
 
         private void WrappedSettingOnChangedEvent(Ti newValue, Ti oldValue)
         {
-            // Each source change starts its own translation with no ordering, so a slow older
-            // translation can finish last and win.
+            // Each source change starts its own translation; a slower older one is dropped.
             UpdateMe(newValue);
         }
 
         public To Value { 
             get
             {
+                // While unhooked, a read starts a translation for a changed source and still
+                // returns the last completed result.
+                if (!internalHooked.IsSet) MaybeUpdateMe();
                 return internalValue;
             }
         }
@@ -72,11 +80,22 @@ namespace Velletra.Base.Settings
             UpdateMe(setting.Value);
         }
 
+        private void MaybeUpdateMe()
+        {
+            var curVal = wrappedSetting.Value;
+            if (!Equals(curVal, lastSourceValue)) UpdateMe(curVal);
+        }
+
         private async Task UpdateMe(Ti val)
         {
+            lastSourceValue = val;
+            var mine = Interlocked.Increment(ref updateCount);
             try
             {
                 var theVal = await asyncTranslate(val);
+
+                // A translation started later has replaced this one.
+                if (mine != updateCount) return;
 
                 var old = internalValue;
 

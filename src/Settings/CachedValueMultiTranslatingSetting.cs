@@ -24,6 +24,8 @@ namespace Velletra.Base.Settings
                 // The source settings are hooked only while there is at least one listener.
                 if (internalHooked.Set())
                 {
+                    // Seeds the cache, so the first change is compared against the current value.
+                    internalValue = translateOut(wrappedSetting1.Value, wrappedSetting2.Value);
                     wrappedSetting1.ChangedEvent += WrappedSetting1OnChangedEvent;
                     wrappedSetting2.ChangedEvent += WrappedSetting2OnChangedEvent;
                 }
@@ -42,8 +44,7 @@ namespace Velletra.Base.Settings
 
         private void WrappedSetting1OnChangedEvent(Ti1 newValue, Ti1 oldValue)
         {
-            // internalValue is written only by these handlers. The first change after hooking
-            // compares against default(To) or a stale value, which can raise a spurious event.
+            // internalValue is seeded on hooking and then written only by these handlers.
             var old = internalValue;
 
             var val = translateOut(newValue, wrappedSetting2.Value);

@@ -72,8 +72,9 @@ namespace Velletra.Base.Settings
             {
                 ((NotifyDictionary<K, T>)dest[oldGroup]).Remove(key);
 
-                // Empty groups are dropped so Result never lists a group with no members.
-                if (dest[oldGroup].Count == 0)
+                // Empty groups are dropped so Result never lists a group with no members; a group
+                // the key stays in keeps its sub-dictionary.
+                if (dest[oldGroup].Count == 0 && !Equals(oldGroup, group))
                 {
                     dest.Remove(oldGroup);
                 }

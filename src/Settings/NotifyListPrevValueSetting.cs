@@ -29,11 +29,11 @@ namespace Velletra.Base.Settings
 			list.ItemChangedEvent += ListOnItemChangedEvent; 
 			list.ItemIndexChangedEvent += ListOnItemIndexChangedEvent;
 			list.ItemRemovedEvent += ListOnItemRemovedEvent;
+			UpdatePrevValue();
 		}
 		
 		/// <summary>
-		/// Nothing is computed at construction, so the setting stays default until the list raises
-		/// its first event.
+		/// The setting is computed at construction, and again on each list event.
 		/// </summary>
 		private void ListOnItemRemovedEvent(IReadonlyNotifyList<T> list, T item)
 		{

@@ -32,7 +32,8 @@ namespace Velletra.Base.Settings
 			// Existing items are copied after the handlers are attached, in source order.
 			foreach (var i in src)
 			{
-				convertedItems[i] = converter(i);
+				if (!convertedItems.ContainsKey(i))
+					convertedItems[i] = converter(i);
                 destList.Add(convertedItems[i]);
             }
 		}
@@ -64,18 +65,21 @@ namespace Velletra.Base.Settings
 
 		private void SrcOnItemAddedEvent(IReadonlyNotifyList<T1> list, T1 item, int index)
 		{
-			convertedItems[item] = converter(item);
+			if (!convertedItems.ContainsKey(item))
+				convertedItems[item] = converter(item);
 			
 			destList.Insert(index, convertedItems[item]);
         }
 
         private void SrcOnItemRemovedEvent(IReadonlyNotifyList<T1> list, T1 item)
 		{
-			// The cache entry is dropped only after the converted item leaves the destination.
+			// The cache entry is dropped only after the last copy of the converted item leaves the
+			// destination.
 			if (convertedItems.ContainsKey(item) && destList.Contains(convertedItems[item]))
 			{
 				destList.Remove(convertedItems[item]);
-				convertedItems.Remove(item);
+				if (!destList.Contains(convertedItems[item]))
+					convertedItems.Remove(item);
             }
 		}
 

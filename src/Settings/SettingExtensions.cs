@@ -117,9 +117,12 @@ namespace Velletra.Base.Settings
 					innerTcs?.SetException(e);
 				}
 			};
+			var task = tcs.Task;
 			val.ChangedEvent += del;
+			// Checks again once subscribed, so a change made just before the subscription is not missed.
+			del(val.Value, default);
 
-			return tcs.Task;
+			return task;
 		}
 
 

@@ -19,6 +19,18 @@ namespace Velletra.Base.Tests.Settings
             Assert.False(task.IsCompleted);
             s.Value = 3;
             Assert.Equal(3, task.Result);
+            var early = new ChangesWhenHooked().AwaitPredicate(x => x > 2);
+            Assert.True(early.IsCompletedSuccessfully);
+            Assert.Equal(3, early.Result);
+        }
+
+        // Its value changes as a handler is added, as when another thread sets it between
+        // AwaitPredicate's first check and its subscription.
+        private class ChangesWhenHooked : IReadonlySetting<int>
+        {
+            public int Value { get; private set; } = 1;
+            public string Identifier => null;
+            public event SettingChangeEvent<int> ChangedEvent { add { Value = 3; } remove { } }
         }
 
         [Fact]
@@ -49,6 +61,35 @@ namespace Velletra.Base.Tests.Settings
             using (lazy.Hook(v => log.Add(v))) { s.Value = 3; }
             Assert.Equal(new[] { 6, 4 }, log);
         }
+
+        // Runs off the test's sync context, so each result applies as its translation completes.
+        [Fact]
+        public void AsyncTranslationsKeepOnlyTheLatestResult() => Task.Run(() =>
+        {
+            var s = new Setting<int>(0);
+            var lazyRuns = new Dictionary<int, TaskCompletionSource<int>>();
+            var eagerRuns = new Dictionary<int, TaskCompletionSource<int>>();
+            Func<int, Task<int>> Pending(Dictionary<int, TaskCompletionSource<int>> runs) =>
+                x => (runs[x] = new TaskCompletionSource<int>()).Task;
+            var lazy = new AsyncLazyTranslatingSetting<int, int>(s, Pending(lazyRuns));
+            var eager = new AsyncTranslatingSetting<int, int>(s, Pending(eagerRuns));
+            using (lazy.Hook(v => { }))
+            using (eager.Hook(v => { }))
+            {
+                s.Value = 1;
+                s.Value = 2;
+                lazyRuns[2].SetResult(20);
+                eagerRuns[2].SetResult(20);
+                lazyRuns[1].SetResult(10);
+                eagerRuns[1].SetResult(10);
+            }
+            Assert.Equal(20, lazy.Value);
+            Assert.Equal(20, eager.Value);
+            s.Value = 3;
+            Assert.Equal(20, eager.Value);
+            eagerRuns[3].SetResult(30);
+            Assert.Equal(30, eager.Value);
+        }).GetAwaiter().GetResult();
 
         [Fact]
         public void TimeSinceTextsFollowTheTimeSetting()

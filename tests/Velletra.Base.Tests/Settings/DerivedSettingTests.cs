@@ -54,7 +54,11 @@ namespace Velletra.Base.Tests.Settings
                 wrapped.RewrapSetting(b);
                 a.Value = 5;
             }
-            Assert.Equal("half 1|half 2|pair (1, 2)<-(4, 1)|and False|dep 2|dep 10|wrapped 2<-0", string.Join("|", log));
+            using (new CachedValueMultiTranslatingSetting<int, int, int>(a, b, (x, y) => x * y).Hook(v => log.Add($"product {v}")))
+            {
+                b.Value = 0;
+            }
+            Assert.Equal("half 1|half 2|pair (1, 2)<-(4, 1)|and False|dep 2|dep 10|wrapped 2<-0|product 0", string.Join("|", log));
             Assert.True(CombiningSettingsHelpers.CombiningAnd().Value);
         }
     }

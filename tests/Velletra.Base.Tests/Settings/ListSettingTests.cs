@@ -55,6 +55,7 @@ namespace Velletra.Base.Tests.Settings
         {
             var l = new NotifyList<string>(new[] { "a", "b" });
             var prev = new NotifyListPrevValueSetting<string>("b", l);
+            Assert.Equal("a", prev.PrevValueSetting.Value);
             l.Insert(1, "z");
             Assert.Equal("z", prev.PrevValueSetting.Value);
             l.Remove("b");

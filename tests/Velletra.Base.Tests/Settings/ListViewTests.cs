@@ -25,6 +25,11 @@ namespace Velletra.Base.Tests.Settings
             Assert.Equal(new[] { "a", "bb", "ccc", "dd" }, sorted.Result);
             Assert.Equal(new[] { "CCC", "A", "BB", "DD" }, mapped.Result);
             Assert.Equal(new[] { "ccc!", "a!", "bb!", "dd!" }, translated.Result);
+            var boxed = new NotifyListTranslator<string, string[]>(src, s => new[] { s });
+            src.Add("a");
+            src.Remove("a");
+            src.Remove("a");
+            Assert.Equal(new[] { "ccc", "bb", "dd" }, boxed.Result.Select(x => x[0]));
             var range = new NotifyListRangeGrabberDelayed<string>(new NotifyList<string>(new[] { "a", "b", "c", "d" }),
                 new Setting<Int2>(new Int2(1, 3)), null);
             Assert.Equal(new[] { "b", "c" }, range.Result);

@@ -28,6 +28,9 @@ namespace Velletra.Base.Tests.Settings
             Assert.Equal(new[] { "add a=1", "change a=2 old 1", "add b=3", "remove a=2" }, ev);
             Assert.Equal("b:b3", Show(translated.Result));
             Assert.Equal(new[] { false }, grouped.Result.Keys);
+            var odd = grouped.Result[false];
+            d["b"] = 5;
+            Assert.Equal("b:5", Show(odd));
 
             var modifier = new ReadonlyNotifyDictionaryModifier<string, int>(new NotifyDictionary<string, int> { { "a", 1 }, { "b", 2 } });
             modifier.RemoveElement("a");

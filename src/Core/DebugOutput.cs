@@ -134,10 +134,10 @@ namespace Velletra.Base.Core
 	public static class StackedDebugOutput
 	{
 		/// <summary>
-		/// Depth per category; the dictionary has no locking, so pushes and pops on one category
-		/// are expected to come from one thread.
+		/// Depth per category; the dictionary is safe across threads, but pushes and pops on one
+		/// category are expected to come from one thread.
 		/// </summary>
-		static Dictionary<string, int> StackDepth = new Dictionary<string, int>( );
+		static ConcurrentDictionary<string, int> StackDepth = new ConcurrentDictionary<string, int>( );
 
 		public static void Out ( string category, string message )
 		{
@@ -709,7 +709,7 @@ namespace Velletra.Base.Core
 		}
 
 		/// <summary>
-		/// Take yields the oldest entries in the queue, not the newest, despite the method name.
+		/// Runs act on the newest count entries in the queue, oldest of them first.
 		/// </summary>
 		public void ForEachLastEntry ( string category, int count, Action<string> act )
 		{
@@ -717,7 +717,7 @@ namespace Velletra.Base.Core
 			if ( null == entry )
 				return;
 
-			entry.Take( count ).ToList( ).ForEach( act );
+			entry.TakeLast( count ).ToList( ).ForEach( act );
 		}
 
 		void DebugOutput_MessageEvent ( string category, string message )

@@ -126,7 +126,7 @@ namespace Velletra.Base.Core
 
 			// Turn the anchor into a directory if it isn't already
 			if (!System.IO.Directory.Exists(anchor))
-				anchor = System.IO.Path.GetFullPath(System.IO.Path.GetDirectoryName(anchor)); // Do this early in case we have a directory-climb
+				anchor = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(anchor)); // Do this early in case we have a directory-climb
 
 			// Absolute path option check
 			if (System.IO.Path.IsPathRooted(target))

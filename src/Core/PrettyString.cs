@@ -84,7 +84,7 @@ namespace Velletra.Base.Core
 			}
 			else if (val.Days > 365)
 			{
-				double cday = 365 * 2;
+				double cday = 365 * 2 + 1;
 				TimeSpan nextBreak = TimeSpan.FromDays(cday);
 				secondsUntilChange = (nextBreak - val).TotalSeconds;
 
@@ -128,7 +128,7 @@ namespace Velletra.Base.Core
 			}
 			else
 			{
-				TimeSpan nextBreak = TimeSpan.FromSeconds(5);
+				TimeSpan nextBreak = TimeSpan.FromSeconds(10);
 				secondsUntilChange = (nextBreak - val).TotalSeconds;
 
 				return $"now";

@@ -196,9 +196,9 @@ namespace Velletra.Base.Core
             }
             set
             {
-                // This compares with the cached field and not the registry, so setting the same
-                // value after a cache reset writes again.
-                if (value != dataPathOverride)
+                // The comparison reads through the getter, so the cache is loaded before the write
+                // happens.
+                if (value != DataPathOverride)
                 {
                     try
                     {
@@ -244,7 +244,8 @@ namespace Velletra.Base.Core
             if (RegKeySource == null)
                 return;
 
-            Registry.SetValue(RegKeySource, "DataPathOverride", v);
+            // The registry takes no null value; a blank one reads back as no override.
+            Registry.SetValue(RegKeySource, "DataPathOverride", v ?? "");
         }
     }
 }

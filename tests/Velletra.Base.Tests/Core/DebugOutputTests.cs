@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -15,8 +16,12 @@ namespace Velletra.Base.Tests.Core
 {
     /// <summary>
     /// Tests that listen on DebugOutput's static event or swap Console/Trace output share this collection.
-    /// Other tests may write to DebugOutput at any time, so every test uses categories of its own.
+    /// Other tests may write to DebugOutput at any time, so every test uses categories of its own. The
+    /// collection runs alone, so its floods of messages reach no other test's listener.
     /// </summary>
+    [CollectionDefinition("DebugOutput", DisableParallelization = true)]
+    public class DebugOutputCollection { }
+
     [Collection("DebugOutput")]
     public class DebugOutputTests
     {
@@ -46,6 +51,9 @@ namespace Velletra.Base.Tests.Core
             }
             finally { mem.Shutdown(); }
             Assert.Equal(new[] { "2", "3" }, mem.GetLog("c"));
+            var last = new List<string>();
+            mem.ForEachLastEntry("c", 1, last.Add);
+            Assert.Equal(new[] { "3" }, last);
             Assert.Equal(new[] { "y", "z" }, mem.GetLog("g9b"));
             Assert.Null(mem.GetLog("none9"));
         }
@@ -76,6 +84,23 @@ namespace Velletra.Base.Tests.Core
             Assert.Contains(Pair.Make("d9", "dout"), got);
 #endif
             Assert.Equal(new[] { "outer", "\tinner", "\ttraced", "} st9", "after" }, got.Where(p => p.A == "st9").Select(p => p.B));
+
+            // Threads pushing and popping categories of their own share one depth table.
+            Exception failed = null;
+            var threads = new[] { "p9a", "p9b", "p9c", "p9d" }.Select(t => new Thread(() =>
+            {
+                try
+                {
+                    for (int i = 0; i < 20000; i++)
+                        StackedDebugOutput.PushOut(t + i, "").Dispose();
+                }
+                catch (Exception e) { failed = e; }
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+            Assert.Null(failed);
+            var depths = (IDictionary<string, int>)typeof(StackedDebugOutput).GetField("StackDepth", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Equal(80000, depths.Count(p => p.Key.StartsWith("p9") && p.Value == 0));
         }
 
         [Fact]

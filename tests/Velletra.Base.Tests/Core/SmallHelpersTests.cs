@@ -35,6 +35,10 @@ namespace Velletra.Base.Tests.Core
                 Assert.Equal("15 seconds", TimeSpan.FromSeconds(12).ToPrettyTimeOffset(out double next));
                 Assert.Equal(8, next, 6);
                 Assert.Equal("now", TimeSpan.FromSeconds(3).ToPrettyTimeOffset(out _));
+                Assert.Equal("now", TimeSpan.FromSeconds(7).ToPrettyTimeOffset(out next));
+                Assert.Equal(3, next, 6);
+                Assert.Equal("1 year", TimeSpan.FromDays(730.5).ToPrettyTimeOffset(out next));
+                Assert.Equal(43200, next, 6);
                 Assert.Equal("2 years", TimeSpan.FromDays(1000).ToPrettyTimeOffset(out _));
                 Assert.Equal("1.500 km", 1500f.ToPrettyLength(false));
                 Assert.Equal("Hello World", "HelloWorld".WithSpacesBeforeCapitals());
@@ -63,6 +67,7 @@ namespace Velletra.Base.Tests.Core
                 Assert.True(File.Exists(Path.Combine(dir, "dst", "sub", "a.png")));
                 Assert.Equal(Path.Combine(dir, "dst", "sub", "a.png"),
                     FileHelpers.SearchForFileGivenAnchorAndTargetPaths(Path.Combine(dir, "dst", "m.obj"), "/elsewhere/sub/a.png"));
+                Assert.Null(FileHelpers.SearchForFileGivenAnchorAndTargetPaths("m.obj", Path.GetRandomFileName()));
                 FileHelpers.ClearDirectory(dir);
                 Assert.Empty(Directory.GetFileSystemEntries(dir));
             }

@@ -57,10 +57,10 @@ namespace Velletra.Base.ProcessSys
                     return Process(k, feedback);
                 }, step);
                 // Fires once the last consumer handle is released, taking the entry out of the
-                // cache.
+                // cache if it is still this task's.
                 pt.TaskReleasedEvent += delegate
                 {
-                    PtOnTaskReleasedEvent(k);
+                    PtOnTaskReleasedEvent(k, pt);
                 };
                 pipeline.Enqueue(pt, priority);
                 // Caching after enqueueing does no harm, because the caller holds this lock across
@@ -70,13 +70,14 @@ namespace Velletra.Base.ProcessSys
             }
         }
 
-        private void PtOnTaskReleasedEvent(K k)
+        private void PtOnTaskReleasedEvent(K k, ProcessTask<V> pt)
         {
             lock (this)
             {
                 ppsLog?.Messages.DInfo($"Release: {k}");
                 var ptr = taskCache.TryGetValue(k, out var ptcached);
-                if (ptr)
+                // After a Flush or release the key may hold a newer task, which is left alone.
+                if (ptr && ptcached == pt)
                 {
                     // Only a successful result is released; a faulted or cancelled task has none.
                     if (ptcached.Task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)

@@ -15,8 +15,9 @@ public static class SchedulerExtensions
 		bool done = false;
 		scheduler.InsertTaskImmediate(()=>
 		{
-			action?.Invoke();
-			done = true;
+			// Set also when the action throws, so the caller does not wait forever.
+			try { action?.Invoke(); }
+			finally { done = true; }
 		}, taskName);
 		while (!done)
 			System.Threading.Thread.Sleep(10);
@@ -81,8 +82,11 @@ public static class SchedulerExtensions
 		{
 			// The continuation runs on whatever thread completes the task. Only a successful
 			// result is sent back through the scheduler. Faults and cancellation complete the task
-			// directly.
-			action().ContinueWith((task) =>
+			// directly, as does an exception the function throws before it returns a task.
+			Task started;
+			try { started = action(); }
+			catch (Exception e) { tcs.TrySetException(e); return; }
+			started.ContinueWith((task) =>
 			{
 				if(task.IsCanceled)
 					tcs.TrySetCanceled();
@@ -101,7 +105,10 @@ public static class SchedulerExtensions
 		var tcs = new TaskCompletionSource<T>();
 		scheduler.InsertTaskImmediate(() =>
 		{
-			action().ContinueWith((task) =>
+			Task<T> started;
+			try { started = action(); }
+			catch (Exception e) { tcs.TrySetException(e); return; }
+			started.ContinueWith((task) =>
 			{
 				if(task.IsCanceled)
 					tcs.TrySetCanceled();

@@ -74,12 +74,15 @@ namespace Velletra.Base.ProcessSys.Logger
 			using (FileStream fs = File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				TextReader tr = new StreamReader(fs, Encoding.UTF8);
+				var pending = new StringBuilder();
 				
 				try
 				{
 					while (!shutdown)
 					{
-						var l = await tr.ReadLineAsync();
+						// The writer may flush part of a line, so a live read takes a line only once its
+						// line break is written.
+						var l = waitForMore ? ReadWholeLine(tr, pending) : await tr.ReadLineAsync();
 						
 						if (l == null)
 						{
@@ -106,6 +109,22 @@ namespace Velletra.Base.ProcessSys.Logger
 			}
 		}
 		
+		/// <summary>
+		/// Gives the next line whose line break has been read, or null, keeping a part read so far
+		/// in pending.
+		/// </summary>
+		static string ReadWholeLine(TextReader tr, StringBuilder pending)
+		{
+			for (int c; (c = tr.Read()) >= 0; pending.Append((char)c))
+			{
+				if (c != '\n') continue;
+				var l = pending.ToString().TrimEnd('\r');
+				pending.Clear();
+				return l;
+			}
+			return null;
+		}
+		
 		private void AggregateLine(ProcessTaskLogEntry e)
 		{
 			if (e.beginTask != null)
@@ -129,15 +148,14 @@ namespace Velletra.Base.ProcessSys.Logger
 					
 					// Finish loading the task: we're done; let's wrap it up.
 					var currentProcessStack = process.progressRoots.LastOrDefault();
-					// Ends every still-open step down the last branch, using the reader's clock
-					// rather than the log time.
+					// Ends every still-open step down the last branch at the task's logged end time.
 					if (currentProcessStack != null && currentProcessStack.endTime?.Value != null)
 					{ currentProcessStack = null; }
 				
 					while (currentProcessStack != null)
 					{
 						currentProcessStack.endProgress.Value = 1;
-						currentProcessStack.endTime.Value = DateTimeCache.UtcNow;
+						currentProcessStack.endTime.Value = e.endTask.timeUtc;
 						
 						currentProcessStack = currentProcessStack.children.LastOrDefault();
 						if (currentProcessStack != null && currentProcessStack.endTime?.Value != null)

@@ -75,7 +75,7 @@ namespace Velletra.Base.ProcessSys.Logger
 			
 			Push(new ProcessTaskLogEntry() { beginTask = new TaskBegin() { taskId = taskId, timeUtc = DateTimeCache.UtcNow, taskName = pt.ProcessName}});
 
-			var messageBind = pt.Messages.Messages.BindEndOfList(mr =>
+			var messageBind = pt.Messages.Messages.BindListSequence(mr =>
 			{
 				var d = new ProcessTaskLogEntry();
 

@@ -52,6 +52,17 @@ namespace Velletra.Base.Tests.ProcessSys
             Assert.Equal("v7", await h4.Task.WaitAsync(GlobalHooks.Timeout));
             Assert.Equal(2, store.Processed);
             h4.Release();
+
+            // An old handle released after a Flush leaves the key's new entry and its result alone.
+            var store3 = new Store(pipeline);
+            var old = store3.Request(5, "old");
+            store3.Flush();
+            var renewed = store3.Request(5, "new");
+            store3.Gate.SetResult(true);
+            Assert.Equal("v5", await renewed.Task.WaitAsync(GlobalHooks.Timeout));
+            old.Release();
+            Assert.Empty(store3.Released);
+            Assert.Same(renewed.Task, store3.Request(5, "shared").Task);
         }
     }
 }

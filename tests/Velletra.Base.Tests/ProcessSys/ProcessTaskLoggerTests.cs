@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
 using Velletra.Base.Core;
 using Velletra.Base.ProcessSys;
@@ -101,6 +102,62 @@ namespace Velletra.Base.Tests.ProcessSys
                 }
             });
             Assert.Equal(5, reader.Tasks.Values.Count(t => t.taskName.StartsWith("Ended") && t.endTime != null));
+        }
+
+        [Fact]
+        public async Task HookTaskLogsMessagesFromBeforeTheHook()
+        {
+            var reader = await WriteThenRead(async logger =>
+            {
+                var pt = new ProcessTask<int>("Early");
+                pt.Setup(() => Task.FromResult(1), new ProgressStep("Step"));
+                pt.Messages.Info("first");
+                pt.Messages.Info("second");
+                logger.HookTask(pt);
+                await pt.Execute().WaitAsync(GlobalHooks.Timeout);
+            });
+            var task = reader.Tasks.Values.Single(t => t.taskName == "Early");
+            Assert.Equal(new[] { "first", "second" }, task.messageEvents.Select(m => m.message));
+        }
+
+        [Fact]
+        public async Task LiveReaderWaitsForWholeLinesAndEndsOpenStepsAtTheLoggedTime()
+        {
+            var path = Path.GetTempFileName();
+            var end = new DateTime(2020, 1, 2, 3, 4, 5, DateTimeKind.Utc);
+            string Line(ProcessTaskLogEntry e) => e.ToSerializationString() + "\n";
+            var bytes = Encoding.UTF8.GetBytes(Line(new ProcessTaskLogEntry { beginTask = new TaskBegin { taskId = 1, timeUtc = end, taskName = "Split" } })
+                + Line(new ProcessTaskLogEntry { progress = new ProgressEvent { taskId = 1, timeUtc = end, progressStackString = "Open" } })
+                + Line(new ProcessTaskLogEntry { endTask = new TaskEnd { taskId = 1, timeUtc = end } }));
+            var live = new ProcessTaskLogReader();
+            async Task Until(Func<bool> done)
+            {
+                var deadline = DateTime.UtcNow + GlobalHooks.Timeout;
+                while (!done() && DateTime.UtcNow < deadline)
+                    await Task.Delay(20);
+            }
+            try
+            {
+                using (var fs = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.Read))
+                {
+                    // The writer has flushed the begin line and the start of the progress line.
+                    int cut = Array.IndexOf(bytes, (byte)'\n') + 6;
+                    fs.Write(bytes, 0, cut);
+                    fs.Flush();
+                    live.LoadLiveFile(path);
+                    await Until(() => live.Tasks.ContainsKey(1));
+                    fs.Write(bytes, cut, bytes.Length - cut);
+                }
+                await Until(() => live.Tasks[1].endTime != null);
+                var open = Assert.Single(live.Tasks[1].progressRoots);
+                Assert.Equal("Open", open.StepName);
+                Assert.Equal(end, open.endTime.Value);
+            }
+            finally
+            {
+                live.Shutdown();
+                File.Delete(path);
+            }
         }
 
         [Fact]

@@ -27,6 +27,8 @@ namespace Velletra.Base.Tests.Scheduler
                 Assert.Equal(7, Within(s.InsertAsAsyncTaskImmediate(async () => { await Task.Yield(); return 7; })));
                 Assert.True(s.InsertAsAsyncTaskImmediate(() => Task.Delay(10)).Wait(Limit));
                 Assert.Equal(3, Within(s.InsertAsSyncTaskImmediate(() => 3)));
+                // A throwing action still lets the waiting caller go on.
+                Assert.True(Task.Run(() => s.InsertTaskImmediateAndWait(() => throw new InvalidOperationException())).Wait(Limit));
             }
             finally { s.StopSchedulerThread(); }
         }
@@ -60,11 +62,16 @@ namespace Velletra.Base.Tests.Scheduler
             var s = new ManualOnlyScheduler();
             var sync = s.InsertAsSyncTask<int>(0.5, () => throw new InvalidOperationException());
             var async = s.InsertAsAsyncTaskImmediate(() => Task.FromException(new FormatException()));
+            // Functions that throw before returning a task.
+            var early = s.InsertAsAsyncTaskImmediate(() => throw new FormatException());
+            var earlyTyped = s.InsertAsAsyncTaskImmediate<int>(() => throw new FormatException());
             s.UpdateToTime(0.2);
             Assert.False(sync.IsCompleted);
             s.UpdateToTime(1.0);
             Assert.IsType<InvalidOperationException>(sync.Exception.InnerException);
             Assert.Throws<AggregateException>(() => async.Wait(5000));
+            Assert.IsType<FormatException>(Assert.Throws<AggregateException>(() => early.Wait(5000)).InnerException);
+            Assert.IsType<FormatException>(Assert.Throws<AggregateException>(() => earlyTyped.Wait(5000)).InnerException);
         }
     }
 }

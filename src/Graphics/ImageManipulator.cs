@@ -90,12 +90,11 @@ namespace Velletra.Base.Graphics
 			for (int x = 0; x < resolution.x; x++)
 			{
 				// Dividing by (resolution - 1) maps the last column to u = 1 exactly, e.g. width 5
-				// gives u = 0, 0.25, 0.5, 0.75, 1. A width of 1 divides by zero, so u becomes NaN
-				// for x = 0.
-				float u = (float)x / (resolution.x - 1);
+				// gives u = 0, 0.25, 0.5, 0.75, 1. A width of 1 gives u = 0.
+				float u = (float)x / System.Math.Max(resolution.x - 1, 1);
 				for (int y = 0; y < resolution.y; y++)
 				{
-					float v = (float)y / (resolution.y - 1);
+					float v = (float)y / System.Math.Max(resolution.y - 1, 1);
 					imageOut.SetPixel(x, y, op(new Float2(u, v)));
 				}
 			}
@@ -111,10 +110,10 @@ namespace Velletra.Base.Graphics
 			{
 				// Uses the same endpoint mapping as GenerateImage, so the first and last output
 				// pixels sample the source edges exactly.
-				float u = (float)x / (newResolution.x - 1);
+				float u = (float)x / System.Math.Max(newResolution.x - 1, 1);
 				for (int y = 0; y < newResolution.y; y++)
 				{
-					float v = (float)y / (newResolution.y - 1);
+					float v = (float)y / System.Math.Max(newResolution.y - 1, 1);
 					imageOut.SetPixel(x, y, image.GetBilinearSample(u, v));
 				}
 			}

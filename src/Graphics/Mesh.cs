@@ -354,9 +354,8 @@ namespace Velletra.Base.Graphics
             {
                 if (auxiliary == null)
                 {
-                    // Here byNewCount is passed as the field count, not as a capacity, and
-                    // auxCount is overwritten.
-                    CreateAuxiliaryList(byNewCount);
+                    // The field count stays as it was; byNewCount is only the capacity.
+                    CreateAuxiliaryList(auxCount, byNewCount);
                     return;
                 }
 
@@ -1669,9 +1668,8 @@ namespace Velletra.Base.Graphics
 
                     writer.Write(maxTransformIndexCount);
 
-                    // Matrices are written only when an index list is non-empty, while Read checks
-                    // only for non-null lists. An empty but non-null index list therefore makes
-                    // Read expect a block that Write skipped.
+                    // Matrices are written only when an index list is non-empty. An empty list is
+                    // written as count 0 and read back as null, so Read's null check agrees.
                     if ((transformindices8 != null && transformindices8.Count > 0) || transformindices16 != null && transformindices16.Count > 0)
                     {
                         BinaryStreamHelpers.WriteList(inverseBindingMatrices, writer);

@@ -1013,12 +1013,15 @@ namespace Velletra.Base.Graphics
                 return null;
 
             RunningStatistics runningstats = new RunningStatistics();
+            // Strip triangles count as well, after the plain faces.
+            var faces = m.HasFaces ? new List<Int3> ( m.Faces ) : new List<Int3> ();
+            if ( m.HasFacesStrip ) faces.AddRange ( BuildFacesFromFacesStrip ( m.FacesStrip ) );
 
-            for ( int j = 0; j < m.Faces.Count; j++ )
+            for ( int j = 0; j < faces.Count; j++ )
             {
-                Float3 p1 = m.Vertices[m.Faces[j].x];
-                Float3 p2 = m.Vertices[m.Faces[j].y];
-                Float3 p3 = m.Vertices[m.Faces[j].Z];
+                Float3 p1 = m.Vertices[faces[j].x];
+                Float3 p2 = m.Vertices[faces[j].y];
+                Float3 p3 = m.Vertices[faces[j].Z];
                 // Half the magnitude of the cross product is the triangle area. For example,
                 // corners (0,0,0), (2,0,0) and (0,3,0) give 6 * 0.5 = 3.
                 float triArea = ( Float3.Cross ( p2 - p1, p3 - p1 ).Magnitude () * 0.5f );

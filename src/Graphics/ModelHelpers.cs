@@ -1,6 +1,7 @@
 using Velletra.Base.Core;
 using Velletra.Base.Math;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Math = Velletra.Base.Math;
 
@@ -29,9 +30,10 @@ namespace Velletra.Base.Graphics
             }
 
 
-            // Components without a material are skipped. Material names are numbered the same way
-            // as component names.
-            var matGroups = model.Components.Where(mc => mc.Material != null).GroupBy(mc => mc.Material.Name);
+            // Components without a material are skipped, and a material shared by several
+            // components is renamed once. Material names are numbered the same way as component
+            // names.
+            var matGroups = model.Components.Where(mc => mc.Material != null).Select(mc => mc.Material).Distinct<MaterialInfo>(ReferenceEqualityComparer.Instance).GroupBy(m => m.Name);
 
             foreach (var grp in matGroups)
             {
@@ -39,7 +41,7 @@ namespace Velletra.Base.Graphics
                 foreach (var item in grp)
                 {
                     if (index > 1)
-                        item.Material.Name = item.Material.Name + "(" + index + ")";
+                        item.Name = item.Name + "(" + index + ")";
 
                     index++;
                 }

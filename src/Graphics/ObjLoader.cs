@@ -65,7 +65,8 @@ namespace Velletra.Base.Graphics
 				}
 				else if (line == "ka") curMat.Ambient = reader.ReadColor3();
 				else if (line == "kd") curMat.Diffuse = reader.ReadColor3().WithAlpha(curMat.Diffuse.A);
-				else if (line == "d" || line == "tr") curMat.Diffuse.A = reader.ReadFloat();
+				// "Tr" gives transparency, the complement of the "d" opacity.
+				else if (line == "d" || line == "tr") curMat.Diffuse.A = line == "tr" ? 1 - reader.ReadFloat() : reader.ReadFloat();
 				else if (line == "ks") curMat.Specular = reader.ReadColor3();
 				else if (line == "ns") curMat.SpecularExponent = reader.ReadFloat();
 				else if (line == "map_ka") curMat.AmbientTexture = reader.ReadToEndOfLine().Trim();
@@ -214,9 +215,10 @@ namespace Velletra.Base.Graphics
 				else if (line == "usemtl")
 				{
 					var name = reader.ReadWord();
-					// The first usemtl names the current group in place. Every later one starts a
-					// new group, so faces before it keep the earlier material.
-					if (String.IsNullOrEmpty(dgroup.materialRef))
+					// A usemtl before any face of the current group sets its material in place.
+					// Every later one starts a new group, so faces before it keep the earlier
+					// material.
+					if (String.IsNullOrEmpty(dgroup.materialRef) || dgroup.faces.Count == 0)
 					{
 						dgroup.materialRef = name;
 					}
@@ -229,14 +231,14 @@ namespace Velletra.Base.Graphics
 				else if (line == "g")
 				{
 					// Groups without faces are dropped, so consecutive g, o or usemtl lines leave
-					// no empty components.
+					// no empty components. The active material carries over to the new group.
 					if (dgroup.faces.Count > 0) groups.Add(dgroup);
-					dgroup = new ObjGroup() { name = reader.ReadWord() };
+					dgroup = new ObjGroup() { name = reader.ReadWord(), materialRef = dgroup.materialRef };
 				}
 				else if (line == "o")
 				{
 					if (dgroup.faces.Count > 0) groups.Add(dgroup);
-					dgroup = new ObjGroup() { name = reader.ReadWord() };
+					dgroup = new ObjGroup() { name = reader.ReadWord(), materialRef = dgroup.materialRef };
 				}
 			}
 			if (dgroup.faces.Count > 0) groups.Add(dgroup);
@@ -457,7 +459,7 @@ namespace Velletra.Base.Graphics
 				else if (line == "usemtl")
 				{
 					var name = reader.ReadWord();
-					if (String.IsNullOrEmpty(dgroup.materialRef))
+					if (String.IsNullOrEmpty(dgroup.materialRef) || dgroup.faces.Count == 0)
 					{
 						dgroup.materialRef = name;
 					}
@@ -470,12 +472,12 @@ namespace Velletra.Base.Graphics
 				else if (line == "g")
 				{
 					if (dgroup.faces.Count > 0) groups.Add(dgroup);
-					dgroup = new ObjGroupAssumingMatchedIndices() { name = reader.ReadWord() };
+					dgroup = new ObjGroupAssumingMatchedIndices() { name = reader.ReadWord(), materialRef = dgroup.materialRef };
 				}
 				else if (line == "o")
 				{
 					if (dgroup.faces.Count > 0) groups.Add(dgroup);
-					dgroup = new ObjGroupAssumingMatchedIndices() { name = reader.ReadWord() };
+					dgroup = new ObjGroupAssumingMatchedIndices() { name = reader.ReadWord(), materialRef = dgroup.materialRef };
 				}
 			}
 			if (dgroup.faces.Count > 0) groups.Add(dgroup);

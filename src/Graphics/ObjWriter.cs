@@ -4,6 +4,7 @@ namespace Velletra.Base.Graphics
 	using Velletra.Base.Math;
 	using System;
 	using System.Collections.Generic;
+	using System.Globalization;
 	using System.IO;
 
 	public static class ObjWriter
@@ -36,25 +37,25 @@ namespace Velletra.Base.Graphics
 
 			foreach (var vert in mesh.Vertices)
 			{
-				o.WriteLine("v {0} {1} {2}", vert.X, vert.Y, vert.Z);
+				o.WriteLine(string.Format(CultureInfo.InvariantCulture, "v {0} {1} {2}", vert.X, vert.Y, vert.Z));
 			}
 			foreach (var normal in mesh.Normals ?? new List<Float3>())
 			{
-				o.WriteLine("vn {0} {1} {2}", normal.X, normal.Y, normal.Z);
+				o.WriteLine(string.Format(CultureInfo.InvariantCulture, "vn {0} {1} {2}", normal.X, normal.Y, normal.Z));
 			}
 			if (ops.IncludeColors)
 			{
-				foreach (var col in mesh.Colors)
+				foreach (var col in mesh.Colors ?? new List<Color4>())
 				{
 					var colf = col.ToColor4F();
-					o.WriteLine("vc {0} {1} {2} {3}", colf.r, colf.g, colf.b, colf.a);
+					o.WriteLine(string.Format(CultureInfo.InvariantCulture, "vc {0} {1} {2} {3}", colf.r, colf.g, colf.b, colf.a));
 				}
 			}
 			if (mesh.TextureCoordinates != null)
 			{
 				foreach (var vt in mesh.TextureCoordinates)
 				{
-					o.WriteLine("vt {0} {1}", vt.x, vt.y);
+					o.WriteLine(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}", vt.x, vt.y));
 				}
 			}
 			// Each index is repeated for position, texture and normal, which assumes the mesh

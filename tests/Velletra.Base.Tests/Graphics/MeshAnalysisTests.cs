@@ -22,6 +22,8 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Equal(3f, MeshOperator.GetDistanceBetweenClosestSurfacePoints(G.Box(), r), 4);
             var stats = MeshOperator.CalculateTriangleAreaStatistics(G.Box());
             Assert.Equal((12, 0.5), (stats.Count, stats.Mean));
+            stats = MeshOperator.CalculateTriangleAreaStatistics(MeshOperator.ConvertToTriangleStrips(G.Box()));
+            Assert.Equal((12, 0.5), (stats.Count, stats.Mean));
         }
 
         [Fact]

@@ -48,6 +48,8 @@ namespace Velletra.Base.Tests.Graphics
             m.AddVertex(new Float3(1, 1, 0));
             m.AddQuadrangle(new Int4 { x = 0, y = 1, z = 3, w = 2 });
             Assert.Equal(new Int3(0, 3, 2), m.Faces[2]);
+            m.ExpandAuxiliaryCapacity(8);
+            Assert.Equal(0, m.AuxCount); // a capacity, not a field count
             m.CreateColorList(); m.EnforceArrayLengthMatching();
             Assert.Equal(Enumerable.Repeat(Color4.White, 4), m.Colors);
             m.Transform(Matrix34.Translation(0, 0, 2));

@@ -12,7 +12,7 @@ namespace Velletra.Base.Tests.Graphics
         [Fact]
         public void ReadsMaterialAndQuad()
         {
-            using var mtl = new TempFile("# lib\nnewmtl red\nKd 1 0 0\nd 0.5\n");
+            using var mtl = new TempFile("# lib\nnewmtl red\nKd 1 0 0\nd 0.5\nnewmtl glass\nTr 0.25\n");
             using var obj = new TempFile(Quad);
             var mats = ObjLoader.ReadMaterialsMTL(mtl.Path);
             var model = ObjLoader.ReadMeshOBJ(obj.Path, mats);
@@ -23,6 +23,11 @@ namespace Velletra.Base.Tests.Graphics
             Assert.Equal(Float3.ZAxis, c.Mesh.Normals[3]);
             Assert.Equal("red", c.Material.Name);
             Assert.Equal(new Color4F(1, 0, 0, 0.5f), c.Material.Diffuse);
+            Assert.Equal(0.75f, mats["glass"].Diffuse.A);
+
+            using var grouped = new TempFile("usemtl red\nv 0 0 0\nv 1 0 0\nv 0 1 0\ng tri\nf 1 2 3\n");
+            c = Assert.Single(ObjLoader.ReadMeshOBJ(grouped.Path, mats).Components);
+            Assert.Equal(("tri", "red"), (c.Name, c.Material.Name));
         }
 
         [Fact]

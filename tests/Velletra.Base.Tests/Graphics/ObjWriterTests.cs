@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Velletra.Base.Graphics;
 using Velletra.Base.Math;
@@ -33,7 +34,12 @@ namespace Velletra.Base.Tests.Graphics
         public void WritesMeshWithoutNormalsOrUVs()
         {
             using var f = new TempFile();
-            ObjWriter.WriteMeshOBJ(G.Tri(), f.Path);
+            var tri = G.Tri();
+            tri.Vertices[1] = new Float3(1.5f, 0, 0);
+            var culture = CultureInfo.CurrentCulture;
+            try { CultureInfo.CurrentCulture = new CultureInfo("de-DE"); ObjWriter.WriteMeshOBJ(tri, f.Path); }
+            finally { CultureInfo.CurrentCulture = culture; }
+            Assert.Contains("v 1.5 0 0", File.ReadAllText(f.Path));
             Assert.Contains("f 1 2 3", File.ReadAllText(f.Path));
             Assert.Single(ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh.Faces);
         }

@@ -22,14 +22,15 @@ namespace Velletra.Base.Math
 			if(this.LChild != null) {
 				if(this.IsXAxisSplit){
 					// The comparisons are strict, so a query box that only touches SplitAt skips
-					// that side. Insert routes shapes the same way.
-					if(bounds.min.x < this.SplitAt)
+					// that side; a box of no width on SplitAt goes to the lesser side. Insert routes
+					// shapes the same way.
+					if(bounds.min.x < this.SplitAt || bounds.max.x <= this.SplitAt)
 						if((ret = this.LChild.IntersectAny(geo, bounds)) != null) return ret;
 					if(bounds.max.x > this.SplitAt) 
 						if((ret = this.GChild.IntersectAny(geo, bounds)) != null) return ret;
 				}
 				else{
-					if(bounds.min.y < this.SplitAt) 
+					if(bounds.min.y < this.SplitAt || bounds.max.y <= this.SplitAt) 
 						if((ret = this.LChild.IntersectAny(geo, bounds)) != null) return ret;
 					if(bounds.max.y > this.SplitAt) 
 						if((ret = this.GChild.IntersectAny(geo, bounds)) != null) return ret;
@@ -43,7 +44,7 @@ namespace Velletra.Base.Math
 		public System.Collections.Generic.IEnumerable<V> IntersectAll(T geo, Velletra.Base.Math.RegionBox bounds) {
 			if(this.LChild != null) {
 				if(this.IsXAxisSplit){
-					if(bounds.min.x < this.SplitAt)
+					if(bounds.min.x < this.SplitAt || bounds.max.x <= this.SplitAt)
 						foreach(V o in this.LChild.IntersectAll(geo, bounds))
 							yield return o;
 					if(bounds.max.x > this.SplitAt) 
@@ -51,7 +52,7 @@ namespace Velletra.Base.Math
 							yield return o;
 				}
 				else{
-					if(bounds.min.y < this.SplitAt) 
+					if(bounds.min.y < this.SplitAt || bounds.max.y <= this.SplitAt) 
 						foreach(V o in this.LChild.IntersectAll(geo, bounds))
 							yield return o;
 					if(bounds.max.y > this.SplitAt) 
@@ -96,11 +97,11 @@ namespace Velletra.Base.Math
 			if(this.LChild != null){
 				if(this.IsXAxisSplit){
 					if(bounds.max.x > this.SplitAt) this.GChild.Insert(geo, tag, bounds);
-					if(bounds.min.x < this.SplitAt) this.LChild.Insert(geo, tag, bounds);
+					if(bounds.min.x < this.SplitAt || bounds.max.x <= this.SplitAt) this.LChild.Insert(geo, tag, bounds);
 				}
 				else{
 					if(bounds.max.y > this.SplitAt) this.GChild.Insert(geo, tag, bounds);
-					if(bounds.min.y < this.SplitAt) this.LChild.Insert(geo, tag, bounds);
+					if(bounds.min.y < this.SplitAt || bounds.max.y <= this.SplitAt) this.LChild.Insert(geo, tag, bounds);
 				}
 				return;
 			}
@@ -152,8 +153,9 @@ namespace Velletra.Base.Math
 		}
 		/// <summary>
 		/// Multiplies the count of boxes wholly at or below the line by the count wholly at or
-		/// above it; a box crossing the line counts for neither. A 3 and 3 split scores 9 and a 2
-		/// and 4 split scores 8, so balanced lines win.
+		/// above it; a box crossing the line counts for neither, and a box of no width on the line
+		/// counts as below, where Insert puts it. A 3 and 3 split scores 9 and a 2 and 4 split
+		/// scores 8, so balanced lines win.
 		/// </summary>
 		float CalculateSplitScoreFor(Velletra.Base.Math.Float2 at, System.Collections.Generic.List<Velletra.Base.Math.RegionBox> objRegions){
 			if(this.IsXAxisSplit){
@@ -162,7 +164,7 @@ namespace Velletra.Base.Math
 				float lesser = 0;
 				foreach(Velletra.Base.Math.RegionBox o in objRegions){
 					if(o.max.x <= split) lesser++;
-					if(o.min.x >= split) greater++;
+					if(o.min.x >= split && o.max.x > split) greater++;
 				}
 				return lesser * greater;
 			}
@@ -172,7 +174,7 @@ namespace Velletra.Base.Math
 				float lesser = 0;
 				foreach(Velletra.Base.Math.RegionBox o in objRegions){
 					if(o.max.y <= split) lesser++;
-					if(o.min.y >= split) greater++;
+					if(o.min.y >= split && o.max.y > split) greater++;
 				}
 				return lesser * greater;
 			}
@@ -185,11 +187,11 @@ namespace Velletra.Base.Math
 			if(this.LChild != null) {
 				if(this.IsXAxisSplit){
 					if(bounds.max.x > this.SplitAt) this.GChild.Remove(geo, tag, bounds);
-					if(bounds.min.x < this.SplitAt) this.LChild.Remove(geo, tag, bounds);
+					if(bounds.min.x < this.SplitAt || bounds.max.x <= this.SplitAt) this.LChild.Remove(geo, tag, bounds);
 				}
 				else{
 					if(bounds.max.y > this.SplitAt) this.GChild.Remove(geo, tag, bounds);
-					if(bounds.min.y < this.SplitAt) this.LChild.Remove(geo, tag, bounds);
+					if(bounds.min.y < this.SplitAt || bounds.max.y <= this.SplitAt) this.LChild.Remove(geo, tag, bounds);
 				}
 				return;
 			}

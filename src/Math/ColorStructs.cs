@@ -469,11 +469,11 @@ namespace Velletra.Base.Math
         /// <returns>Color as web color</returns>
         public string ToWebColor()
         {
-            // Alpha is appended last, and only when below 255: (255,0,0,128) gives "#FF000080",
-            // while opaque red gives "#FF0000".
+            // Alpha comes first, as FromWebColor reads it, and only when below 255: (255,0,0,128)
+            // gives "#80FF0000", while opaque red gives "#FF0000".
             if (a < 255)
             {
-                return "#" + r.ToString("X2") + g.ToString("X2") + b.ToString("X2") + a.ToString("X2");
+                return "#" + a.ToString("X2") + r.ToString("X2") + g.ToString("X2") + b.ToString("X2");
             }
 
             return "#" + r.ToString("X2") + g.ToString("X2") + b.ToString("X2");

@@ -546,7 +546,7 @@ namespace Velletra.Base.Math
                 return 0f;
 
             // Unsigned angle in [0, π]; (1,0,0) and (0,1,0) give π/2.
-            return (float)System.Math.Acos(Float3.Dot(a.Normalize(), b.Normalize()));
+            return (float)System.Math.Acos(Helpers.Clamp(Float3.Dot(a.Normalize(), b.Normalize()), -1f, 1f));
         }
         public bool Matches(Float3 f, float epsilon) => Float3.Matches(this, f, epsilon);
         public override int GetHashCode()

@@ -13,7 +13,7 @@ namespace Velletra.Base.Math
         }
         public static float GaussianDistribution(float x, float y, float rho)
         {
-            return 1f / (float)(System.Math.Sqrt(2.0 * System.Math.PI * rho * rho)) * (float)System.Math.Exp(-(x * x + y * y) / (2f * rho * rho));
+            return 1f / (float)(2.0 * System.Math.PI * rho * rho) * (float)System.Math.Exp(-(x * x + y * y) / (2f * rho * rho));
         }
 
         /// <summary>

@@ -81,12 +81,12 @@ namespace Velletra.Base.Math
         {
             float rem = (cur - min) % (max - min);
             // Counts whole ranges removed, e.g. cur 730 in [0, 360) gives 10 with loopCount 2; a
-            // negative remainder shifts by one more range.
+            // negative remainder adds one range back, so cur -10 gives 350 with loopCount -1.
             loopCount = (int)Math.Round((cur - min - rem) / (max - min));
             if (rem < 0)
             {
                 rem += (max - min);
-                loopCount++;
+                loopCount--;
             }
             return min + rem;
         }
@@ -207,7 +207,7 @@ namespace Velletra.Base.Math
             if (v == 0)
                 exp = 0;
             else
-                exp = (int)(1 + Math.Log(v, 2));
+                exp = (int)Math.Floor(1 + Math.Log(Math.Abs(v), 2));
             return v * (float)Math.Pow(2, -exp);
         }
 

@@ -665,19 +665,20 @@ namespace Velletra.Base.Math
         }
 
         /// <summary>
-        /// q is read as (x, y, z, w) with w as the scalar part. It is not normalized, so a non-unit
-        /// q adds scale and skew.
+        /// q is read as (x, y, z, w) with w as the scalar part. Rows are laid out for the row-vector
+        /// Transform, so the unit q for angle t about axis gives Rotation(t, axis). It is not
+        /// normalized, so a non-unit q adds scale and skew.
         /// </summary>
         public static Matrix34 FromQuaternion(Float4 q)
         {
             return new Matrix34(1.0f - 2.0f * q.y * q.y - 2.0f * q.z * q.z,
-                2.0f * q.x * q.y - 2.0f * q.z * q.w,
-                2.0f * q.x * q.z + 2.0f * q.y * q.w,
                 2.0f * q.x * q.y + 2.0f * q.z * q.w,
-                1.0f - 2.0f * q.x * q.x - 2.0f * q.z * q.z,
-                2.0f * q.y * q.z - 2.0f * q.x * q.w,
                 2.0f * q.x * q.z - 2.0f * q.y * q.w,
+                2.0f * q.x * q.y - 2.0f * q.z * q.w,
+                1.0f - 2.0f * q.x * q.x - 2.0f * q.z * q.z,
                 2.0f * q.y * q.z + 2.0f * q.x * q.w,
+                2.0f * q.x * q.z + 2.0f * q.y * q.w,
+                2.0f * q.y * q.z - 2.0f * q.x * q.w,
                 1.0f - 2.0f * q.x * q.x - 2.0f * q.y * q.y,
                 0.0f, 0.0f, 0.0f);
         }

@@ -85,7 +85,7 @@ namespace Velletra.Base.Math
 
         public Float3[] GetSides()
         {
-            Float3 center = GetCenter();
+            Float3 center = aabb.GetCenter();
             return new Float3[]
             {
                 matrix.Transform(new Float3(center.X, center.Y, aabb.min.Z)),
@@ -145,7 +145,7 @@ namespace Velletra.Base.Math
         }
         public float CalculateAxialRadius(Float3 axis)
         {
-            return (aabb.CalculateAxialRadius(matrix.Invert().Transform3x3(axis)));
+            return (aabb.CalculateAxialRadius(Matrix34.Transpose(matrix).Transform3x3(axis)));
         }
 
         public Float3 GetCenter()
@@ -189,8 +189,8 @@ namespace Velletra.Base.Math
         }
 
         /// <summary>
-        /// Moves each axis scale into the local extents around the same local center. Example: |a|
-        /// = 2 with a half size of 1 in X becomes a half size of 2 with a unit-length a.
+        /// Moves each axis scale into the local extents and local center, so the box stays in place.
+        /// Example: |a| = 2 with a half size of 1 in X becomes a half size of 2 with a unit-length a.
         /// </summary>
         public void Normalize()
         {
@@ -201,12 +201,12 @@ namespace Velletra.Base.Math
             float bscale = matrix.b.Magnitude();
             float cscale = matrix.c.Magnitude();
 
-            aabb.min.X = oldcenter.X - box_half_size.X * ascale;
-            aabb.max.X = oldcenter.X + box_half_size.X * ascale;
-            aabb.min.Y = oldcenter.Y - box_half_size.Y * bscale;
-            aabb.max.Y = oldcenter.Y + box_half_size.Y * bscale;
-            aabb.min.Z = oldcenter.Z - box_half_size.Z * cscale;
-            aabb.max.Z = oldcenter.Z + box_half_size.Z * cscale;
+            aabb.min.X = (oldcenter.X - box_half_size.X) * ascale;
+            aabb.max.X = (oldcenter.X + box_half_size.X) * ascale;
+            aabb.min.Y = (oldcenter.Y - box_half_size.Y) * bscale;
+            aabb.max.Y = (oldcenter.Y + box_half_size.Y) * bscale;
+            aabb.min.Z = (oldcenter.Z - box_half_size.Z) * cscale;
+            aabb.max.Z = (oldcenter.Z + box_half_size.Z) * cscale;
 
             matrix.a = matrix.a.Normalize();
             matrix.b = matrix.b.Normalize();

@@ -81,8 +81,8 @@ namespace Velletra.Base.Math
         /// </summary>
         public static RegionBox FromBRAndFullSize(Float2 br, Float2 size)
         {
-            // The y axis points downward, so the box grows from br.y in +y.
-            return new RegionBox(br.x - size.x, br.y, br.x, br.y + size.y);
+            // The y axis points downward, so the bottom edge br.y is max.y and the box grows in -y.
+            return new RegionBox(br.x - size.x, br.y - size.y, br.x, br.y);
         }
 
         /// <summary>
@@ -147,13 +147,11 @@ namespace Velletra.Base.Math
 
         public Float2[] GetCorners()
         {
-            // Only the first four entries are real corners; the last four are zero vectors.
             return new Float2[]{
                     new Float2(min.X, min.Y),
                     new Float2(max.X, min.Y),
                     new Float2(min.X, max.Y),
-                    new Float2(max.X, max.Y),
-                    new Float2(), new Float2(), new Float2(), new Float2()
+                    new Float2(max.X, max.Y)
                 };
         }
 
@@ -202,10 +200,11 @@ namespace Velletra.Base.Math
         {
             Matrix34 r = Matrix34.Identity;
 
-            // Full edge lengths are used here, unlike the half sizes above.
+            // Full edge lengths are used here, unlike the half sizes above. The region lies in XZ,
+            // so its y extent scales Z.
             r.a.X = max.X - min.X;
-            r.b.Y = max.Y - min.Y;
-            r.c.Z = 1;
+            r.b.Y = 1;
+            r.c.Z = max.Y - min.Y;
 
             r.d = GetCenter().X0Y;
 
@@ -259,9 +258,8 @@ namespace Velletra.Base.Math
 
         public void ExpandToInclude(RegionBox box)
         {
-            // Equals is not overridden here, so this compares references: only the shared Empty
-            // instance is skipped, not other inverted boxes.
-            if (box.Equals(Empty))
+            // Any inverted box, Empty or a new box still at its start values, has no content.
+            if (box.IsInverted())
             {
                 // Do not expand to include empty boxes.
                 return;

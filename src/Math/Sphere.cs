@@ -53,14 +53,13 @@ namespace Velletra.Base.Math
             }
 
             var thc = System.Math.Sqrt(thc2);
-            // With the ray starting inside the sphere this distance is negative and the method
-            // still returns true; a sphere wholly behind the start (far hit tca + thc below 0) is
-            // no hit.
+            // With the ray starting inside the sphere, or the sphere wholly behind the start, this
+            // distance is negative and there is no hit, as with a box.
             distanceDownRay = (float)(tca - thc);
 
             var pt = ray.CalcLocation(distanceDownRay);
             collisionNormal = Float3.Normalize(pt - this.Center);
-            return distanceDownRay <= maxDist && tca + thc >= 0;
+            return distanceDownRay <= maxDist && distanceDownRay >= 0;
         }
 
 

@@ -7,6 +7,7 @@ namespace Velletra.Base.Tests.Math
     public class BSP2DTests
     {
         static Triangle2D Tri(float x0, float y0, float size) => new Triangle2D(new Float2(x0, y0), new Float2(x0 + size, y0), new Float2(x0, y0 + size));
+        static Triangle2D Seg(float x) => new Triangle2D(new Float2(x, 0), new Float2(x, .5f), new Float2(x, 1));
 
         static (BSP2D<Triangle2D, string>, Triangle2D[], string[]) Row()
         {
@@ -26,6 +27,20 @@ namespace Velletra.Base.Tests.Math
             Assert.Equal(("t3", 3f), (tag, hit.A.x));
             Assert.Equal("t7", bsp.IntersectAny(Tri(7.1f, .1f, .2f)));
             Near.Eq(new Float2(1, 1), Tri(0, 0, 2).CalculateCircumCenter());
+
+            // Shapes of no width, some lying on split lines, are kept, found and removed.
+            var segs = Enumerable.Range(0, 11).Select(x => "s" + x).ToArray();
+            for (int x = 0; x <= 10; x++)
+                bsp.Insert(Seg(x), segs[x]);
+            for (int x = 0; x <= 10; x++)
+                Assert.Contains(segs[x], bsp.IntersectAll(Seg(x)));
+            for (int x = 0; x <= 10; x++)
+                bsp.Remove(Seg(x), segs[x]);
+            Assert.DoesNotContain(bsp.IntersectAll(Tri(0, 0, 10)), t => t.StartsWith("s"));
+            var points = new BSP2D<Triangle2D, string>();
+            for (int i = 0; i < 7; i++)
+                points.Insert(Tri(5, 5, 0), "p");
+            Assert.Equal(7, points.IntersectAll(Tri(5, 5, 0)).Count());
         }
 
         [Fact]
@@ -65,6 +80,13 @@ namespace Velletra.Base.Tests.Math
             Assert.False(set.ContainsPoint(new Float2(3, 3)));
             set.Remove(new RegionBox(5, 5, 6, 6));
             Assert.False(set.ContainsPoint(new Float2(5.5f, 5.5f)));
+
+            var box = new RegionBox(0, 0, 4, 2);
+            box.ExpandToInclude(new RegionBox());
+            Assert.True(box.Matches(new RegionBox(0, 0, 4, 2)));
+            Assert.Equal(4, box.GetCorners().Length);
+            Near.Eq(new Float3(4, .5f, 2), box.GetTransformFromUnitBox().Transform(new Float3(.5f, .5f, .5f)));
+            Assert.True(RegionBox.FromBRAndFullSize(new Float2(4, 2), new Float2(4, 2)).Matches(box));
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Velletra.Base.Tests.Math
         {
             Assert.Equal(new Color4(170, 187, 204, 255), Color4.FromWebColor("abc"));
             Assert.Equal(new Color4(255, 0, 0, 128), Color4.FromWebColor("0x80FF0000"));
-            Assert.Equal("#FF000080", new Color4(255, 0, 0, 128).ToWebColor());
+            Assert.Equal("#80FF0000", new Color4(255, 0, 0, 128).ToWebColor());
             Assert.Equal(Color4.White, Color4.IndexToColor(-1));
             Assert.Throws<FormatException>(() => Color4.FromWebColor("#12345"));
             Assert.Null(Color4.TryParseWebColor("#GG0000"));

@@ -29,6 +29,9 @@ namespace Velletra.Base.Tests.Math
             Assert.True(Matrix34.Matches(Matrix34.RotationX(a) * Matrix34.RotationY(b) * Matrix34.RotationZ(c), Matrix34.Rotation(RotationOrderEnum.XYZ, a, b, c), 1e-5f));
             Assert.True(Matrix34.Matches(Matrix34.RotationZ(c) * Matrix34.RotationY(b) * Matrix34.RotationX(a), Matrix34.Rotation(RotationOrderEnum.ZYX, a, b, c), 1e-5f));
             Near.Eq(Float3.YAxis, Matrix33.Rotation(MathF.PI / 2, Float3.ZAxis).Transform(Float3.XAxis));
+            float s = MathF.Sin(c / 2);
+            var q = new Float4(s / 3, 2 * s / 3, 2 * s / 3, MathF.Cos(c / 2));
+            Assert.True(Matrix34.Matches(Matrix34.Rotation(c, new Float3(1, 2, 2)), Matrix34.FromQuaternion(q), 1e-5f));
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace Velletra.Base.Tests.Math
         public void ShapesRejectStartInsideBehindParallelAndBeyondMax()
         {
             Assert.False(Hit(Box, R(.5f, .5f, .5f, Float3.XAxis)));
+            Assert.False(Hit(new Sphere(Float3.Zero, 1), R(0, 0, 0, Float3.XAxis)));
             Assert.False(Hit(Box, R(-1, .5f, .5f, Float3.NegXAxis)));
             Assert.False(Hit(Box, R(-1, .5f, .5f, Float3.XAxis), .5f));
 

@@ -14,6 +14,9 @@ namespace Velletra.Base.Tests.Math
             Assert.Equal(2.5f, Interp.Lerp(0, 10, .25f));
             Assert.Equal(0.25f, Angle.MoveFromTo(0, 1, .25f));
             Assert.Equal(0.3989f, Functions.GaussianDistribution(0, 1), 4);
+            Assert.Equal(0.0398f, Functions.GaussianDistribution(0, 0, 2), 4);
+            Assert.Equal((0.6f, -1), (Helpers.Frexp(0.3f, out int e), e));
+            Assert.Equal((-0.75f, 2), (Helpers.Frexp(-3f, out e), e));
         }
 
         [Fact]
@@ -32,6 +35,7 @@ namespace Velletra.Base.Tests.Math
         public void WrapAndStepRules()
         {
             Assert.Equal(350f, Helpers.Loop(-10, 0, 360));
+            Assert.Equal((350f, -1), (Helpers.LoopWithLoopCounts(-10, 0, 360, out int loops), loops));
             Assert.Equal(1f, Interp.MoveFromTo(0, 1, 5));
             Assert.Equal(-1f, Interp.MoveFromTo(0, -1, 5));
             Assert.Equal(0.25f, Interp.InvLerp(2.5f, 0, 10));

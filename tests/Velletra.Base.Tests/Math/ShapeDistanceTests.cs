@@ -40,6 +40,12 @@ namespace Velletra.Base.Tests.Math
             Assert.Equal(new AxisAlignedBoundingBox(new Float3(9, 4, -1), new Float3(11, 6, 1)), moved.TransformBy(Matrix34.Translation(0, 5, 0)).GetBounds());
             Assert.True(moved.IsExtant());
             Assert.False(SphereAt(Matrix34.Scale(new Float3(1, 0, 1))).IsExtant());
+
+            var obb = new OrientedBox(UnitBoxAt(0), Matrix34.Scale(2) * Matrix34.Translation(10, 0, 0));
+            Near.Eq(new Float3(11, 1, 0), obb.GetSides()[0]);
+            Assert.Equal(1f, obb.CalculateAxialRadius(Float3.XAxis), 5);
+            obb.Normalize();
+            Near.Eq(new Float3(11, 1, 1), obb.GetCenter());
         }
     }
 }

@@ -40,6 +40,7 @@ namespace Velletra.Base.Tests.Math
             var n = new Float3(0.70710678f, 0.70710678f, 0);
             Near.Eq(new Float3(0, -1, 0), Float3.Reflect(Float3.XAxis, n));
             Near.Eq(new Float3(0.25f, -0.75f, 0), Float3.ReflectWithDamping(Float3.XAxis, n, 0.5f, 1f));
+            Assert.Equal(0f, Float3.AbsoluteAngleBetween(new Float3(2, 3, 6), new Float3(2, 3, 6)));
         }
     }
 }

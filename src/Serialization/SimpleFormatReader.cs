@@ -127,9 +127,9 @@ namespace Velletra.Base.Serialization
         {
             string next = GetNextWord();
             float val = 0;
-            // float.TryParse uses the current culture, so the accepted decimal separator depends
-            // on it. Bad input gives 0.
-            if (float.TryParse(next, out val))
+            // Read in the invariant culture, so '.' is the decimal separator whatever the locale.
+            // Bad input gives 0.
+            if (float.TryParse(next, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out val))
                 return val;
 
             return 0; // If it's not a float we return 0.

@@ -37,11 +37,18 @@ namespace Velletra.Base.Tests.Graphics
             var tri = G.Tri();
             tri.Vertices[1] = new Float3(1.5f, 0, 0);
             var culture = CultureInfo.CurrentCulture;
-            try { CultureInfo.CurrentCulture = new CultureInfo("de-DE"); ObjWriter.WriteMeshOBJ(tri, f.Path); }
+            Mesh read;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                ObjWriter.WriteMeshOBJ(tri, f.Path);
+                read = ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh;
+            }
             finally { CultureInfo.CurrentCulture = culture; }
             Assert.Contains("v 1.5 0 0", File.ReadAllText(f.Path));
             Assert.Contains("f 1 2 3", File.ReadAllText(f.Path));
-            Assert.Single(ObjLoader.ReadMeshOBJ(f.Path, new Dictionary<string, MaterialInfo>()).Components[0].Mesh.Faces);
+            Assert.Single(read.Faces);
+            Assert.Contains(new Float3(1.5f, 0, 0), read.Vertices);
         }
 
         [Fact]

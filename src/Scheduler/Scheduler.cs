@@ -59,7 +59,7 @@ namespace Velletra.Base.Scheduler
             get
             {
                 // Once UpdateToManualTime drops the stopwatch, real time is the last manual time.
-                return (stopwatch != null) ? (double)stopwatch.Elapsed.TotalSeconds : currentTime;
+                return (stopwatch != null) ? stopwatch.Elapsed.TotalSeconds : currentTime;
             }
         }
 
@@ -453,7 +453,7 @@ namespace Velletra.Base.Scheduler
 
         public void AssertIsInSchedulerThread()
         {
-            // Returns whether or not the check passes; it never throws.
+            // The check always passes; it never throws.
             if (SchedulerThread == null) return;
         }
 
@@ -496,7 +496,7 @@ namespace Velletra.Base.Scheduler
                 var found = taskQueue.FindValue(v => v.Any(a => a == sh));
                 if (!found)
                 {
-                    if ((h as ScheduleTask).Status == ScheduleTask.TaskStatus.Waiting)
+                    if (sh.Status == ScheduleTask.TaskStatus.Waiting)
                     {
                         throw new ApplicationException("Task Not Found");
                     }

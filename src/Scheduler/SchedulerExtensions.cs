@@ -34,8 +34,7 @@ public static class SchedulerExtensions
 		{
 			try
 			{
-				var result = action();
-				tcs.SetResult(result);
+				tcs.SetResult(action());
 			}
 			catch (Exception e)
 			{

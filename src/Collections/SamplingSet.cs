@@ -11,7 +11,7 @@ namespace Velletra.Base.Collections
     {
         Dictionary<T, double> map = new Dictionary<T, double>();
         MinHeap<T> allData = new MinHeap<T>();
-        Random r = new Random();
+        Random random = new Random();
 
         public void Insert(T arg)
         {
@@ -19,7 +19,7 @@ namespace Velletra.Base.Collections
             if (map.ContainsKey(arg) && map[arg] > -1)
                 return;
 
-            var k = r.NextDouble() + 0;
+            var k = random.NextDouble();
             // Reinserting a removed item adds another heap entry; the stale one is skipped at
             // sampling because Contains is checked there.
             allData.Insert(k, arg);

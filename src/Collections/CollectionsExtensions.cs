@@ -545,9 +545,8 @@ namespace Velletra.Base.Collections
             {
                 // Indices are zero-based positions in the source, counting items that fail the
                 // predicate too.
-                int curIndex = index;
                 if (pred(item))
-                    yield return curIndex;
+                    yield return index;
                 index = index + 1; 
             }
             
@@ -699,8 +698,7 @@ namespace Velletra.Base.Collections
 
                 while (s.Count > 0)
                 {
-                    var t = s.Pop();
-                    yield return t;
+                    yield return s.Pop();
                 }
             }
         }

@@ -206,18 +206,18 @@ namespace Velletra.Base.Collections
             while (true)
             {
                 var firstComma = str.IndexOfOrEnd(splitter, start);
-                var firstParenthesis = str.IndexOfOrEnd('{', start);
+                var firstBrace = str.IndexOfOrEnd('{', start);
 
 
                 //If neither is found, the rest is the last entry
-                if (firstComma == firstParenthesis)
+                if (firstComma == firstBrace)
                 {
                     stack.Add(str);
                     return stack;
                 }
 
                 //If the splitter comes first, split there and continue with the rest
-                if (firstComma < firstParenthesis)
+                if (firstComma < firstBrace)
                 {
                     stack.Add(str.Substring(0, firstComma));
                     str = str.Substring(firstComma + 1);
@@ -228,31 +228,31 @@ namespace Velletra.Base.Collections
                 {
                     //we need to continue until the balances are restored..
                     var numberOpen = 1;
-                    var startIndex = firstParenthesis + 1;
+                    var startIndex = firstBrace + 1;
                     while (numberOpen > 0)
                     {
                         if (startIndex > str.Length)
                             return stack;
 
-                        var nextParenOpen = str.IndexOfOrEnd('{', startIndex);
-                        var nextParenClosed = str.IndexOfOrEnd('}', startIndex);
+                        var nextBraceOpen = str.IndexOfOrEnd('{', startIndex);
+                        var nextBraceClosed = str.IndexOfOrEnd('}', startIndex);
 
                         //If the brace close is the end of the string, we have a mismatch brace.  Throw
-                        if (nextParenClosed == str.Length)
+                        if (nextBraceClosed == str.Length)
                             throw new FormatException("Mismatched Braces in '" + str + "'.");
 
                         //If we find a closing brace before an opening one.
-                        if (nextParenClosed < nextParenOpen)
+                        if (nextBraceClosed < nextBraceOpen)
                         {
                             numberOpen--;
-                            startIndex = nextParenClosed + 1;
+                            startIndex = nextBraceClosed + 1;
                             continue;
                         }
 
 
                         //If we find an open brace before a close, we have to go through another cycle of parsing until those close
                         numberOpen++;
-                        startIndex = nextParenOpen + 1;                        
+                        startIndex = nextBraceOpen + 1;                        
                     }
 
                     start = startIndex;

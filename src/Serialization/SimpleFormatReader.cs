@@ -165,8 +165,8 @@ namespace Velletra.Base.Serialization
                     break;
             }
 
-            int firstChar = Reader.Read();
-            if (firstChar == -1)
+            int ch = Reader.Read();
+            if (ch == -1)
             {
                 Reader.Close();
                 Reader.Dispose();
@@ -175,17 +175,17 @@ namespace Velletra.Base.Serialization
             }
 
             // If we've stumbled upon a comment, skip the rest of the line and try to continue.
-            if (firstChar == CommentChar)
+            if (ch == CommentChar)
             {
                 SkipLine();
                 return GetNextWord();
             }
 
             // If the first character found is one of our groupers, we will then read a group.
-            if (Groupers.Contains((char)firstChar))
+            if (Groupers.Contains((char)ch))
             {
                 // The grouper is the first character encountered that isn't a 'nongrouped delimiter'.
-                char grouperChar = (char)firstChar;
+                char grouperChar = (char)ch;
 
                 // sb is shared across calls, so it has to be emptied before each word.
                 sb.Length = 0;
@@ -193,9 +193,9 @@ namespace Velletra.Base.Serialization
                 // The stream can't be broken up because of a delimiter. That's the point of Groupers.
                 while (true)
                 {
-                    firstChar = Reader.Read();
+                    ch = Reader.Read();
                     // An unterminated group returns what was collected and ends the data.
-                    if (firstChar == -1)
+                    if (ch == -1)
                     {
                         Reader.Close();
                         Reader.Dispose();
@@ -205,7 +205,7 @@ namespace Velletra.Base.Serialization
                     }
 
                     //See if we're at the end of the grouped part
-                    if (firstChar == grouperChar)
+                    if (ch == grouperChar)
                     {
                         //We need to return the word which has been read so far.
                         string ret = sb.ToString();
@@ -213,8 +213,8 @@ namespace Velletra.Base.Serialization
                         //Now, somewhat hackily, check to see whether the next characters are delimiters, to check for end of line (for quick end-of-group checking)
                         while (true)
                         {
-                            firstChar = Reader.Peek(); //Compensate for our "Back" Read() call in those cases
-                            if (firstChar == -1)
+                            ch = Reader.Peek(); //Compensate for our "Back" Read() call in those cases
+                            if (ch == -1)
                             {
                                 Reader.Close();
                                 Reader.Dispose();
@@ -223,10 +223,10 @@ namespace Velletra.Base.Serialization
                                 return ret;
                             }
 
-                            if (Delimiters.Contains((char)firstChar))
+                            if (Delimiters.Contains((char)ch))
                             {
                                 // Only '\n' marks the end of a line; a '\r' on its own does not.
-                                if ((char)firstChar == '\n') //Hax...?
+                                if ((char)ch == '\n') //Hax...?
                                     lastWordIsEndOfLine = true;
 
                                 Reader.Read(); //Consume.
@@ -237,20 +237,20 @@ namespace Velletra.Base.Serialization
 
                         return ret;
                     }
-                    sb.Append((char)firstChar);
+                    sb.Append((char)ch);
                 }
             }
             else
             {
                 sb.Length = 0; // Clear our buffer.
-                sb.Append((char)firstChar); // Start out our word with the character we've already read.
+                sb.Append((char)ch); // Start out our word with the character we've already read.
                 bool endedWithDelimiter = false;
 
                 //Read until the next delimiter
                 while (true)
                 {
-                    firstChar = Reader.Peek(); //Compensate for our "Back" Read() call in those cases
-                    if (firstChar == -1)
+                    ch = Reader.Peek(); //Compensate for our "Back" Read() call in those cases
+                    if (ch == -1)
                     {
                         Reader.Close();
                         Reader.Dispose();
@@ -259,16 +259,16 @@ namespace Velletra.Base.Serialization
                         return sb.ToString(); // We're at the end of the stream. All words have been read.
                     }
 
-                    if (Delimiters.Contains((char)firstChar))
+                    if (Delimiters.Contains((char)ch))
                     {
                         //See if it's a delimiter we're looking at. If it is, end our word here and exit.
-                        if ((char)firstChar == '\n') //Hax...?
+                        if ((char)ch == '\n') //Hax...?
                             lastWordIsEndOfLine = true;
 
                         endedWithDelimiter = true;
                         Reader.Read(); //Consume.
                     }
-                    else if (Groupers.Contains((char)firstChar))
+                    else if (Groupers.Contains((char)ch))
                     {
                         //If it's a grouper instead, end our word and exit.
                         return sb.ToString();
@@ -277,7 +277,7 @@ namespace Velletra.Base.Serialization
                         break;
                     else
                     {
-                        sb.Append((char)firstChar); // It's part of this word, so append it to the current sequence of chars we're reading.
+                        sb.Append((char)ch); // It's part of this word, so append it to the current sequence of chars we're reading.
                         Reader.Read(); //Consume.
                     }
                 }

@@ -57,8 +57,7 @@ namespace Velletra.Base.Serialization
 					var magicNumber = ReadUInt64();
 					if (magicNumber == VersionedBinaryCommon.VersionedFileMagicNumberStringEncoded)
 					{
-						var verm = ReadString();
-						v = new Version(verm);
+						v = new Version(ReadString());
 					}
 					else if (magicNumber == VersionedBinaryCommon.VersionedFileMagicNumberIntEncoded)
 					{
@@ -126,12 +125,12 @@ namespace Velletra.Base.Serialization
 		public VersionedBinaryReaderShortVersion(Stream input) : base(input, false)
 		{
 			// The header is a bare Int16 with no marker.
-			var v = new Version((int)ReadInt16(), 0);
+			var v = new Version(ReadInt16(), 0);
 			FileVersion.Push(v);
 		}
 		public VersionedBinaryReaderShortVersion(Stream input, System.Text.Encoding encoding) : base(input, encoding, false)
 		{
-			var v = new Version((int)ReadInt16(), 0);
+			var v = new Version(ReadInt16(), 0);
 			FileVersion.Push(v);
 		}
 

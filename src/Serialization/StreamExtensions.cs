@@ -149,7 +149,7 @@ public static class StreamExtensions
                 // the next chunk.
                 var canRead = System.Math.Min(read, (int)(maxLength - totalRead));
                 totalRead += canRead;
-                writeStream.Write(buf.Buf, 0, (int)canRead);
+                writeStream.Write(buf.Buf, 0, canRead);
 			
                 pf?.Progress?.UpdateCurrentStep(totalRead, maxLength);
             }

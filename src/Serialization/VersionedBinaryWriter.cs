@@ -72,7 +72,7 @@ namespace Velletra.Base.Serialization
 			//Can be null!  This happens since the base binary writer needs to serialize certain functions before we have a version!
 			if (WriteVersion != null)
 			{
-				if (v.Major >= 32767 || v.Major < 0 || v.Minor != 0 || v.Build != -1 || v.Revision != -1)
+				if (v.Major >= short.MaxValue || v.Major < 0 || v.Minor != 0 || v.Build != -1 || v.Revision != -1)
 				{
 					Write(VersionedBinaryCommon.VersionedFileMagicNumberIntEncoded);
 					Write(v.Major);

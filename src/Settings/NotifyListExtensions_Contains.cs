@@ -11,7 +11,7 @@ namespace Velletra.Base.Settings;
 public class NotifyListContainsSetting<T> : IReadonlySetting<bool>
 {
     private IReadonlyNotifyList<T> srcList;
-    private T predicate;
+    private T valueToTest;
     
     private bool? cachedValue;
 
@@ -21,13 +21,13 @@ public class NotifyListContainsSetting<T> : IReadonlySetting<bool>
     
     public NotifyListContainsSetting(IReadonlyNotifyList<T> src, T valueToTestContainment)
     {
-        this.predicate = valueToTestContainment;
+        this.valueToTest = valueToTestContainment;
         this.srcList = src;
     }
 
     private bool Compute()
     {
-        return srcList.Contains(predicate);
+        return srcList.Contains(valueToTest);
     }
 
     private event SettingChangeEvent<bool> internalChangedEvent;

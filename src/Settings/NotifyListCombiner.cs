@@ -30,12 +30,12 @@ namespace Velletra.Base.Settings
                 }
             }
 
-            foreach (var dictionry in this.sourceCollections)
+            foreach (var collection in this.sourceCollections)
             {
-                dictionry.ItemAddedEvent += SourceCollectionOnItemAddedEvent;
+                collection.ItemAddedEvent += SourceCollectionOnItemAddedEvent;
                 // Hooks Removing rather than Removed, because the source must still hold the item
                 // for the offset and index to be correct.
-                dictionry.ItemRemovingEvent += SourceCollectionOnItemRemovingEvent;
+                collection.ItemRemovingEvent += SourceCollectionOnItemRemovingEvent;
             }
         }
 

@@ -99,9 +99,9 @@ namespace Velletra.Base.Settings
         {
             var sorted = QuicksortSrcList();
             int i = 0;
-            foreach (var sorted1 in sorted)
+            foreach (var item in sorted)
             {
-                if (destList.IndexOf(sorted1) != i) destList.SetIndex(sorted1, i);
+                if (destList.IndexOf(item) != i) destList.SetIndex(item, i);
 
                 i++;
             }

@@ -34,7 +34,7 @@ namespace Velletra.Base.Settings
             Vals[key] = val;
         }
 
-        private void OldDicOnItemChangedEvent(TKey key, TVal val, TVal arg3)
+        private void OldDicOnItemChangedEvent(TKey key, TVal val, TVal old)
         {
             Vals[key] = val;
         }

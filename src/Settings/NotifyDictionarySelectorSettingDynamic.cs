@@ -65,7 +65,7 @@ namespace Velletra.Base.Settings
                     internalDictionary.ItemChangedEvent += InternalDictionaryOnItemChangedEvent;
                     internalDictionary.ItemAddedEvent += InternalDictionaryOnItemAddedEvent;
                     internalDictionary.ItemRemovedEvent += InternalDictionaryOnItemRemovedEvent;
-                    dependsUpon.ChangedEvent += InternalKeyChangedEvent;
+                    dependsUpon.ChangedEvent += DependsUponOnChangedEvent;
                     //warm-up
                     var init = EvaluateAll();
                     cachedKey = init.Item1;
@@ -82,12 +82,12 @@ namespace Velletra.Base.Settings
                     internalDictionary.ItemChangedEvent -= InternalDictionaryOnItemChangedEvent;
                     internalDictionary.ItemAddedEvent -= InternalDictionaryOnItemAddedEvent;
                     internalDictionary.ItemRemovedEvent -= InternalDictionaryOnItemRemovedEvent;
-                    dependsUpon.ChangedEvent -= InternalKeyChangedEvent;
+                    dependsUpon.ChangedEvent -= DependsUponOnChangedEvent;
                 }
             }
         }
 
-        private void InternalKeyChangedEvent(S newvalue, S oldvalue)
+        private void DependsUponOnChangedEvent(S newvalue, S oldvalue)
         {
             HandleGlobalChange();
         }

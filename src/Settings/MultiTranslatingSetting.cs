@@ -64,9 +64,7 @@ namespace Velletra.Base.Settings
             get
             {
                 // Recomputed on every read.
-                var to = translateOut(wrappedSetting1.Value, wrappedSetting2.Value);
-
-                return to;
+                return translateOut(wrappedSetting1.Value, wrappedSetting2.Value);
             }
         }
 

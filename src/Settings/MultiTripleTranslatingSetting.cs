@@ -75,9 +75,7 @@ namespace Velletra.Base.Settings
             get
             {
                 // Recomputed on every read. Nothing is cached.
-                var to = translateOut(wrappedSetting1.Value, wrappedSetting2.Value, wrappedSetting3.Value);
-
-                return to;
+                return translateOut(wrappedSetting1.Value, wrappedSetting2.Value, wrappedSetting3.Value);
             }
         }
 

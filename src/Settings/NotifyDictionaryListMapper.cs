@@ -130,8 +130,7 @@ namespace Velletra.Base.Settings
         public static IReadonlyNotifyList<To> ToNotifyList<K, Ti, To>(this IReadonlyNotifyDictionary<K, Ti> dict, Func<K, Ti, To> mapper,
             Comparison<To> sortComparator) where To : class
         {
-            var gc = new NotifyDictionaryListMapper<K, Ti, To>(dict, mapper, sortComparator);
-            return gc.Result;
+            return new NotifyDictionaryListMapper<K, Ti, To>(dict, mapper, sortComparator).Result;
         }
     }
 }

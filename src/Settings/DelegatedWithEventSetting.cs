@@ -53,7 +53,7 @@ namespace Velletra.Base.Settings
             var nval = getter();
 
             // Notices that leave the value unchanged are dropped.
-            if ((!Equals(val, nval)))
+            if (!Equals(val, nval))
             {
                 var old = val;
 

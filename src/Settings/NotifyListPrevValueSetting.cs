@@ -60,18 +60,18 @@ namespace Velletra.Base.Settings
 			// Any change, including removal of val itself, resets the setting to default.
 			if (!list.Contains(val))
 			{
-				((PrevValueSetting as Setting<T>).Value) = default;
+				(PrevValueSetting as Setting<T>).Value = default;
 				return;
 			}
 
 			var indexOfMe = (list as NotifyList<T>).IndexOf(val);
 			if (indexOfMe == 0)
 			{
-				((PrevValueSetting as Setting<T>).Value) = default;
+				(PrevValueSetting as Setting<T>).Value = default;
 				return;
 			}
 
-			((PrevValueSetting as Setting<T>).Value) = list[indexOfMe - 1];
+			(PrevValueSetting as Setting<T>).Value = list[indexOfMe - 1];
 		}
 
 		public void Dispose()

@@ -5,7 +5,7 @@ using Velletra.Base.Math;
 namespace Velletra.Base.Settings
 {
 	/// <summary>
-	/// Class representing the values of multiple settings, while avoiding unnecessary cpu cost in computing values whose events do not have subscribers
+	/// Class representing the value of a wrapped setting that can be swapped, while avoiding unnecessary cpu cost in computing values whose events do not have subscribers
 	/// </summary>
 	/// <typeparam name="T"></typeparam>
 	public class WrappedSetting<T> : ISetting<T>

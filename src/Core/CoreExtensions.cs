@@ -48,8 +48,8 @@ namespace Velletra.Base.Core
 			totalString.Append(o.GetType().Name);
 			totalString.Append(":\t");
 
-			var fields = o.GetType().GetProperties();
-			totalString.Append(string.Join(", ", fields.Select(f => $"{f.Name}={f.GetValue(o)?.ToString() ?? "null"}").ToArray()));
+			var properties = o.GetType().GetProperties();
+			totalString.Append(string.Join(", ", properties.Select(p => $"{p.Name}={p.GetValue(o)?.ToString() ?? "null"}").ToArray()));
 
 			return totalString.ToString();
 		}

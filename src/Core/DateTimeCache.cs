@@ -36,12 +36,12 @@ namespace Velletra.Base.Core
         {
             // Millisecond resolution: ticks below one millisecond are dropped, unlike
             // TotalMsSinceStart.
-            get { return nowAtStart.AddMilliseconds((double)realTime.ElapsedMilliseconds); }
+            get { return nowAtStart.AddMilliseconds(realTime.ElapsedMilliseconds); }
         }
 
         public static DateTime UtcNow
         {
-            get { return nowUtcAtStart.AddMilliseconds((double)realTime.ElapsedMilliseconds); }
+            get { return nowUtcAtStart.AddMilliseconds(realTime.ElapsedMilliseconds); }
         }
     }
 }

@@ -56,13 +56,13 @@ namespace Velletra.Base.Core
 			value = System.Math.Abs(value);
 
 			if (value >= 100000000000)
-				return isNeg + ((float)value / 1000000000000).ToString("F1").TrimStart('0') + " TB";
+				return isNeg + (value / 1000000000000).ToString("F1").TrimStart('0') + " TB";
 			if (value >= 100000000)
-				return isNeg + ((float)value / 1000000000).ToString("F1").TrimStart('0') + " GB";
+				return isNeg + (value / 1000000000).ToString("F1").TrimStart('0') + " GB";
 			if (value >= 100000)
-				return isNeg + ((float)value / 1000000).ToString("F1").TrimStart('0') + " MB";
+				return isNeg + (value / 1000000).ToString("F1").TrimStart('0') + " MB";
 			if (value >= 100)
-				return isNeg + ((float)value / 1000).ToString("F1").TrimStart('0') + " KB";
+				return isNeg + (value / 1000).ToString("F1").TrimStart('0') + " KB";
 			return isNeg + value.ToString("F1").TrimStart('0');
 		}
 

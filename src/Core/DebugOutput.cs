@@ -230,8 +230,7 @@ namespace Velletra.Base.Core
 			// waiting for the relay's handlers.
 			DebugOutput.MessageEvent += DebugOutput_MessageEvent;
 
-			ThreadStart t = new ThreadStart( ThreadFunction );
-			msgThread = new Thread( t );
+			msgThread = new Thread( new ThreadStart( ThreadFunction ) );
 			msgThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
 			msgThread.Name = "DebugOutput Parallel Thread";
 			// Background thread, so it never keeps the process alive at exit.

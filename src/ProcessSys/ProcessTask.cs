@@ -308,8 +308,7 @@ namespace Velletra.Base.ProcessSys
             {
                 throw new System.ArgumentException("TaskHandle should not GenerateObserverHandle before calling Setup.");
             }
-            ProcessTaskHandle<T> newConsumer = new ProcessTaskHandle<T>(this, processTask.Task, Messages, Progress);
-            return newConsumer;
+            return new ProcessTaskHandle<T>(this, processTask.Task, Messages, Progress);
         }
 
         /// <summary>

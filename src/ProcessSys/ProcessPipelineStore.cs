@@ -75,9 +75,8 @@ namespace Velletra.Base.ProcessSys
             lock (this)
             {
                 ppsLog?.Messages.DInfo($"Release: {k}");
-                var ptr = taskCache.TryGetValue(k, out var ptcached);
                 // After a Flush or release the key may hold a newer task, which is left alone.
-                if (ptr && ptcached == pt)
+                if (taskCache.TryGetValue(k, out var ptcached) && ptcached == pt)
                 {
                     // Only a successful result is released; a faulted or cancelled task has none.
                     if (ptcached.Task.Status == System.Threading.Tasks.TaskStatus.RanToCompletion)

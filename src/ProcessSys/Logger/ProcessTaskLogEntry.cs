@@ -174,9 +174,9 @@ namespace Velletra.Base.ProcessSys.Logger
 		{
 			var rv = new ProcessTaskLogEntry();
 			
-			var occI = s.IndexOf('\t');
-			var typeStr = s.Substring(0, occI);
-			var sp = s.Substring(occI + 1).Split('|');
+			var tabIndex = s.IndexOf('\t');
+			var typeStr = s.Substring(0, tabIndex);
+			var sp = s.Substring(tabIndex + 1).Split('|');
 			
 			switch (typeStr)
 			{

@@ -585,7 +585,7 @@ namespace Velletra.Base.Graphics
             public int AddTransformIndex(short c, float wgt)
             {
                 // 32767 marks unused slots for 16-bit indices.
-                transformindices16.Add(new Short4(c, 32767, 32767, 32767));
+                transformindices16.Add(new Short4(c, short.MaxValue, short.MaxValue, short.MaxValue));
 
                 if (transformweights != null)
                     transformweights.Add(new Byte4(new Float4(wgt, 0, 0, 0)));
@@ -617,7 +617,7 @@ namespace Velletra.Base.Graphics
 
             public void AddTransformIndices(IEnumerable<short> cs, IEnumerable<float> wgts)
             {
-                transformindices16.AddRange(cs.Select(b => new Short4(b, 32767, 32767, 32767)));
+                transformindices16.AddRange(cs.Select(b => new Short4(b, short.MaxValue, short.MaxValue, short.MaxValue)));
 
                 if (transformweights != null)
                     transformweights.AddRange(wgts.Select(w => new Byte4(new Float4(w, 0, 0, 0))));
@@ -676,7 +676,7 @@ namespace Velletra.Base.Graphics
                     {
                         // 32767 is the empty-slot sentinel for 16-bit indices, the counterpart of
                         // 0xff for 8-bit ones.
-                        while (s[maxTransformIndexCount] != 32767)
+                        while (s[maxTransformIndexCount] != short.MaxValue)
                         {
                             ++maxTransformIndexCount;
                             if (maxTransformIndexCount == 4) return;
@@ -1134,7 +1134,7 @@ namespace Velletra.Base.Graphics
 
                 if (transformindices16 != null) while (transformindices16.Count < vertices.Count)
                     {
-                        transformindices16.Add(new Short4(0, 32767, 32767, 32767));
+                        transformindices16.Add(new Short4(0, short.MaxValue, short.MaxValue, short.MaxValue));
                     }
 
                 if (transformweights != null) while (transformweights.Count < vertices.Count)

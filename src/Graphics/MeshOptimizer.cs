@@ -80,7 +80,7 @@ namespace Velletra.Base.Graphics
             double scaledLocalPositionTolerance = mesh.BoundingBox.GetMaxEdgeSize();
 
             //Prevent degenerate models from causing a zero scale factor
-            if (scaledLocalPositionTolerance <= (double)0)
+            if (scaledLocalPositionTolerance <= 0)
             {
                 // A box with no extent returns the input mesh itself, not a copy.
                 return mesh;
@@ -100,7 +100,7 @@ namespace Velletra.Base.Graphics
             PointLocator pointLocator = new PointLocator(mesh.Vertices.Count, mesh.BoundingBox.min, mesh.BoundingBox.max);
             for (int i = 0; i < mesh.Vertices.Count; i++)
             {
-                PointLocator.Bin bin = pointLocator.AddPoint(mesh.Vertices[i], i);
+                pointLocator.AddPoint(mesh.Vertices[i], i);
             }
 
             int totalVertices = 0;

@@ -319,15 +319,13 @@ namespace Velletra.Base.Graphics
 					{
 						// Unnormalized, so the length is twice the triangle area, for example 1
 						// for a right triangle with unit legs.
-						Float3 n = Float3.Cross(u, v) * yMul;
-						fn.faceNormals.Add(n);
+						fn.faceNormals.Add(Float3.Cross(u, v) * yMul);
 					}
 					else
 					{
 						// SafeNormalize with Float3.Origin as its fallback for degenerate faces
 						// where the cross product is zero.
-						Float3 n = Float3.Cross(u.Normalize(), v.Normalize()).SafeNormalize(Float3.Origin) * yMul;	//!< for normalization of normal
-						fn.faceNormals.Add(n);
+						fn.faceNormals.Add(Float3.Cross(u.Normalize(), v.Normalize()).SafeNormalize(Float3.Origin) * yMul);	//!< for normalization of normal
 					}
 				}
 			}
@@ -341,13 +339,11 @@ namespace Velletra.Base.Graphics
 
 					if (scaledByFaceSize)
 					{
-						Float3 n = Float3.Cross(u, v) * yMul;
-						fn.faceNormals.Add(n);
+						fn.faceNormals.Add(Float3.Cross(u, v) * yMul);
 					}
 					else
 					{
-						Float3 n = Float3.Cross(u.Normalize(), v.Normalize()).SafeNormalize(Float3.Origin) * yMul;	//!< for normalization of normal
-						fn.faceNormals.Add(n);
+						fn.faceNormals.Add(Float3.Cross(u.Normalize(), v.Normalize()).SafeNormalize(Float3.Origin) * yMul);	//!< for normalization of normal
 					}
 				}
 			}

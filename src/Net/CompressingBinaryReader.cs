@@ -94,7 +94,7 @@ namespace Velletra.Base.Net
 					break;
 				
 				v = internalReader.ReadByte();
-				rv |= (UInt16)((UInt16)(v & 0x7F) << (6 + 7*i));
+				rv |= (UInt16)((v & 0x7F) << (6 + 7*i));
 			}
 			if (!sgn)
 				return (Int16)rv;
@@ -115,7 +115,7 @@ namespace Velletra.Base.Net
 					break;
 				
 				v = internalReader.ReadByte();
-				rv |= (UInt16)((UInt16)(v & 0x7F) << (7 + 7*i));
+				rv |= (UInt16)((v & 0x7F) << (7 + 7*i));
 			}
 			return rv;
 		}
@@ -124,14 +124,14 @@ namespace Velletra.Base.Net
 		{
 			UInt32 v = internalReader.ReadByte();
 			bool sgn = (v & 0x01) != 0;
-			UInt32 rv = (UInt32)((v & 0x7E) >> 1);
+			UInt32 rv = (v & 0x7E) >> 1;
 			for (int i = 0; i < 8; i++)
 			{
 				if ((v & 0x80) == 0)
 					break;
 
 				v = internalReader.ReadByte();
-				rv |= (UInt32)(v & 0x7F) << (6 + 7*i);
+				rv |= (v & 0x7F) << (6 + 7*i);
 			}
 			if (!sgn)
 				return (Int32)rv;
@@ -149,7 +149,7 @@ namespace Velletra.Base.Net
 					break;
 
 				v = internalReader.ReadByte();
-				rv |= (UInt32)(v & 0x7F) << (7 + 7*i);
+				rv |= (v & 0x7F) << (7 + 7*i);
 			}
 			return rv;
 		}
@@ -158,14 +158,14 @@ namespace Velletra.Base.Net
 		{
 			UInt64 v = internalReader.ReadByte();
 			bool sgn = (v & 0x01) != 0;
-			UInt64 rv = (UInt64)((v & 0x7E) >> 1);
+			UInt64 rv = (v & 0x7E) >> 1;
 			for (int i = 0; i < 9; i++)
 			{
 				if ((v & 0x80) == 0)
 					break;
 
 				v = internalReader.ReadByte();
-				rv |= (UInt64)(v & 0x7F) << (6 + 7*i);
+				rv |= (v & 0x7F) << (6 + 7*i);
 			}
 			if (!sgn)
 				return (Int64)rv;
@@ -183,7 +183,7 @@ namespace Velletra.Base.Net
 					break;
 
 				v = internalReader.ReadByte();
-				rv |= (UInt64)(v & 0x7F) << (7 + 7*i);
+				rv |= (v & 0x7F) << (7 + 7*i);
 			}
 			return rv;
 		}

@@ -261,7 +261,7 @@ namespace Velletra.Base.Net
                 // Marker 0 means a literal string follows, written in the inner writer's own
                 // string format.
                 internalWriter.Write((byte)0);
-                internalWriter.Write((string)value);
+                internalWriter.Write(value);
                 return;
             }
 
@@ -278,7 +278,7 @@ namespace Velletra.Base.Net
             else
             {
                 internalWriter.Write((byte)0);
-                internalWriter.Write((string)value);
+                internalWriter.Write(value);
                 lruStrings.Store(value);
             }
         }

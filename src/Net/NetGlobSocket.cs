@@ -113,13 +113,13 @@ namespace Velletra.Base.Net
             // receiver can read them without the compressing reader.
             this.sendbufferwriter.Write(typeident);
             // Placeholder for the length, filled in once the payload has been written.
-            this.sendbufferwriter.Write((int)0);
+            this.sendbufferwriter.Write(0);
 
             ((IBinaryStreamSerializable)glob).Write(sendbuffercompressingwriter);
             // Example: a 20-byte buffer gives a 12-byte payload after the 8-byte header.
             int bytesserialized = (int)this.sendbuffer.Length - 2 * sizeof(int);
             this.sendbuffer.Seek(4, System.IO.SeekOrigin.Begin);
-            this.sendbufferwriter.Write((int)(bytesserialized));
+            this.sendbufferwriter.Write(bytesserialized);
             // Puts the position back at the end so the stream length and position agree.
             this.sendbuffer.Seek(bytesserialized, System.IO.SeekOrigin.Current);
 

@@ -123,9 +123,9 @@ namespace Velletra.Base.Net
 						IPEndPoint endpoint = new IPEndPoint(IPAddress.None, 0);
 
 						EndPoint remoteEndpoint = endpoint;
-						// The buffer is grown to 4194304 bytes before each receive, then trimmed
+						// The buffer is grown to BUFFER_SIZE bytes before each receive, then trimmed
 						// to the received count.
-						recvbuffer.SetLength(4194304L); //4MB
+						recvbuffer.SetLength(BUFFER_SIZE); //4MB
 						int nrecv = socket.ReceiveFrom(recvbuffer.GetBuffer(), ref remoteEndpoint);
 						recvbuffer.SetLength(nrecv);
 

@@ -65,8 +65,7 @@ namespace Velletra.Base.Net
         }
         public NetGlobTypeEntry GetType<T>()
         {
-            Type t = typeof(T);
-            return GetType(t);
+            return GetType(typeof(T));
         }
         /// <summary>
         /// Returns null for an unregistered type, so callers that read .identifier straight away

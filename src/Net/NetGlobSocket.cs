@@ -103,8 +103,7 @@ namespace Velletra.Base.Net
 
         protected void SerializeGlobIntoSendBuffer<T>(T glob, string target)
         {
-            NetGlobTypeEntry typeEntry = GlobSet.GetType<T>();
-            int typeident= typeEntry.identifier;
+            int typeident = GlobSet.GetType<T>().identifier;
             //prepare the send buffer
             this.sendbuffer.Seek(0, System.IO.SeekOrigin.Begin);
             this.sendbuffer.SetLength(0);
@@ -226,12 +225,8 @@ namespace Velletra.Base.Net
             NetGlobTypeEntry typeEntry = GlobSet.GetType(type);
             try
             {
-                object res = null;
-
-                {
-                    res = typeEntry.deserializerFactory.Generate();
-                    ((IBinaryStreamSerializable)res).Read(compressingReader);
-                }
+                object res = typeEntry.deserializerFactory.Generate();
+                ((IBinaryStreamSerializable)res).Read(compressingReader);
 
                 // A separate try keeps an exception in a subscriber from being reported as a
                 // decode error.

@@ -165,7 +165,7 @@ namespace Velletra.Base.Net
                 return false;
             } else if (bytesavail < 2 * sizeof(int))
             {
-                //save unall bytes, into temp buffer
+                //save all remaining bytes into the unused buffer
                 this.unusedbuffer.SetLength(0);
                 this.unusedbuffer.Seek(0, SeekOrigin.Begin);
                 this.unusedbufferwriter.Write(readstream.GetBuffer(), currentoffset,bytesavail);
@@ -197,7 +197,7 @@ namespace Velletra.Base.Net
 
             if (size > bytesavail - 2 * sizeof(int)) //dont have full glob available, save unused and leave
             {
-                //save unall bytes, into temp buffer
+                //save all remaining bytes into the unused buffer
                 this.unusedbuffer.SetLength(0);
                 this.unusedbuffer.Seek(0, SeekOrigin.Begin);
                 this.unusedbufferwriter.Write(readstream.GetBuffer(), currentoffset, bytesavail);

@@ -103,8 +103,7 @@ namespace Velletra.Base.Net
 
         protected void SerializeGlobIntoSendBuffer<T>(T glob, string target)
         {
-            NetGlobTypeEntry typeEntry = GlobSet.GetType<T>();
-            int typeident= typeEntry.identifier;
+            int typeident = GlobSet.GetType<T>().identifier;
             //prepare the send buffer
             this.sendbuffer.Seek(0, System.IO.SeekOrigin.Begin);
             this.sendbuffer.SetLength(0);
@@ -113,13 +112,13 @@ namespace Velletra.Base.Net
             // receiver can read them without the compressing reader.
             this.sendbufferwriter.Write(typeident);
             // Placeholder for the length, filled in once the payload has been written.
-            this.sendbufferwriter.Write((int)0);
+            this.sendbufferwriter.Write(0);
 
             ((IBinaryStreamSerializable)glob).Write(sendbuffercompressingwriter);
             // Example: a 20-byte buffer gives a 12-byte payload after the 8-byte header.
             int bytesserialized = (int)this.sendbuffer.Length - 2 * sizeof(int);
             this.sendbuffer.Seek(4, System.IO.SeekOrigin.Begin);
-            this.sendbufferwriter.Write((int)(bytesserialized));
+            this.sendbufferwriter.Write(bytesserialized);
             // Puts the position back at the end so the stream length and position agree.
             this.sendbuffer.Seek(bytesserialized, System.IO.SeekOrigin.Current);
 
@@ -166,7 +165,7 @@ namespace Velletra.Base.Net
                 return false;
             } else if (bytesavail < 2 * sizeof(int))
             {
-                //save unall bytes, into temp buffer
+                //save all remaining bytes into the unused buffer
                 this.unusedbuffer.SetLength(0);
                 this.unusedbuffer.Seek(0, SeekOrigin.Begin);
                 this.unusedbufferwriter.Write(readstream.GetBuffer(), currentoffset,bytesavail);
@@ -198,7 +197,7 @@ namespace Velletra.Base.Net
 
             if (size > bytesavail - 2 * sizeof(int)) //dont have full glob available, save unused and leave
             {
-                //save unall bytes, into temp buffer
+                //save all remaining bytes into the unused buffer
                 this.unusedbuffer.SetLength(0);
                 this.unusedbuffer.Seek(0, SeekOrigin.Begin);
                 this.unusedbufferwriter.Write(readstream.GetBuffer(), currentoffset, bytesavail);
@@ -226,12 +225,8 @@ namespace Velletra.Base.Net
             NetGlobTypeEntry typeEntry = GlobSet.GetType(type);
             try
             {
-                object res = null;
-
-                {
-                    res = typeEntry.deserializerFactory.Generate();
-                    ((IBinaryStreamSerializable)res).Read(compressingReader);
-                }
+                object res = typeEntry.deserializerFactory.Generate();
+                ((IBinaryStreamSerializable)res).Read(compressingReader);
 
                 // A separate try keeps an exception in a subscriber from being reported as a
                 // decode error.

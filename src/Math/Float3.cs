@@ -127,15 +127,15 @@ namespace Velletra.Base.Math
             if (!xv.HasValue)
                 return null;
 
-            var xy = subst[1].ParseSingle();
-            if (!xy.HasValue)
+            var yv = subst[1].ParseSingle();
+            if (!yv.HasValue)
                 return null;
 
-            var xz = subst[2].ParseSingle();
-            if (!xz.HasValue)
+            var zv = subst[2].ParseSingle();
+            if (!zv.HasValue)
                 return null;
 
-            return new Float3(xv.Value, xy.Value, xz.Value);
+            return new Float3(xv.Value, yv.Value, zv.Value);
         }
 
         /// <summary>

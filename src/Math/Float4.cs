@@ -151,19 +151,19 @@ namespace Velletra.Base.Math
             if (!xv.HasValue)
                 return null;
 
-            var xy = subst[1].ParseSingle();
-            if (!xy.HasValue)
+            var yv = subst[1].ParseSingle();
+            if (!yv.HasValue)
                 return null;
 
-            var xz = subst[2].ParseSingle();
-            if (!xz.HasValue)
+            var zv = subst[2].ParseSingle();
+            if (!zv.HasValue)
                 return null;
 
             // w falls back to 1 both when it is absent and when the fourth token does not parse:
             // "1 2 3" and "1 2 3 abc" give w 1, while "1 2 3 0" gives w 0.
             var w = subst.Length >= 4 ? subst[3].ParseSingle() ?? 1f : 1f;
 
-            return new Float4(xv.Value, xy.Value, xz.Value, w);
+            return new Float4(xv.Value, yv.Value, zv.Value, w);
         }
 
         public void Set(float x, float y, float z, float w)

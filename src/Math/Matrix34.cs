@@ -238,16 +238,16 @@ namespace Velletra.Base.Math
             float im02 = det3 * mDet;
             // The inverse translation is minus d carried through the inverted 3x3 part, so
             // inverse.Transform(Transform(p)) gives p back.
-            float im10 = -(d.X * im00 + d.Y * im01 + d.Z * im02);
+            float im03 = -(d.X * im00 + d.Y * im01 + d.Z * im02);
 
 
             det1 = Det22(a.Y, a.Z, c.Y, c.Z);
             det2 = Det22(a.X, a.Z, c.X, c.Z);
             det3 = Det22(a.X, a.Y, c.X, c.Y);
-            float im11 = -det1 * mDet;
-            float im12 = det2 * mDet;
-            float im13 = -det3 * mDet;
-            float im41 = -(d.X * im11 + d.Y * im12 + d.Z * im13);
+            float im10 = -det1 * mDet;
+            float im11 = det2 * mDet;
+            float im12 = -det3 * mDet;
+            float im13 = -(d.X * im10 + d.Y * im11 + d.Z * im12);
 
 
             det1 = Det22(a.Y, a.Z, b.Y, b.Z);
@@ -256,9 +256,9 @@ namespace Velletra.Base.Math
             float im20 = det1 * mDet;
             float im21 = -det2 * mDet;
             float im22 = det3 * mDet;
-            float im42 = -(d.X * im20 + d.Y * im21 + d.Z * im22);
+            float im23 = -(d.X * im20 + d.Y * im21 + d.Z * im22);
 
-            return new Matrix34(new Float3(im00, im11, im20), new Float3(im01, im12, im21), new Float3(im02, im13, im22), new Float3(im10, im41, im42));
+            return new Matrix34(new Float3(im00, im10, im20), new Float3(im01, im11, im21), new Float3(im02, im12, im22), new Float3(im03, im13, im23));
         }
         /// <summary>
         /// The translation is dropped to zero.

@@ -444,12 +444,12 @@ namespace Velletra.Base.Math
                 return Matrix34.Identity;
             // Asin only covers 0 to pi/2. Example: from (1, 0, 0) to (-1, 1, 0), Asin(0.7071) is
             // pi/4 and the negative dot turns it into 3*pi/4. The value is in radians.
-            float rotatedByDegrees = (float)Math.Asin(crossvec.Magnitude());
+            float rotatedByRadians = (float)Math.Asin(crossvec.Magnitude());
             if (Float3.Dot(srcVec, tarVec) < 0.0f)
             {
-                rotatedByDegrees = (float)Math.PI - rotatedByDegrees;
+                rotatedByRadians = (float)Math.PI - rotatedByRadians;
             }
-            return Matrix34.Rotation(rotatedByDegrees * percentOfAngle, crossvec.Normalize());
+            return Matrix34.Rotation(rotatedByRadians * percentOfAngle, crossvec.Normalize());
         }
 
 

@@ -925,9 +925,7 @@ namespace Velletra.Base.Math
             {
                 roty = -1 * Math.Asin(column2.Y);
                 double cosy = Math.Cos(roty);
-                column2 = matrix.C;
                 double rotxdivcosy = column2.X / cosy;
-                column2 = matrix.C;
                 rotx = Math.Atan2(rotxdivcosy, column2.Z / cosy);
 
                 Float3 column1 = matrix.A;
@@ -944,18 +942,14 @@ namespace Velletra.Base.Math
                     roty = Math.PI / 2;
 
                     Float3 column3 = matrix.B;
-                    double num = column3.X;
-                    column3 = matrix.B;
-                    rotx = Math.Atan2(num, column3.Z);
+                    rotx = Math.Atan2(column3.X, column3.Z);
                 }
                 else
                 {
                     roty = -Math.PI / 2;
 
                     Float3 column3 = matrix.B;
-                    double num1 = -1 * column3.X;
-                    column3 = matrix.B;
-                    rotx = Math.Atan2(num1, -1 * column3.Z);
+                    rotx = Math.Atan2(-1 * column3.X, -1 * column3.Z);
                 }
             }
 

@@ -920,36 +920,36 @@ namespace Velletra.Base.Math
             // The matrix is a copy, so the caller's value is untouched.
             matrix.Orthonormalize();
             double rotx, roty, rotz;
-            Float3 column2 = matrix.C;
-            if (Math.Abs(column2.Y) < 1)
+            Float3 rowC = matrix.C;
+            if (Math.Abs(rowC.Y) < 1)
             {
-                roty = -1 * Math.Asin(column2.Y);
+                roty = -1 * Math.Asin(rowC.Y);
                 double cosy = Math.Cos(roty);
-                double rotxdivcosy = column2.X / cosy;
-                rotx = Math.Atan2(rotxdivcosy, column2.Z / cosy);
+                double rotxdivcosy = rowC.X / cosy;
+                rotx = Math.Atan2(rotxdivcosy, rowC.Z / cosy);
 
-                Float3 column1 = matrix.A;
-                Float3 column3 = matrix.B;
-                double rotzdivcosy = column1.Y / cosy;
-                double rotydivcosy = column3.Y / cosy;
+                Float3 rowA = matrix.A;
+                Float3 rowB = matrix.B;
+                double rotzdivcosy = rowA.Y / cosy;
+                double rotydivcosy = rowB.Y / cosy;
                 rotz = Math.Atan2(rotzdivcosy, rotydivcosy);
             }
             else
             {
                 rotz = 0;
-                if (column2.Y < 0)
+                if (rowC.Y < 0)
                 {
                     roty = Math.PI / 2;
 
-                    Float3 column3 = matrix.B;
-                    rotx = Math.Atan2(column3.X, column3.Z);
+                    Float3 rowB = matrix.B;
+                    rotx = Math.Atan2(rowB.X, rowB.Z);
                 }
                 else
                 {
                     roty = -Math.PI / 2;
 
-                    Float3 column3 = matrix.B;
-                    rotx = Math.Atan2(-1 * column3.X, -1 * column3.Z);
+                    Float3 rowB = matrix.B;
+                    rotx = Math.Atan2(-1 * rowB.X, -1 * rowB.Z);
                 }
             }
 

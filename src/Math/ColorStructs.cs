@@ -435,7 +435,7 @@ namespace Velletra.Base.Math
         {
 
             // -1 is reserved for opaque white.
-            if (input == -1) return new Color4((byte)255, (byte)255, (byte)255, (byte)255);
+            if (input == -1) return new Color4(255, 255, 255, 255);
 
             // The index is shifted by one so that index 0 does not come out as black with every
             // bit zero.
@@ -451,13 +451,13 @@ namespace Velletra.Base.Math
 
             //index colors are opaque by default, set alpha accordingly
 
-            return new Color4((byte)r, (byte)g, (byte)b, (byte)255);
+            return new Color4((byte)r, (byte)g, (byte)b, 255);
         }
 
         public static Color4 Random(Random random)
         {
             // NextDouble is below 1, so each channel lies in 0 to 255. Alpha is always opaque.
-            Color4 col = new Color4((byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), (byte)255);
+            Color4 col = new Color4((byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), 255);
             return col;
         }
 

@@ -594,7 +594,7 @@ namespace Velletra.Base.Math
             // Signed: (-5,1,2) gives 2 here, while AbsMax gives 5.
             return System.Math.Max(System.Math.Max(x, y), z);
         }
-        public Float3 Abs() => new Float3((float)System.Math.Abs(x), (float)System.Math.Abs(y), (float)System.Math.Abs(z));
+        public Float3 Abs() => new Float3(System.Math.Abs(x), System.Math.Abs(y), System.Math.Abs(z));
         public float AbsMax() => System.Math.Max(System.Math.Max(System.Math.Abs(x), System.Math.Abs(y)), System.Math.Abs(z));
     }
 }

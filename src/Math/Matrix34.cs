@@ -467,7 +467,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // Only an exactly parallel up vector is replaced here, while the other LookAt variants
             // allow 0.999999.
             if (dot == 1.0f)
@@ -514,7 +514,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // The threshold reads the dot as a cosine, so cameraUpVector is expected to be unit
             // length.
             if (dot >= 0.999999f)
@@ -539,7 +539,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             if (dot >= 0.999999f)
             {
                 cameraUpVector = Float3.NegZAxis; // If we are really close to our up, we need to recalibrate our up.
@@ -576,7 +576,7 @@ namespace Velletra.Base.Math
             else
                 forwards = postvecsub;
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // Dividing both sides by the distance makes this a cosine test at 0.999, assuming a
             // unit cameraUpVector.
             if (dot >= postvecsub.Magnitude() * 0.999f)

@@ -22,8 +22,8 @@ namespace Velletra.Base.Math
 
         public RegionBox GetBounds()
         {
-            return new RegionBox(new Float2((float)System.Math.Min(A.x, System.Math.Min(B.x, C.x)), (float)System.Math.Min(A.y, System.Math.Min(B.y, C.y))),
-                                 new Float2((float)System.Math.Max(A.x, System.Math.Max(B.x, C.x)), (float)System.Math.Max(A.y, System.Math.Max(B.y, C.y))));
+            return new RegionBox(new Float2(System.Math.Min(A.x, System.Math.Min(B.x, C.x)), System.Math.Min(A.y, System.Math.Min(B.y, C.y))),
+                                 new Float2(System.Math.Max(A.x, System.Math.Max(B.x, C.x)), System.Math.Max(A.y, System.Math.Max(B.y, C.y))));
         }
 
         /// <summary>

@@ -457,8 +457,7 @@ namespace Velletra.Base.Math
         public static Color4 Random(Random random)
         {
             // NextDouble is below 1, so each channel lies in 0 to 255. Alpha is always opaque.
-            Color4 col = new Color4((byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), 255);
-            return col;
+            return new Color4((byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), (byte)((random.NextDouble() * 256)), 255);
         }
 
 

@@ -48,9 +48,7 @@ namespace Velletra.Base.Math
         public Matrix44 ToMatrix44()
         {
             // The added row and column carry no translation, and w stays 1.
-            var m44 = new Matrix44(new Float4(a.X, a.Y, a.Z, 0), new Float4(b.X, b.Y, b.Z, 0), new Float4(c.X, c.Y, c.Z, 0), new Float4(0, 0, 0, 1));
-
-            return m44;
+            return new Matrix44(new Float4(a.X, a.Y, a.Z, 0), new Float4(b.X, b.Y, b.Z, 0), new Float4(c.X, c.Y, c.Z, 0), new Float4(0, 0, 0, 1));
         }
 
         public override string ToString()

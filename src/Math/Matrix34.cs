@@ -333,9 +333,8 @@ namespace Velletra.Base.Math
                 return Identity;
 
             Matrix34 m = new Matrix34();
-            float angle = radians;
-            float cos = (float)Math.Cos(angle);
-            float sin = (float)Math.Sin(angle);
+            float cos = (float)Math.Cos(radians);
+            float sin = (float)Math.Sin(radians);
             float C = 1.0f - cos;
 
             Float3 normalaxis = Float3.Normalize(axis);

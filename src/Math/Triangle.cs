@@ -109,13 +109,12 @@ namespace Velletra.Base.Math
         public Float3 ToBarycentricCoordinates(Float3 pt)
         {
             var PA = Float3.FromTo(this.A, pt);
-            // Despite the name, this holds the squared length of Normal, which is the divisor in
-            // each coordinate.
-            var oneOverSurfaceArea = this.Normal.Magnitude2();
+            // The squared length of Normal is the divisor in each coordinate.
+            var normalMagnitude2 = this.Normal.Magnitude2();
             return new Float3(
-                Float3.Dot(this.Normal, Float3.Cross(PA, AC)) / oneOverSurfaceArea,
-                Float3.Dot(this.Normal, Float3.Cross(AB, PA)) / oneOverSurfaceArea,
-                Float3.Dot(PA, this.Normal) / oneOverSurfaceArea);
+                Float3.Dot(this.Normal, Float3.Cross(PA, AC)) / normalMagnitude2,
+                Float3.Dot(this.Normal, Float3.Cross(AB, PA)) / normalMagnitude2,
+                Float3.Dot(PA, this.Normal) / normalMagnitude2);
         }
 
         public float ComputeArea()

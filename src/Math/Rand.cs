@@ -54,10 +54,10 @@ namespace Velletra.Base.Math
                 return Float2.Origin;
 
             Float2 vector = new Float2(RandomF(-maxradius, maxradius), RandomF(-maxradius, maxradius));
-            float outerRadius = maxradius * maxradius;
-            float innerRadius = minradius * minradius;
+            float outerRadius2 = maxradius * maxradius;
+            float innerRadius2 = minradius * minradius;
             // Squared radii are compared so that no square root is taken on each try.
-            while (vector.Magnitude2() > outerRadius || vector.Magnitude2() < innerRadius)
+            while (vector.Magnitude2() > outerRadius2 || vector.Magnitude2() < innerRadius2)
                 vector = new Float2(RandomF(-maxradius, maxradius), RandomF(-maxradius, maxradius));
             return vector;
         }

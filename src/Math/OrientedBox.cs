@@ -103,15 +103,15 @@ namespace Velletra.Base.Math
         public Plane[] GetPlanes()
         {
             Float3 plus = matrix.Transform(aabb.max);
-            Float3 nag = matrix.Transform(aabb.min);
+            Float3 minus = matrix.Transform(aabb.min);
             Plane[] planes = new Plane[6];
 
             planes[0] = Plane.FromNormalAndPoint(matrix.a.Normalize(), plus);
-            planes[1] = Plane.FromNormalAndPoint(-planes[0].Normal, nag);
+            planes[1] = Plane.FromNormalAndPoint(-planes[0].Normal, minus);
             planes[2] = Plane.FromNormalAndPoint(matrix.b.Normalize(), plus);
-            planes[3] = Plane.FromNormalAndPoint(-planes[2].Normal, nag);
+            planes[3] = Plane.FromNormalAndPoint(-planes[2].Normal, minus);
             planes[4] = Plane.FromNormalAndPoint(matrix.c.Normalize(), plus);
-            planes[5] = Plane.FromNormalAndPoint(-planes[4].Normal, nag);
+            planes[5] = Plane.FromNormalAndPoint(-planes[4].Normal, minus);
 
             return planes;
         }
@@ -122,14 +122,14 @@ namespace Velletra.Base.Math
         public void WritePlanes(Plane[] planes)
         {
             Float3 plus = matrix.Transform(aabb.max);
-            Float3 nag = matrix.Transform(aabb.min);
+            Float3 minus = matrix.Transform(aabb.min);
 
             planes[0] = Plane.FromNormalAndPoint(matrix.a.Normalize(), plus);
-            planes[1] = Plane.FromNormalAndPoint(-planes[0].Normal, nag);
+            planes[1] = Plane.FromNormalAndPoint(-planes[0].Normal, minus);
             planes[2] = Plane.FromNormalAndPoint(matrix.b.Normalize(), plus);
-            planes[3] = Plane.FromNormalAndPoint(-planes[2].Normal, nag);
+            planes[3] = Plane.FromNormalAndPoint(-planes[2].Normal, minus);
             planes[4] = Plane.FromNormalAndPoint(matrix.c.Normalize(), plus);
-            planes[5] = Plane.FromNormalAndPoint(-planes[4].Normal, nag);
+            planes[5] = Plane.FromNormalAndPoint(-planes[4].Normal, minus);
         }
         public Plane[] GetCenterAxialPlanes()
         {

@@ -234,10 +234,10 @@ namespace Velletra.Base.Math
 		/// </summary>
 		public float CalculateAxialRadius(Float3 axis)
 		{
-			float exmX = System.Math.Abs(axis.X);
-			float exmY = System.Math.Abs(axis.Y);
-			float exmZ = System.Math.Abs(axis.Z);
-			return (exmX * (max.X - min.X) + exmY * (max.Y - min.Y) + exmZ * (max.Z - min.Z)) * 0.5f;
+			float absX = System.Math.Abs(axis.X);
+			float absY = System.Math.Abs(axis.Y);
+			float absZ = System.Math.Abs(axis.Z);
+			return (absX * (max.X - min.X) + absY * (max.Y - min.Y) + absZ * (max.Z - min.Z)) * 0.5f;
 		}
 		
 		public Matrix34 GetUnitBoxTransform()

@@ -24,22 +24,22 @@ namespace Velletra.Base.Math
 
         public static float Lerp(float fromRadians, float toRadians, float interp)
         {
-            float z = fromRadians;
-            float z2 = toRadians;
+            float start = fromRadians;
+            float target = toRadians;
             // Shifts the target by whole turns to within PI of the start so interpolation takes
             // the short way round, e.g. from 3.0 to -3.0 goes via PI.
-            while (z2 < z - PIf) { z2 += TAUf; }
-            while (z2 > z + PIf) { z2 -= TAUf; }
-            return Interp.Lerp(z, z2, interp);
+            while (target < start - PIf) { target += TAUf; }
+            while (target > start + PIf) { target -= TAUf; }
+            return Interp.Lerp(start, target, interp);
         }
 
         public static float MoveFromTo(float fromRadians, float toRadians, float by)
         {
-            float z = fromRadians;
-            float z2 = toRadians;
-            while (z2 < z - PIf) { z2 += TAUf; }
-            while (z2 > z + PIf) { z2 -= TAUf; }
-            return Interp.MoveFromTo(z, z2, by);
+            float start = fromRadians;
+            float target = toRadians;
+            while (target < start - PIf) { target += TAUf; }
+            while (target > start + PIf) { target -= TAUf; }
+            return Interp.MoveFromTo(start, target, by);
         }
 
         public static float Constrain(float r)

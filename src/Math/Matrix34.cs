@@ -238,16 +238,16 @@ namespace Velletra.Base.Math
             float im02 = det3 * mDet;
             // The inverse translation is minus d carried through the inverted 3x3 part, so
             // inverse.Transform(Transform(p)) gives p back.
-            float im10 = -(d.X * im00 + d.Y * im01 + d.Z * im02);
+            float im03 = -(d.X * im00 + d.Y * im01 + d.Z * im02);
 
 
             det1 = Det22(a.Y, a.Z, c.Y, c.Z);
             det2 = Det22(a.X, a.Z, c.X, c.Z);
             det3 = Det22(a.X, a.Y, c.X, c.Y);
-            float im11 = -det1 * mDet;
-            float im12 = det2 * mDet;
-            float im13 = -det3 * mDet;
-            float im41 = -(d.X * im11 + d.Y * im12 + d.Z * im13);
+            float im10 = -det1 * mDet;
+            float im11 = det2 * mDet;
+            float im12 = -det3 * mDet;
+            float im13 = -(d.X * im10 + d.Y * im11 + d.Z * im12);
 
 
             det1 = Det22(a.Y, a.Z, b.Y, b.Z);
@@ -256,9 +256,9 @@ namespace Velletra.Base.Math
             float im20 = det1 * mDet;
             float im21 = -det2 * mDet;
             float im22 = det3 * mDet;
-            float im42 = -(d.X * im20 + d.Y * im21 + d.Z * im22);
+            float im23 = -(d.X * im20 + d.Y * im21 + d.Z * im22);
 
-            return new Matrix34(new Float3(im00, im11, im20), new Float3(im01, im12, im21), new Float3(im02, im13, im22), new Float3(im10, im41, im42));
+            return new Matrix34(new Float3(im00, im10, im20), new Float3(im01, im11, im21), new Float3(im02, im12, im22), new Float3(im03, im13, im23));
         }
         /// <summary>
         /// The translation is dropped to zero.
@@ -333,9 +333,8 @@ namespace Velletra.Base.Math
                 return Identity;
 
             Matrix34 m = new Matrix34();
-            float angle = radians;
-            float cos = (float)Math.Cos(angle);
-            float sin = (float)Math.Sin(angle);
+            float cos = (float)Math.Cos(radians);
+            float sin = (float)Math.Sin(radians);
             float C = 1.0f - cos;
 
             Float3 normalaxis = Float3.Normalize(axis);
@@ -444,12 +443,12 @@ namespace Velletra.Base.Math
                 return Matrix34.Identity;
             // Asin only covers 0 to pi/2. Example: from (1, 0, 0) to (-1, 1, 0), Asin(0.7071) is
             // pi/4 and the negative dot turns it into 3*pi/4. The value is in radians.
-            float rotatedByDegrees = (float)Math.Asin(crossvec.Magnitude());
+            float rotatedByRadians = (float)Math.Asin(crossvec.Magnitude());
             if (Float3.Dot(srcVec, tarVec) < 0.0f)
             {
-                rotatedByDegrees = (float)Math.PI - rotatedByDegrees;
+                rotatedByRadians = (float)Math.PI - rotatedByRadians;
             }
-            return Matrix34.Rotation(rotatedByDegrees * percentOfAngle, crossvec.Normalize());
+            return Matrix34.Rotation(rotatedByRadians * percentOfAngle, crossvec.Normalize());
         }
 
 
@@ -467,7 +466,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // Only an exactly parallel up vector is replaced here, while the other LookAt variants
             // allow 0.999999.
             if (dot == 1.0f)
@@ -514,7 +513,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // The threshold reads the dot as a cosine, so cameraUpVector is expected to be unit
             // length.
             if (dot >= 0.999999f)
@@ -539,7 +538,7 @@ namespace Velletra.Base.Math
             else
                 forwards = Float3.Normalize(postvecsub);
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             if (dot >= 0.999999f)
             {
                 cameraUpVector = Float3.NegZAxis; // If we are really close to our up, we need to recalibrate our up.
@@ -576,7 +575,7 @@ namespace Velletra.Base.Math
             else
                 forwards = postvecsub;
 
-            float dot = (float)Math.Abs(Float3.Dot(forwards, cameraUpVector));
+            float dot = Math.Abs(Float3.Dot(forwards, cameraUpVector));
             // Dividing both sides by the distance makes this a cosine test at 0.999, assuming a
             // unit cameraUpVector.
             if (dot >= postvecsub.Magnitude() * 0.999f)
@@ -920,42 +919,36 @@ namespace Velletra.Base.Math
             // The matrix is a copy, so the caller's value is untouched.
             matrix.Orthonormalize();
             double rotx, roty, rotz;
-            Float3 column2 = matrix.C;
-            if (Math.Abs(column2.Y) < 1)
+            Float3 rowC = matrix.C;
+            if (Math.Abs(rowC.Y) < 1)
             {
-                roty = -1 * Math.Asin(column2.Y);
+                roty = -1 * Math.Asin(rowC.Y);
                 double cosy = Math.Cos(roty);
-                column2 = matrix.C;
-                double rotxdivcosy = column2.X / cosy;
-                column2 = matrix.C;
-                rotx = Math.Atan2(rotxdivcosy, column2.Z / cosy);
+                double rotxdivcosy = rowC.X / cosy;
+                rotx = Math.Atan2(rotxdivcosy, rowC.Z / cosy);
 
-                Float3 column1 = matrix.A;
-                Float3 column3 = matrix.B;
-                double rotzdivcosy = column1.Y / cosy;
-                double rotydivcosy = column3.Y / cosy;
+                Float3 rowA = matrix.A;
+                Float3 rowB = matrix.B;
+                double rotzdivcosy = rowA.Y / cosy;
+                double rotydivcosy = rowB.Y / cosy;
                 rotz = Math.Atan2(rotzdivcosy, rotydivcosy);
             }
             else
             {
                 rotz = 0;
-                if (column2.Y < 0)
+                if (rowC.Y < 0)
                 {
                     roty = Math.PI / 2;
 
-                    Float3 column3 = matrix.B;
-                    double num = column3.X;
-                    column3 = matrix.B;
-                    rotx = Math.Atan2(num, column3.Z);
+                    Float3 rowB = matrix.B;
+                    rotx = Math.Atan2(rowB.X, rowB.Z);
                 }
                 else
                 {
                     roty = -Math.PI / 2;
 
-                    Float3 column3 = matrix.B;
-                    double num1 = -1 * column3.X;
-                    column3 = matrix.B;
-                    rotx = Math.Atan2(num1, -1 * column3.Z);
+                    Float3 rowB = matrix.B;
+                    rotx = Math.Atan2(-1 * rowB.X, -1 * rowB.Z);
                 }
             }
 

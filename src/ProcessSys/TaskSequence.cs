@@ -67,12 +67,14 @@ namespace Velletra.Base.ProcessSys
             {
                 // A new task with a non-blank purpose drops queued tasks with the same purpose, so
                 // only the latest one runs; the live task is never cancelled. Dropped tasks end
-                // cancelled, so their awaiters do not hang.
+                // cancelled, so their awaiters do not hang; they are cancelled once out of the
+                // queue, as an awaiter may resume at once and queue more.
                 if (!string.IsNullOrWhiteSpace(uniquePurpose))
                 {
-                    foreach (var t in queue)
-                        if (t.purpose == uniquePurpose) t.Cancel();
+                    var dropped = queue.FindAll(t => t.purpose == uniquePurpose);
                     queue.RemoveAll(t => t.purpose == uniquePurpose);
+                    foreach (var t in dropped)
+                        t.Cancel();
                 }
                 var qt = new QueuedTask<T>(exec, optionalSched);
                 qt.purpose = uniquePurpose;

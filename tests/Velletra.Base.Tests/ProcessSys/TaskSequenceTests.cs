@@ -61,6 +61,25 @@ namespace Velletra.Base.Tests.ProcessSys
             var after = seq.NextAwaitable(() => Task.FromResult(3));
             await Assert.ThrowsAsync<InvalidOperationException>(() => failing.WaitAsync(GlobalHooks.Timeout));
             Assert.Equal(3, await after.WaitAsync(GlobalHooks.Timeout));
+
+            // A dropped entry's caller that queues more work as it is cancelled leaves the newer call intact.
+            await Task.Run(async () =>
+            {
+                var gate2 = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                Task<int> requeued = null;
+                seq.Next("live", () => gate2.Task);
+                async Task Caller()
+                {
+                    try { await seq.NextAwaitable("p", () => Task.FromResult(1)); }
+                    catch (OperationCanceledException) { requeued = seq.NextAwaitable("r", () => Task.FromResult(7)); }
+                }
+                var caller = Caller();
+                var newer = seq.NextAwaitable("p", () => Task.FromResult(2));
+                gate2.SetResult(true);
+                Assert.Equal(2, await newer.WaitAsync(GlobalHooks.Timeout));
+                await caller.WaitAsync(GlobalHooks.Timeout);
+                Assert.Equal(7, await requeued.WaitAsync(GlobalHooks.Timeout));
+            });
         }
     }
 }

@@ -33,6 +33,15 @@ namespace Velletra.Base.Graphics
 		/// </summary>
 		public static void WriteMeshOBJ(Mesh mesh, StreamWriter o, Int32 faceOffset, ObjWriterOptions ops = null)
 		{
+			WriteMeshOBJ(mesh, o, faceOffset, faceOffset, faceOffset, ops);
+		}
+
+		/// <summary>
+		/// Like the overload above, with the texture and normal indices shifted past the vt and vn
+		/// lines of earlier meshes, which may be fewer than their vertices.
+		/// </summary>
+		static void WriteMeshOBJ(Mesh mesh, StreamWriter o, Int32 faceOffset, Int32 uvOffset, Int32 normalOffset, ObjWriterOptions ops)
+		{
 			ops = ops ?? new ObjWriterOptions();
 
 			foreach (var vert in mesh.Vertices)
@@ -58,15 +67,17 @@ namespace Velletra.Base.Graphics
 					o.WriteLine(string.Format(CultureInfo.InvariantCulture, "vt {0} {1}", vt.x, vt.y));
 				}
 			}
-			// Each index is repeated for position, texture and normal, which assumes the mesh
-			// keeps those lists aligned per vertex; absent lists are left out of the corner.
-			string corner = "{0}" + (mesh.TextureCoordinates != null ? "/{0}" : mesh.Normals != null ? "/" : "") + (mesh.Normals != null ? "/{0}" : "");
+			// Each index is used for position, texture and normal, each shifted by its own offset,
+			// which assumes the mesh keeps those lists aligned per vertex; absent lists are left out
+			// of the corner.
+			string corner = "{0}" + (mesh.TextureCoordinates != null ? "/{1}" : mesh.Normals != null ? "/" : "") + (mesh.Normals != null ? "/{2}" : "");
+			string Corner(int i) => string.Format(corner, i + 1 + faceOffset, i + 1 + uvOffset, i + 1 + normalOffset);
 			// Strips are written as the triangles they make, after the plain faces.
 			var faces = mesh.HasFaces ? new List<Int3>(mesh.Faces) : new List<Int3>();
 			if (mesh.HasFacesStrip) faces.AddRange(MeshOperator.BuildFacesFromFacesStrip(mesh.FacesStrip));
 			foreach (var tri in faces)
 			{
-				o.WriteLine("f " + string.Format(corner, tri.x + 1 + faceOffset) + " " + string.Format(corner, tri.y + 1 + faceOffset) + " " + string.Format(corner, tri.z + 1 + faceOffset));
+				o.WriteLine("f " + Corner(tri.x) + " " + Corner(tri.y) + " " + Corner(tri.z));
 			}
 
 			o.Flush();
@@ -90,6 +101,8 @@ namespace Velletra.Base.Graphics
 				var output = new StreamWriter(stream);
 
 				var faceBase = 0;
+				var uvBase = 0;
+				var normalBase = 0;
 				foreach (var model in models)
 				{
 					if (model == null) continue;
@@ -102,10 +115,12 @@ namespace Velletra.Base.Graphics
 							// The group number is read after the increment, so it is one higher
 							// than the material suffix just written.
 							output.WriteLine("g " + matIndex);
-							WriteMeshOBJ(comp.Mesh, output, faceBase, ops);
-							// Vertex counts accumulate so that later meshes' faces point past
-							// earlier meshes' vertices.
+							WriteMeshOBJ(comp.Mesh, output, faceBase, uvBase, normalBase, ops);
+							// Vertex, texture and normal counts accumulate so that later meshes'
+							// faces point past earlier meshes' lines.
 							faceBase += comp.Mesh.Vertices.Count;
+							uvBase += comp.Mesh.TextureCoordinates?.Count ?? 0;
+							normalBase += comp.Mesh.Normals?.Count ?? 0;
 						}
 					}
 				}

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using Velletra.Base.Graphics;
 using Velletra.Base.Math;
 using Xunit;
@@ -28,6 +29,14 @@ namespace Velletra.Base.Tests.Graphics
             var two = ObjLoader.ReadMeshOBJ(dst.Path, none);
             Assert.Equal(2, two.Components.Count);
             Assert.Equal(new Float3(1, 1, 0), two.Components[1].Mesh.Vertices[2]);
+
+            // A mesh without UVs or normals before one with them: the box's corners point at its own vt and vn lines.
+            Model Single(Mesh m) { var md = new Model(); md.Components.Add(new ModelComponent(m, new MaterialInfo())); return md; }
+            var box = G.Box();
+            ObjWriter.WriteModelsOBJ(new[] { Single(G.Tri()), Single(box) }, dst.Path);
+            var read = ObjLoader.ReadMeshOBJ(dst.Path, none).Components[1].Mesh;
+            var written = Enumerable.Range(0, box.Vertices.Count).Select(i => (box.Vertices[i], box.TextureCoordinates[i], box.Normals[i])).ToHashSet();
+            Assert.All(Enumerable.Range(0, read.Vertices.Count), i => Assert.Contains((read.Vertices[i], read.TextureCoordinates[i], read.Normals[i]), written));
         }
 
         [Fact]

@@ -207,7 +207,7 @@ namespace Velletra.Base.Math
             if (v == 0)
                 exp = 0;
             else
-                exp = (int)Math.Floor(1 + Math.Log(Math.Abs(v), 2));
+                exp = (int)Math.Floor(1 + Math.Log2(Math.Abs(v)));
             return v * (float)Math.Pow(2, -exp);
         }
 

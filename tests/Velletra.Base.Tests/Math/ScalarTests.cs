@@ -17,6 +17,7 @@ namespace Velletra.Base.Tests.Math
             Assert.Equal(0.0398f, Functions.GaussianDistribution(0, 0, 2), 4);
             Assert.Equal((0.6f, -1), (Helpers.Frexp(0.3f, out int e), e));
             Assert.Equal((-0.75f, 2), (Helpers.Frexp(-3f, out e), e));
+            Assert.Equal((0.5f, -28), (Helpers.Frexp(System.MathF.Pow(2, -29), out e), e));
         }
 
         [Fact]
